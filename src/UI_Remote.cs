@@ -1,0 +1,587 @@
+using UnityEngine;
+using System.Collections.Generic;
+using System.Net;
+using System;
+
+class Client
+{
+    private static Client instance = null;
+    System.Threading.Thread t;
+    System.Threading.Thread m_tBreadcast;
+    int listenPort = 7789;
+
+    System.Net.Sockets.Socket sock;
+    public IPAddress MyIPAddress;
+
+    public List<string> list = new List<string>();
+    System.Net.Sockets.UdpClient listener;
+    
+    public bool hasNews = false;
+    public IPAddress ipaddress;
+
+    string m_username = string.Empty;
+
+    public int m_ipNumber = 500;
+
+    string m_breadcastMSG = string.Empty;
+    string m_ipstr;
+    public bool m_BreadcastStart = false;
+    public int m_myport = 7788;
+
+    public int m_qhType = -1;
+
+
+    public static Client Instance() {
+        if (instance == null) {
+            instance = new Client();
+        }
+        return instance;
+    }
+
+    public void OpenUDPSocket()
+    {
+        GetIPAddress();
+        sock = new System.Net.Sockets.Socket(System.Net.Sockets.AddressFamily.InterNetwork, System.Net.Sockets.SocketType.Dgram, System.Net.Sockets.ProtocolType.Udp);   
+        sock.EnableBroadcast = true;
+      
+        t = new System.Threading.Thread(ListenThread);
+        t.IsBackground = true;
+        t.Start();
+    }
+
+    public void GetIPAddress() {
+        //获取当前ip
+        IPAddress[] ipArray;
+        ipArray = Dns.GetHostAddresses(Dns.GetHostName());
+        MyIPAddress = ipArray[0];
+        string str = MyIPAddress.ToString();
+        m_ipstr = str.Substring(0, str.LastIndexOf(".") + 1);
+
+        m_username = PlayerPrefs.GetString("username", "xxx");
+    }
+
+    private void ListenThread()
+    {
+        listener = new System.Net.Sockets.UdpClient(listenPort);
+        IPEndPoint groupEP = new IPEndPoint(IPAddress.Any, listenPort);
+        while (true) {
+            byte[] received = listener.Receive(ref groupEP);
+            String info = System.Text.Encoding.ASCII.GetString(received, 0, received.Length);
+
+            if (info.Length <= 0)
+            {
+                break;
+            }
+            if (info.StartsWith("quanxi"))
+            {
+                list.Add(info);
+                hasNews = true;
+            }
+        }
+    }
+    #region 搜索wifi
+    public void InitNet()
+    {
+        GetIPAddress();
+
+
+        m_breadcastMSG = string.Format("quanxi:{0}:{1}", MyIPAddress.ToString(), m_username);
+        m_ipNumber = 100;
+        m_BreadcastStart = true;
+        ServerTime.Instance().RegisterTriggerTime(0.015f, true, StartBreadcast);
+    }
+
+    void StartBreadcast() {
+
+        if ((sock == null) || m_ipNumber > 210 || !m_BreadcastStart)
+        {
+            ServerTime.Instance().UnRegisterTriggerTime(StartBreadcast);
+            return;
+        }
+        Send(IPAddress.Parse(m_ipstr + m_ipNumber), m_myport, m_breadcastMSG);
+        m_ipNumber++;
+    }
+
+    public void Send(IPAddress ip, int port, string msg)
+    {
+
+        IPAddress serverAddr = ip;
+        IPEndPoint endPoing = new IPEndPoint(serverAddr, m_myport);
+        String str = msg;
+        byte[] sendash = System.Text.Encoding.ASCII.GetBytes(str);
+        sock.SendTo(sendash, endPoing);
+    }
+    #endregion
+
+
+    public void SendMessage(String msg) {
+        if (ipaddress == null)
+        {
+            return;
+        }
+        IPEndPoint endPoing = new IPEndPoint(ipaddress, m_myport);
+        string qihuan = string.Empty;
+        if (m_qhType > 0)
+        {
+            qihuan = string.Format(":{0}", m_qhType);
+            m_qhType = -1;
+        }
+
+        string str = string.Format("{0}:{1}:{2}:{3}{4}", m_username, msg,Config.m_angle,Config.m_direction, qihuan);
+        byte[] sendash = System.Text.Encoding.ASCII.GetBytes(str);
+
+        sock.SendTo(sendash, endPoing);
+    }
+
+    public void appQuit()
+    {
+        try
+        {
+            if (t != null)
+            {
+                t.Abort();
+            }
+            if (listener != null)
+            {
+                listener.Close();
+            }
+            t = null;
+            listener = null;
+            if (sock != null)
+            {
+                sock = null;
+            }
+        }
+        catch (Exception ex)
+        { 
+          
+        }
+
+    }
+}
+
+public class UI_Remote : MonoBehaviour {
+
+    public GameObject m_mainView;
+    public UI_Researching m_research;
+    private List<string> list = new List<string>();
+    List<Transform> tran_list = new List<Transform>();
+
+    Transform m_shezhTran;
+
+    UILabel m_title, m_deviceDesc, m_serviceNum;
+
+    Transform m_template;
+   
+    UIGrid grid;
+    UIScrollView scrollview;
+
+    Transform m_selectTran;
+
+    float m_timeCount = 1f;
+
+    IPAddress ipaddress = null;
+
+    Transform m_hint_tran;
+
+    UISlider m_slider;
+
+    GameObject m_clone_hint;
+
+    Dictionary<string, string> m_hint = new Dictionary<string, string>();
+
+    bool m_autoConnect = true;
+    string m_lastAddress = string.Empty;
+
+    public Transform m_circleTran;
+
+    public Transform m_btntran;
+
+    bool m_isRearching = false;
+
+    public UILabel m_searchHint, m_percentLab;
+
+
+    public UISprite m_flag_sp;
+
+    void Awake()
+    {
+        Client.Instance().OpenUDPSocket();
+        EventDispatcher.AddEventListener<bool>(Events.CommonEvent.NetType,ClickShezhiCallbak);
+        m_hint_tran = transform.Find("hint/Label");
+        m_template = transform.Find("shezhi/scroll/template");
+        grid = transform.Find("shezhi/scroll/Grid").GetComponent<UIGrid>();
+        scrollview = transform.Find("shezhi/scroll").GetComponent<UIScrollView>();
+        m_shezhTran = transform.Find("shezhi");
+        m_title = transform.Find("Title/name").GetComponent<UILabel>();
+        m_title.text = Localization.Get("notconnect");
+        m_deviceDesc = transform.Find("Title/desc").GetComponent<UILabel>();
+        m_slider = transform.Find("Title/slider").GetComponent<UISlider>();
+
+        m_serviceNum =                transform.Find("shezhi/center/num").GetComponent<UILabel>();
+
+
+
+        string ipAndName = PlayerPrefs.GetString("remote", string.Empty);
+        if (ipAndName != string.Empty)
+        {
+            string[] ipAndN = ipAndName.Split(new String[] { ":" }, StringSplitOptions.None);
+            if (ipAndN.Length > 1)
+            {
+                if (IPAddress.TryParse(ipAndN[0], out  ipaddress))
+                {
+                    m_lastAddress = ipAndN[0];
+                    Client.Instance().GetIPAddress();
+                    string msg = string.Format("quanxi:{0}", Client.Instance().MyIPAddress.ToString());
+                    for (int i = 0; i < 2; i++)
+                    {
+                        Client.Instance().Send(ipaddress, 7788, msg);
+                    }
+                }
+            }
+        }
+        for (int i = 0; i < 8; i++)
+        {
+            m_hint.Add(i.ToString() , Localization.Get("remote" + i));
+        }
+
+    }
+
+    void AutoConnectSwitch()
+    {
+        m_autoConnect = false;
+    }
+
+    void OnEnable()
+    {
+        
+    }
+
+    public void OnApplicationQuit() {
+        Client.Instance().appQuit();
+    }
+
+   
+    void ClickButton(GameObject obj)
+    {
+        if (ipaddress == null)
+        {
+            return ;
+        }
+        if (m_timeCount > 1)
+        {
+            m_timeCount = 0f;
+        }
+        else
+        {
+            return;
+        }
+        string name = obj.name;
+
+        if (name == "4")
+        {
+            obj.SetActive(false);
+            obj.transform.parent.Find("5").gameObject.SetActive(true);
+        }
+        else if (name == "5")
+        {
+            obj.SetActive(false);
+            obj.transform.parent.Find("4").gameObject.SetActive(true);
+        }
+
+
+        int number = 0;
+        showHint(obj.name);
+        if (int.TryParse(name, out number))
+        {
+            Client.Instance().SendMessage(name);
+        }
+    }
+
+    void ClickSwitch(GameObject obj)
+    {
+        UISprite img = obj.transform.GetComponent<UISprite>();
+        if (img.spriteName == "open")
+        {
+            PromptManager.Instance().AddPrompt("遥控已断开!");
+            m_flag_sp.spriteName = "y_break";
+            ipaddress = null;
+            m_deviceDesc.text = string.Empty;
+            Client.Instance().ipaddress = ipaddress;
+            m_title.text = Localization.Get("notconnect");
+            m_searchHint.text = m_title.text;
+            img.spriteName = "close2";
+        }
+        else if (img.spriteName == "close2")
+        {
+            if (IPAddress.TryParse(obj.transform.parent.name, out ipaddress))
+            {
+                m_flag_sp.spriteName = "y_link";
+            PromptManager.Instance().AddPrompt("遥控已连接!");
+                Client.Instance().ipaddress = ipaddress;
+                if (m_selectTran != null)
+                {
+                    m_selectTran.Find("state").GetComponent<UISprite>().spriteName = "close2";
+                }
+                string strDesc = obj.transform.parent.Find("label").GetComponent<UILabel>().text;
+                m_deviceDesc.text = strDesc;
+                PlayerPrefs.SetString("remote", ipaddress.ToString() + ":" + strDesc);
+                img.spriteName = "open";
+                m_selectTran = obj.transform.parent;
+                m_title.text = Localization.Get("isconnect");
+                m_searchHint.text = m_title.text;
+            }
+        }
+    }
+
+    void ClickShezhi() {
+        //判断是否连接wifi
+        GameSDK.GameApplication.Initialize().RequestNetType();
+    }
+
+    void ClickShezhiCallbak(bool type)
+    {
+        if (type)
+        {
+            if (Client.Instance().m_ipNumber < 210 &&  m_circleTran.parent.Find("circle") == null)
+            {
+                playAnimout();
+            }
+
+            m_shezhTran.gameObject.SetActive(true);
+            grid.Reposition();
+            scrollview.ResetPosition();
+        }
+        else
+        {
+            PromptManager.Instance().AddPrompt(Localization.Get("PleaseConnect WIFI"));
+        }
+    }
+
+    void Update()
+    {
+        m_timeCount += Time.deltaTime;
+
+        if (Client.Instance().hasNews)
+        {
+            List<string> ss = Client.Instance().list;
+            for (int i = ss.Count - 1; i >= 0; i--)
+            {
+                
+                string[] dd = ss[i].Split(new string[] { "+" }, StringSplitOptions.None);
+                if (dd.Length < 3)
+                {
+                    ss.RemoveAt(i);
+                    continue;
+                }
+                if (grid.transform.Find(dd[1])!= null)
+                {
+                    grid.transform.Find(dd[1]).gameObject.SetActive(true);
+                    ss.RemoveAt(i);
+                    continue;
+                }
+                Transform newDevice = GameObject.Instantiate(m_template) as Transform;
+                newDevice.parent = grid.transform;
+                newDevice.gameObject.SetActive(true);
+                newDevice.localScale = Vector3.one;
+                newDevice.Find("label").GetComponent<UILabel>().text = dd[2];
+                newDevice.name = dd[1];
+                ss.RemoveAt(i);
+                tran_list.Add(newDevice);
+            }
+
+            if (Client.Instance().ipaddress == null && m_lastAddress != string.Empty )
+            {
+                Transform tran_last = grid.transform.Find(m_lastAddress);
+                if (tran_last != null)
+                {
+                    if (IPAddress.TryParse(m_lastAddress, out Client.Instance().ipaddress))
+                    {
+                        ipaddress = Client.Instance().ipaddress;
+                        m_selectTran = tran_last;
+                        m_deviceDesc.text = tran_last.Find("label").GetComponent<UILabel>().text;
+                        m_title.text = Localization.Get("isconnect");
+                        m_searchHint.text = m_title.text;
+                        UISprite img_state = tran_last.Find("state").GetComponent<UISprite>();
+                        img_state.spriteName = "open";
+                        m_flag_sp.spriteName = "y_link";
+                    }
+                }
+            }
+            int count = 0;
+            for (int i = 0; i < grid.transform.childCount; i++)
+            {
+                if (grid.transform.GetChild(i).gameObject.activeSelf)
+                {
+                    count++;
+                }
+            }
+            m_serviceNum.text = string.Format(Localization.Get("DeviceNum"), count);
+            Client.Instance().list.Clear();
+            grid.Reposition();
+            scrollview.ResetPosition();
+
+            Client.Instance().hasNews = false;
+        }
+
+
+        if (m_isRearching)
+        {
+            int number =Client.Instance().m_ipNumber;
+            if (number  >= 210 )
+            {
+                m_btntran.gameObject.SetActive(true);
+                m_isRearching = false;
+                m_percentLab.text = string.Empty;
+                if (Client.Instance().ipaddress != null)
+                {
+                    m_searchHint.text = Localization.Get("isconnect");
+                }
+                else
+                {
+                   m_searchHint.text = Localization.Get("notconnect");
+                }
+                return ;
+            }
+            m_percentLab.text = string.Format("{0}%",(number * 100) / 210);
+        }
+        if ((Application.platform == RuntimePlatform.Android) && Input.GetKeyDown(KeyCode.Escape))
+        {
+            if (m_shezhTran.gameObject.activeSelf)
+            {
+                m_shezhTran.gameObject.SetActive(false);
+                return;
+            }
+            Back();
+        }
+    }
+
+    void CloseShezhi() {
+        m_shezhTran.gameObject.SetActive(false);
+    }
+
+    void OnDisable() {
+        CloseShezhi();
+    }
+
+    void Back()
+    {
+        SwitchUIAnimation.Instance().SwitchUIAlpha(gameObject, m_mainView);
+    }
+
+    private void HiddenView()
+    {
+        gameObject.SetActive(false);
+    }
+
+    private void ShowView()
+    {
+        gameObject.SetActive(true);
+    }
+
+    private void showHint(string str) {
+        Transform newLabel = GameObject.Instantiate(m_hint_tran) as Transform;
+        newLabel.parent = m_hint_tran.parent;
+        newLabel.localScale = Vector3.one;
+        newLabel.localPosition = Vector3.zero;
+        newLabel.gameObject.SetActive(true);
+        m_clone_hint = newLabel.gameObject;
+
+        newLabel.GetComponent<UILabel>().text = m_hint[str];
+
+
+
+        TweenAlpha m_alpha = newLabel.GetComponent<TweenAlpha>() ;
+        if (m_alpha != null)
+        {
+            Destroy(m_alpha);
+        }
+        m_alpha = newLabel.gameObject.AddComponent<TweenAlpha>();
+        m_alpha.from = 1;
+        m_alpha.to = 0;
+        m_alpha.duration = 1;
+
+
+        TweenPosition m_position = newLabel.GetComponent<TweenPosition>();
+        if (m_alpha != null)
+        {
+            Destroy(m_position);
+        }
+        m_position = newLabel.gameObject.AddComponent<TweenPosition>();
+        m_position.from = newLabel.localPosition - new Vector3(0, 150, 0);
+        m_position.to = newLabel.localPosition;
+        m_position.duration = 1;
+
+        m_alpha.PlayForward();
+        m_position.PlayForward();
+        Destroy(newLabel.gameObject, 1f);
+    }
+
+
+    //播放loading动画
+    private void playAnimout() {
+        //下一层级
+        Transform newCircle = GameObject.Instantiate(m_circleTran) as Transform;
+        newCircle.name = "cirlce";
+        newCircle.parent = m_circleTran.parent;
+        newCircle.localScale = Vector3.one;
+        newCircle.localPosition = Vector3.zero;
+        newCircle.gameObject.SetActive(true);
+
+        TweenAlpha m_alpha = newCircle.GetComponent<TweenAlpha>();
+        if (m_alpha != null)
+        {
+            Destroy(m_alpha);
+        }
+        m_alpha = newCircle.gameObject.AddComponent<TweenAlpha>();
+        m_alpha.from = 1;
+        m_alpha.to = 0;
+        m_alpha.duration = 1.2f;
+
+
+        TweenScale m_scale = newCircle.GetComponent<TweenScale>();
+        if (m_alpha != null)
+        {
+            Destroy(m_scale);
+        }
+        m_scale = newCircle.gameObject.AddComponent<TweenScale>();
+        m_scale.from = new Vector3(0.7f, 0.7f, 0.7f);
+        m_scale.to = Vector3.one;
+        m_scale.duration = 1;
+
+        m_alpha.PlayForward();
+        m_scale.PlayForward();
+        Destroy(newCircle.gameObject, 1f);
+            m_scale.AddOnFinished(() =>
+        {
+            if (m_isRearching)
+            {
+                playAnimout();
+            }
+
+        });
+    }
+    //搜索
+    void Search(GameObject obj) {
+        obj.SetActive(false);
+        Client.Instance().m_BreadcastStart = true;
+        m_searchHint.text = Localization.Get("RemoteReseatching");
+        Client.Instance().InitNet();
+        playAnimout();
+        m_isRearching = true;
+    }
+
+
+    public void OnSliderChange() {
+        if (m_timeCount > 0.1f)
+        {
+            m_timeCount = 0f;
+        }
+        else
+        {
+            return;
+        }
+        Client.Instance().SendMessage("scale" + m_slider.value * 2);
+    }
+
+}

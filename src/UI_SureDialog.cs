@@ -1,0 +1,15 @@
+using UnityEngine;
+
+public class UI_SureDialog : MonoBehaviour {
+    private DiagLogEvent sure;
+
+    public void setEvent(DiagLogEvent _sure) {
+        sure = _sure;
+        if (sure != null)
+        {
+            sure();
+        }
+        Destroy(gameObject);
+        sure = null;
+    }
+}
