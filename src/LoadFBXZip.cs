@@ -3,7 +3,7 @@ using System.Collections;
 using System;
 using System.IO;
 
-using Pathfinding.Ionic.Zip;
+using Ionic.Zip;
 
 using CYDAVIK_Json;
 

@@ -4,7 +4,7 @@ using System;
 using System.IO;
 using System.Text;
 
-using Pathfinding.Ionic.Zip;
+using Ionic.Zip;
 
 using CYDAVIK_Json;
 

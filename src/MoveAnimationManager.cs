@@ -18,7 +18,7 @@ public class MoveAnimationManager  {
            return m_moveAnimation;
        }
 
-       public void EnterScale(GameObject obj,Vector3 star,Vector3 end,float duration,float delay)
+       public void EnterScale(GameObject obj,Vector3 star,Vector3 end,float duration,float delay = 0f)
        {
            // Replacing rather than reusing the tween drops any old from/to and callbacks.
            TweenScale scale = obj.GetComponent<TweenScale>();

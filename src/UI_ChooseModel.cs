@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System;
-using THM_Json;
+using CYDAVIK_Json;
 using SolJSON.Convert;
 using UnityEngine;
 #if UNITY_EDITOR
@@ -14,7 +14,7 @@ public class UI_ChooseModel : MonoBehaviour
     UIScrollView m_scrollView;
     UIGrid m_grid;
     UILabel m_currentChooseLabel;
-    public THM_Product m_modelData;
+    public CYDAVIK_Product m_modelData;
 
     List<GameObject> m_allModelObjs = new List<GameObject>();
     int pageSize = 30;
@@ -27,7 +27,7 @@ public class UI_ChooseModel : MonoBehaviour
 
     private bool m_isRquestEnd;
 
-    Dictionary<int, THM_Product> m_allModels = new Dictionary<int, THM_Product>();
+    Dictionary<int, CYDAVIK_Product> m_allModels = new Dictionary<int, CYDAVIK_Product>();
     Dictionary<int, GameObject> m_allGous = new Dictionary<int, GameObject>();
     void Awake()
     {
@@ -91,7 +91,7 @@ public class UI_ChooseModel : MonoBehaviour
     {
         WaitingManager.Instance().HiddenWaiting(m_waitingObj, "UI_ChooseMusic_http");
 
-        THM_ProductsPackage package = JsonConverter.ToObject<THM_ProductsPackage>(msg.s_result);
+        CYDAVIK_ProductsPackage package = JsonConverter.ToObject<CYDAVIK_ProductsPackage>(msg.s_result);
        if(package.code != 1)
        {
            m_scrollView.currentMomentum = new Vector3(0, 0.01f, 0f);
@@ -102,7 +102,7 @@ public class UI_ChooseModel : MonoBehaviour
             return;
        for(int i =0;i<package.page.Count;i++)
        {
-           THM_Product pro = package.page[i];
+           CYDAVIK_Product pro = package.page[i];
            if (!m_allModels.ContainsKey(pro.id))
                m_allModels.Add(pro.id, pro);
        }
@@ -112,7 +112,7 @@ public class UI_ChooseModel : MonoBehaviour
         enums.MoveNext();
         for (int i = 0; i < m_allModels.Count; i++)
         {
-            THM_Product model = enums.Current.Value;
+            CYDAVIK_Product model = enums.Current.Value;
             if (model == null)
             {
                 enums.MoveNext();

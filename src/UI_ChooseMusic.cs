@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System;
-using THM_Json;
+using CYDAVIK_Json;
 using SolJSON.Convert;
 using UnityEngine;
 #if UNITY_EDITOR
@@ -14,7 +14,7 @@ public class UI_ChooseMusic : MonoBehaviour
     UIScrollView m_scrollView;
     UIGrid m_grid;
     UILabel m_currentChooseLabel;
-    public THM_Component m_chooseComponent;
+    public CYDAVIK_Component m_chooseComponent;
 
     string m_key = "sound";
 
@@ -87,14 +87,14 @@ public class UI_ChooseMusic : MonoBehaviour
     }
     void requestAllMusics(HttpClient.Message msg)
     {
-        THM_ComponentPackage package = JsonConverter.ToObject<THM_ComponentPackage>(msg.s_result);
+        CYDAVIK_ComponentPackage package = JsonConverter.ToObject<CYDAVIK_ComponentPackage>(msg.s_result);
 
         if (package == null || package.message == null || !package.message.type.Equals("success") ||
             package.page == null || package.page.Count == 0)
             return;
 
-        THM_JsonDataManager.Instance().AddComonpents(m_key, package.page);
-        Dictionary<int, THM_Component> musics = THM_JsonDataManager.Instance().GetComonpents(m_key);
+        CYDAVIK_JsonDataManager.Instance().AddComonpents(m_key, package.page);
+        Dictionary<int, CYDAVIK_Component> musics = CYDAVIK_JsonDataManager.Instance().GetComonpents(m_key);
         if (musics == null)
             return;
 
@@ -106,7 +106,7 @@ public class UI_ChooseMusic : MonoBehaviour
         musicEnums.MoveNext();
         for (int i = 0; i < musics.Count; i++)
         {
-            THM_Component music = musicEnums.Current.Value;
+            CYDAVIK_Component music = musicEnums.Current.Value;
             if (music == null)
             {
                 musicEnums.MoveNext();
@@ -161,7 +161,7 @@ public class UI_ChooseMusic : MonoBehaviour
     void ClickChoose(GameObject obj)
     {
         int id = Int32.Parse(obj.name);
-        m_chooseComponent = THM_JsonDataManager.Instance().GetComonpent(m_key, id);
+        m_chooseComponent = CYDAVIK_JsonDataManager.Instance().GetComonpent(m_key, id);
         if (m_chooseComponent != null)
         {
             m_currentChooseLabel.text = m_chooseComponent.name;

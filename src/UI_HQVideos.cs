@@ -276,7 +276,7 @@ public class UI_HQVideos : MonoBehaviour
     {
         ResourceManager.GameObjectHolder effectHolder = new ResourceManager.GameObjectHolder();
 
-        yield return ApplicationMain.GetManager().StartCoroutine(ResourceManager.Instance().CreateGameObjectAsyncAssetBundle(effectHolder, path, typeof(GameObject)));
+        yield return ApplicationMain.GetManager().StartCoroutine(ResourceManager.Instance().CreateGameObjectAsyncAssetBundle(effectHolder, path, typeof(GameObject), null));
         if (effectHolder.obj == null)
         {
             yield break;

@@ -92,6 +92,10 @@ public class UI_Main : MonoBehaviour {
 
         HttpClient.Instance().AsyncHttpGet(_Url);
 
+        _Url = string.Format("{0}/api/version/query.jhtml", Config.URL);
+        HttpClient.Instance().RegisterEvent(_Url, VersionCallBack);
+        HttpClient.Instance().AsyncHttpGet(_Url);
+
         m_qhbtnLabel.text = Localization.Get("qh_tile_name");
         m_modelbtnLabel.text = Localization.Get("model_tile_name");
         m_selfbtnLabel.text = Localization.Get("setting_tile_name");

@@ -1,5 +1,4 @@
 using System.Text;
-using UnityEngine.UI;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 

@@ -2,9 +2,7 @@ using UnityEngine;
 using System.Collections;
 using GameSDK;
 using UnityEngine.SceneManagement;
-using UnityEngine.UI;
-using dravinex.ios;
-using THM_Json;
+using CYDAVIK_Json;
 
 /// <summary>
 /// VR scene: spins the model chosen earlier and returns to the ModelShow scene on Back.
@@ -12,7 +10,7 @@ using THM_Json;
 public class UI_VRWindows : MonoBehaviour
 {
     private GameObject m_modelObj;
-    private THM_ModelData m_currentModelData;
+    private CYDAVIK_ModelData m_currentModelData;
 
     //start=====================
     void Start()
