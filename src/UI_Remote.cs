@@ -40,6 +40,7 @@ class Client
 
     public void OpenUDPSocket()
     {
+        if (sock != null) return;
         GetIPAddress();
         sock = new System.Net.Sockets.Socket(System.Net.Sockets.AddressFamily.InterNetwork, System.Net.Sockets.SocketType.Dgram, System.Net.Sockets.ProtocolType.Udp);   
         sock.EnableBroadcast = true;

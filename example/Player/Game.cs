@@ -61,23 +61,30 @@ namespace Player
                 s_statics = new List<KeyValuePair<FieldInfo, object>>();
                 foreach (Type t in typeof(UI_Login).Assembly.GetTypes())
                 {
-                    if (t.ContainsGenericParameters)
+                    // The remote's Client keeps its UDP listener thread for the process's life.
+                    if (t.ContainsGenericParameters || t.Name == "Client")
                     {
                         continue;
                     }
-                    foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    try
                     {
-                        if (!f.IsLiteral && !f.IsInitOnly)
+                        foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                         {
-                            s_statics.Add(new KeyValuePair<FieldInfo, object>(f, f.GetValue(null)));
+                            if (!f.IsLiteral && !f.IsInitOnly)
+                            {
+                                s_statics.Add(new KeyValuePair<FieldInfo, object>(f, f.GetValue(null)));
+                            }
                         }
+                    }
+                    catch (TypeInitializationException)
+                    {
                     }
                 }
                 return;
             }
             foreach (KeyValuePair<FieldInfo, object> p in s_statics)
             {
-                if (p.Value is IList list)
+                if (p.Value is IList list && !list.IsFixedSize)
                 {
                     list.Clear();
                 }
@@ -393,18 +400,27 @@ namespace Player
             return float.Parse(s, CultureInfo.InvariantCulture);
         }
 
-        // How many words from start make the path: the longest run that names an object (names
-        // may hold spaces, as "UI Root"); at least one.
+        // How many words from start make the path (names may hold spaces, as "UI Root"): at least
+        // up to the first word with a '/', then the longest run that names an object.
         static int PathWords(string[] w, int start)
         {
-            for (int n = w.Length - start; n > 1; n--)
+            int least = 1;
+            while (start + least <= w.Length && !w[start + least - 1].Contains("/"))
+            {
+                least++;
+            }
+            if (start + least > w.Length)
+            {
+                least = 1;
+            }
+            for (int n = w.Length - start; n > least; n--)
             {
                 if (Find(Join(w, start, n)) != null)
                 {
                     return n;
                 }
             }
-            return 1;
+            return least;
         }
 
         static string Join(string[] w, int start, int count)

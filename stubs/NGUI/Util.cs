@@ -37,11 +37,11 @@ public static class Localization
     }
 }
 
-/// <summary>NGUI's clock; here the engine's frame time.</summary>
+/// <summary>NGUI's unscaled clock, from the engine's frames.</summary>
 public static class RealTime
 {
-    public static float time { get { return Time.time; } }
-    public static float deltaTime { get { return Time.deltaTime; } }
+    public static float time { get { return Time.realtimeSinceStartup; } }
+    public static float deltaTime { get { return Time.timeScale > 0f ? Time.deltaTime / Time.timeScale : 0f; } }
 }
 
 public static class NGUIMath

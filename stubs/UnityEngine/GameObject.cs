@@ -29,7 +29,6 @@ namespace UnityEngine
         public GameObject gameObject { get { return this; } }
         public bool activeSelf { get { return m_activeSelf; } }
         public bool activeInHierarchy { get { return m_activeSelf && (m_tr.m_parent == null || m_tr.m_parent.gameObject.activeInHierarchy); } }
-        public bool CompareTag(string t) { return tag == t; }
 
         public void SetActive(bool value)
         {
@@ -67,13 +66,6 @@ namespace UnityEngine
         {
             foreach (Component c in m_comps)
                 if (!c.m_destroyed && type.IsInstanceOfType(c))
-                    return c;
-            return null;
-        }
-        public Component GetComponent(string type)
-        {
-            foreach (Component c in m_comps)
-                if (!c.m_destroyed && c.GetType().Name == type)
                     return c;
             return null;
         }

@@ -58,7 +58,6 @@ namespace UnityEngine
         public GameObject gameObject { get { return m_go; } }
         public Transform transform { get { return m_go?.transform; } }
         public override string name { get { return m_go != null ? m_go.name : base.name; } set { if (m_go != null) m_go.name = value; else base.name = value; } }
-        public string tag { get { return m_go.tag; } set { m_go.tag = value; } }
         public T GetComponent<T>() { return m_go.GetComponent<T>(); }
         public Component GetComponent(Type type) { return m_go.GetComponent(type); }
         public T[] GetComponents<T>() { return m_go.GetComponents<T>(); }
