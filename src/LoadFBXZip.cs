@@ -43,6 +43,10 @@ public class LoadFBXZip : MonoBehaviour
     {
         dependencies[0] = string.Empty;
         objfile = string.Empty;
+        if (m_currentModel != null)
+        {
+            Load(m_currentModel.path);
+        }
     }
 
     /// <summary>

@@ -64,7 +64,7 @@ public class PromptManager : MonoBehaviour {
         {
             return;
         }
-        GameObject _newprompt = GameObject.Instantiate(m_DialogObj) as GameObject;
+        GameObject _newprompt = GameObject.Instantiate(m_SingButtonObj) as GameObject;
         _newprompt.SetActive(true);
         _newprompt.name = "prompt";
         _newprompt.transform.parent = m_PromptObj.transform.parent;

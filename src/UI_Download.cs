@@ -57,7 +57,7 @@ public class UI_Download : MonoBehaviour {
         }
         fileName = m_url.Substring(m_url.LastIndexOf("/") + 1, m_url.Length - m_url.LastIndexOf("/") - 1 );
         filePath = string.Format("{0}res/Icon/{1}", ResourceManager.Instance().GetSavePath(), fileName);
-        zipTempPath = string.Format("{0}res/{1}{2}.temp", ResourceManager.Instance().GetSavePath(), "Icon", Path.GetFileName(filePath));
+        zipTempPath = string.Format("{0}res/{1}/{2}.temp", ResourceManager.Instance().GetSavePath(), "Icon", Path.GetFileName(filePath));
         if (File.Exists(filePath))
         {
             m_loadingOver = true; 

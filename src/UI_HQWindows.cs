@@ -255,6 +255,7 @@ public class UI_HQWindows : MonoBehaviour
 			if(m_qhtype == 3)
 			{
 				LoadFBXZip fbxZip = m_cloneObj.AddComponent<LoadFBXZip>();
+				fbxZip.m_currentModel = model;
 				fbxZip.m_waitingObj = m_waitingObj;
 				fbxZip.m_finish = new LoadFBXZip.LoadMoelZipFinish(DisplayModel);
 			}

@@ -66,7 +66,15 @@ class Client
         listener = new System.Net.Sockets.UdpClient(listenPort);
         IPEndPoint groupEP = new IPEndPoint(IPAddress.Any, listenPort);
         while (true) {
-            byte[] received = listener.Receive(ref groupEP);
+            byte[] received;
+            try
+            {
+                received = listener.Receive(ref groupEP);
+            }
+            catch (Exception)
+            {
+                break; // appQuit closed the listener (Unity's runtime aborted this thread instead)
+            }
             String info = System.Text.Encoding.ASCII.GetString(received, 0, received.Length);
 
             if (info.Length <= 0)
@@ -140,7 +148,7 @@ class Client
         {
             if (t != null)
             {
-                t.Abort();
+                t.Interrupt(); // .NET has no Thread.Abort (it throws before the listener is closed)
             }
             if (listener != null)
             {
@@ -523,7 +531,7 @@ public class UI_Remote : MonoBehaviour {
     private void playAnimout() {
         //下一层级
         Transform newCircle = GameObject.Instantiate(m_circleTran) as Transform;
-        newCircle.name = "cirlce";
+        newCircle.name = "circle";
         newCircle.parent = m_circleTran.parent;
         newCircle.localScale = Vector3.one;
         newCircle.localPosition = Vector3.zero;

@@ -42,6 +42,7 @@ namespace Player
             Register("VR", Scenes.Viewers.VR);
             Register("LocalAR", Scenes.Viewers.LocalAR);
             Register("AR", Scenes.Viewers.AR);
+            Register("QHVideo", Scenes.Viewers.QHVideo);
         }
 
         static void Register(string name, Action build)

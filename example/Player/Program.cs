@@ -52,6 +52,7 @@ namespace Player
                 }
                 Game.Tick();
             }
+            Application.Quit(); // Unity calls OnApplicationQuit when the app closes
             Console.Out.Flush();
             Environment.Exit(0);
         }

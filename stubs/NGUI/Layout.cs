@@ -176,7 +176,8 @@ public class UIScrollView : MonoBehaviour
 
     void OnScrollBar()
     {
-        if (mIgnoreBar)
+        // With no content (empty bounds) there is nothing to move.
+        if (mIgnoreBar || bounds.size.y == 0f)
             return;
         Bounds b = bounds;
         Vector2 min, max;

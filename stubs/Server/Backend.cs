@@ -83,6 +83,16 @@ namespace Server
             }
         }
 
+        // The version the version query reports (tests offer an update with it).
+        public void SetVersion(int number, string mask)
+        {
+            lock (gate)
+            {
+                cat.version.number = number;
+                cat.version.mask = mask;
+            }
+        }
+
         public IReadOnlyList<string> DeviceCommands
         {
             get { return device == null ? new string[0] : device.Commands; }

@@ -121,7 +121,8 @@ namespace Player.Scenes
             GameObject root = Root(name);
             root.AddComponent<UIRoot>();
             GameObject cam = Go(root, "Camera");
-            cam.AddComponent<Camera>();
+            // NGUI's UIRoot makes one UI unit a pixel of its 1920-high screen.
+            cam.AddComponent<Camera>().orthographicSize = 960;
             cam.AddComponent<UICamera>();
             return root;
         }
@@ -138,7 +139,7 @@ namespace Player.Scenes
             }
             GameObject a = Root("ApplicationMain");
             a.AddComponent<ApplicationMain>();
-            a.AddComponent<AudioManager>();
+            a.AddComponent<AudioManager>().m_showClip = new AudioClip { name = "show" };
             a.AddComponent<BtnAudioManager>();
         }
 
@@ -181,6 +182,7 @@ namespace Player.Scenes
 
             GameObject prompt = Go(go, "PromptTemplate");
             Label(prompt, "text");
+            prompt.AddComponent<UIWidget>(); // what UI_Prompt's TweenAlpha fades
             prompt.AddComponent<UI_Prompt>();
             pm.m_PromptObj = Off(prompt);
 

@@ -63,7 +63,8 @@ namespace Player.Scenes
             GameObject row = B.Btn(model, "ModelList/Template", model, "ClickDisplay");
             B.Add<UITexture>(row, "icon");
             B.Off(row);
-            B.Add<UIGrid>(model, "ModelList/UIGride");
+            // Rows (120 high) start at the top of the list's view (the panel's 400 less its soft edge).
+            B.Add<UIGrid>(model, "ModelList/UIGride").transform.localPosition = new Vector3(0f, 136f, 0f);
             UI_ModelListView mlv = model.AddComponent<UI_ModelListView>();
             mlv.m_waitingObj = wait;
             mlv.m_MainView = main;
@@ -175,6 +176,12 @@ namespace Player.Scenes
             B.Off(dev);
             B.Add<UIGrid>(sz, "scroll/Grid");
             B.Label(sz, "center/num");
+            // The panel's own search (UI_Researching on its label center/search).
+            UI_Researching rs = B.Label(sz, "center/search").gameObject.AddComponent<UI_Researching>();
+            rs.m_circleTran = B.Off(B.Sprite(sz, "center/ring", "circle").gameObject).transform;
+            rs.m_btntran = B.Btn(sz, "center/search_btn", rs.gameObject, "Search").transform;
+            rs.m_searchHint = B.Label(sz, "center/hint");
+            rs.m_percentLab = B.Label(sz, "center/percent");
             B.Btn(sz, "close_btn", remote, "CloseShezhi");
             B.Off(sz);
             B.Btn(remote, "shezhi_btn", remote, "ClickShezhi");
@@ -193,7 +200,8 @@ namespace Player.Scenes
                 }
             }
             rm.m_mainView = main;
-            rm.m_circleTran = B.Off(B.Sprite(remote, "search/circle", "circle").gameObject).transform;
+            // The ring template is not named "circle": UI_Remote names its running copies so.
+            rm.m_circleTran = B.Off(B.Sprite(remote, "search/ring", "circle").gameObject).transform;
             rm.m_btntran = B.Btn(remote, "search/search_btn", remote, "Search").transform;
             rm.m_searchHint = B.Label(remote, "search/hint");
             rm.m_percentLab = B.Label(remote, "search/percent");
@@ -275,8 +283,9 @@ namespace Player.Scenes
             UI_DragQH drag = row.AddComponent<UI_DragQH>();
             drag.hint_Obj = B.Off(B.Go(row, "hint"));
             drag.m_labelObj = B.Off(B.Label(row, "sent").gameObject).transform;
+            drag.m_type = QHType.QH360;
             B.Off(row);
-            B.Add<UIGrid>(view, "QHList/UIGride");
+            B.Add<UIGrid>(view, "QHList/UIGride").transform.localPosition = new Vector3(0f, 136f, 0f);
         }
 
         // A chooser: <list> (scroll view in a UIWidget) with its row Template (title, text, gou),

@@ -1,5 +1,5 @@
 // The host's part: the scenes "VR" (the model turning), "LocalAR" (the model with screenshot and
-// share) and "AR" (the image-recognition view and its web page).
+// share), "QHVideo" (the hologram video) and "AR" (the image-recognition view and its web page).
 using UnityEngine;
 
 namespace Player.Scenes
@@ -39,6 +39,22 @@ namespace Player.Scenes
             B.Btn(view, "TakePhone", view, "TakePhoto");
             B.Off(B.Go(view, "effect"));
             view.AddComponent<UI_ARModelWindows>().m_cameraParent = cam;
+        }
+
+        // The hologram video view, whose back destroys the object "QHVideo": four faces, the media
+        // player and the effect's parent (no view of this version opens it).
+        public static void QHVideo()
+        {
+            B.AppMain();
+            GameObject root = B.UI("QHVideo");
+            GameObject view = B.Go(root, "View");
+            UI_HQVideos v = view.AddComponent<UI_HQVideos>();
+            v.m_Obj_left = B.Add<UITexture>(view, "left");
+            v.m_Obj_right = B.Add<UITexture>(view, "right");
+            v.m_Obj_up = B.Add<UITexture>(view, "up");
+            v.m_Obj_down = B.Add<UITexture>(view, "down");
+            v.m_MediaPlayer = B.Add<RenderHeads.Media.AVProVideo.MediaPlayer>(root, "Video");
+            v.m_EffectPar = B.Go(root, "Effect").transform;
         }
 
         public static void AR()

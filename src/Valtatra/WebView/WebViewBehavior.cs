@@ -26,8 +26,10 @@ namespace Valtatra.WebView
             m_callback = callback;
         }
 
+        // Off the phone nothing shows a page, so the margins and address are logged.
         public void SetMargins(int left, int top, int right, int bottom)
         {
+            Debug.Log(string.Format("WebView {0}: margins {1},{2},{3},{4}", name, left, top, right, bottom));
             m_webView.SetMargins(left, top, right, bottom);
         }
 
@@ -38,6 +40,7 @@ namespace Valtatra.WebView
 
         public void LoadURL(string url)
         {
+            Debug.Log("WebView " + name + ": load " + url);
             m_webView.LoadURL(url);
         }
 
