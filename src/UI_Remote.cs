@@ -452,7 +452,7 @@ public class UI_Remote : MonoBehaviour {
                 }
                 return ;
             }
-            m_percentLab.text = string.Format("{0}%",(number * 100) / 210);
+            m_percentLab.text = string.Format("{0}%",((number - 100) * 100) / 110);
         }
         if ((Application.platform == RuntimePlatform.Android) && Input.GetKeyDown(KeyCode.Escape))
         {

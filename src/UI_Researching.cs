@@ -42,8 +42,6 @@ public class UI_Researching : MonoBehaviour {
         }
 
         int number = Client.Instance().m_ipNumber;
-        // 210 is the stop count while the percent uses 110, so the label can exceed 100%; example:
-        // 165 shows "150%".
         if (number >= 210)
         {
            //searach end
@@ -53,7 +51,7 @@ public class UI_Researching : MonoBehaviour {
         }
         else
         {
-              m_percentLab.text =string.Format("{0}%",number*100/110);
+              m_percentLab.text =string.Format("{0}%",(number-100)*100/110);
         }
 	}
 

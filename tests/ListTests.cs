@@ -80,7 +80,7 @@ namespace Tests
             Config.pageSize = 2;
             OpenModels();
             Transform grid = Game.Find(List + "/UIGride").transform;
-            Assert.True(App.RunUntil(() => grid.childCount == 2), "no first page");
+            Assert.True(App.RunUntil(() => grid.childCount == 2 && !On("UI/UI_Main/Waiting")), "no first page");
             // A small pull down does nothing; past 80 it asks for page 1 again.
             Pull(-60);
             Assert.False(On("UI/UI_Main/Waiting"));

@@ -139,6 +139,7 @@ namespace Tests
             string p = App.Text(percent);
             Game.Step(F, 5);
             Assert.Matches(@"^\d+%$", p);
+            Assert.InRange(int.Parse(p.TrimEnd('%')), 0, 20);
             Assert.NotEqual(p, App.Text(percent));
             Assert.True(App.RunUntil(() => Game.Find(Row) != null, 5), "no device row");
             Assert.Equal("Hologram-150", App.Text(Row + "/label"));
