@@ -2,17 +2,13 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-/// <summary>Places the active children in cells, row by row (Horizontal) or column by column (Vertical).</summary>
+/// <summary>Places the active children in cells, in one row in their order.</summary>
 public class UIGrid : MonoBehaviour
 {
-    public enum Arrangement { Horizontal, Vertical }
-    public enum Sorting { None, Alphabetic, Horizontal, Vertical }
+    public enum Sorting { None }
 
-    public Arrangement arrangement = Arrangement.Horizontal;
     public Sorting sorting = Sorting.None;
-    public int maxPerLine;
     public float cellWidth = 200f;
-    public float cellHeight = 200f;
     public bool repositionNow;
 
     protected virtual void Start()
@@ -35,21 +31,8 @@ public class UIGrid : MonoBehaviour
         for (int i = 0; i < transform.childCount; i++)
             if (transform.GetChild(i).gameObject.activeSelf)
                 list.Add(transform.GetChild(i));
-        if (sorting == Sorting.Alphabetic)
-            list.Sort((a, b) => string.CompareOrdinal(a.name, b.name));
-        else if (sorting == Sorting.Horizontal)
-            list.Sort((a, b) => a.localPosition.x.CompareTo(b.localPosition.x));
-        else if (sorting == Sorting.Vertical)
-            list.Sort((a, b) => b.localPosition.y.CompareTo(a.localPosition.y));
         for (int i = 0; i < list.Count; i++)
-        {
-            int line = maxPerLine > 0 ? i / maxPerLine : 0;
-            int cell = maxPerLine > 0 ? i % maxPerLine : i;
-            float z = list[i].localPosition.z;
-            list[i].localPosition = arrangement == Arrangement.Horizontal
-                ? new Vector3(cellWidth * cell, -cellHeight * line, z)
-                : new Vector3(cellWidth * line, -cellHeight * cell, z);
-        }
+            list[i].localPosition = new Vector3(cellWidth * i, 0f, list[i].localPosition.z);
     }
 }
 
@@ -59,10 +42,8 @@ public class UIGrid : MonoBehaviour
 /// </summary>
 public class UIScrollView : MonoBehaviour
 {
-    public enum Movement { Horizontal, Vertical, Unrestricted }
     public delegate void OnDragNotification();
 
-    public Movement movement = Movement.Vertical;
     public UIProgressBar verticalScrollBar;
     public Vector3 currentMomentum = Vector3.zero;
     public OnDragNotification onDragFinished;
@@ -115,13 +96,10 @@ public class UIScrollView : MonoBehaviour
         max = new Vector2(clip.x + clip.z * 0.5f - soft.x, clip.y + clip.w * 0.5f - soft.y);
     }
 
-    /// <summary>Moves the content by relative while the clip region stays where it is.</summary>
+    /// <summary>Moves the content vertically by relative while the clip region stays where it is.</summary>
     public void MoveRelative(Vector3 relative)
     {
-        if (movement == Movement.Horizontal)
-            relative.y = 0f;
-        else if (movement == Movement.Vertical)
-            relative.x = 0f;
+        relative.x = 0f;
         relative.z = 0f;
         transform.localPosition += relative;
         if (panel != null)
@@ -129,7 +107,7 @@ public class UIScrollView : MonoBehaviour
     }
 
     /// <summary>Moves the content by the least that keeps it inside the view (the top-left when it is smaller).</summary>
-    public bool RestrictWithinBounds(bool instant)
+    void RestrictWithinBounds()
     {
         Bounds b = bounds;
         Vector2 min, max;
@@ -143,10 +121,8 @@ public class UIScrollView : MonoBehaviour
             offset.y = max.y - b.max.y;
         else if (b.min.y > min.y)
             offset.y = min.y - b.min.y;
-        if (offset.sqrMagnitude < 0.000001f)
-            return false;
-        MoveRelative(offset);
-        return true;
+        if (offset.sqrMagnitude >= 0.000001f)
+            MoveRelative(offset);
     }
 
     public void ResetPosition()
@@ -193,7 +169,7 @@ public class UIScrollView : MonoBehaviour
         currentMomentum = Vector3.zero;
         if (onDragFinished != null)
             onDragFinished();
-        RestrictWithinBounds(true);
+        RestrictWithinBounds();
         UpdateScrollbars(false);
     }
 

@@ -31,23 +31,15 @@ public class EventDelegate
                 d.Execute();
     }
 
-    public static EventDelegate Add(List<EventDelegate> list, Callback call)
-    {
-        EventDelegate d = new EventDelegate(call);
-        list.Add(d);
-        return d;
-    }
 }
 
 /// <summary>
 /// Runs from 0 to 1 over duration seconds of game time after delay, sampling the curve each frame.
-/// Once stops at the end (enabled = false) and runs onFinished; Loop restarts; PingPong turns round.
+/// Once stops at the end (enabled = false) and runs onFinished; Loop restarts.
 /// </summary>
 public abstract class UITweener : MonoBehaviour
 {
-    public enum Style { Once, Loop, PingPong }
-
-    public static UITweener current;
+    public enum Style { Once, Loop }
 
     public Style style = Style.Once;
     public AnimationCurve animationCurve = new AnimationCurve(new Keyframe(0f, 0f, 0f, 1f), new Keyframe(1f, 1f, 1f, 0f));
@@ -56,7 +48,7 @@ public abstract class UITweener : MonoBehaviour
     public List<EventDelegate> onFinished = new List<EventDelegate>();
 
     bool mStarted;
-    float mStartTime, mFactor, mDir = 1f;
+    float mStartTime, mFactor;
 
     protected virtual void Update()
     {
@@ -67,55 +59,33 @@ public abstract class UITweener : MonoBehaviour
         }
         if (Time.time < mStartTime)
             return;
-        mFactor += (duration > 0f ? Time.deltaTime / duration : 1f) * mDir;
+        mFactor += duration > 0f ? Time.deltaTime / duration : 1f;
         bool finished = false;
         if (style == Style.Loop)
-        {
             mFactor -= Mathf.Floor(mFactor);
-        }
-        else if (style == Style.PingPong)
+        else if (mFactor >= 1f)
         {
-            while (mFactor > 1f || mFactor < 0f)
-            {
-                mFactor = mFactor > 1f ? 2f - mFactor : -mFactor;
-                mDir = -mDir;
-            }
-        }
-        else if (mDir > 0f ? mFactor >= 1f : mFactor <= 0f)
-        {
-            mFactor = Mathf.Clamp01(mFactor);
+            mFactor = 1f;
             finished = true;
         }
-        Sample(mFactor);
+        OnUpdate(animationCurve != null ? animationCurve.Evaluate(mFactor) : mFactor);
         if (finished)
         {
             enabled = false;
-            UITweener old = current;
-            current = this;
             EventDelegate.Execute(onFinished);
-            current = old;
         }
-    }
-
-    void Sample(float factor)
-    {
-        OnUpdate(animationCurve != null ? animationCurve.Evaluate(factor) : factor);
     }
 
     protected abstract void OnUpdate(float factor);
 
-    /// <summary>Plays on from where the tween is, towards the end (forward) or the start.</summary>
-    public void Play(bool forward = true)
-    {
-        mDir = forward ? 1f : -1f;
-        enabled = true;
-    }
+    /// <summary>Plays on from where the tween is, towards the end.</summary>
+    public void Play() { enabled = true; }
 
-    public void PlayForward() { Play(true); }
+    public void PlayForward() { Play(); }
 
     public void AddOnFinished(EventDelegate.Callback del)
     {
-        EventDelegate.Add(onFinished, del);
+        onFinished.Add(new EventDelegate(del));
     }
 }
 

@@ -10,7 +10,6 @@ public abstract class UIRect : MonoBehaviour
 public class UIWidget : UIRect
 {
     public Color color = Color.white;
-    public int depth;
     [SerializeField] protected int mWidth = 100;
     [SerializeField] protected int mHeight = 100;
 
@@ -49,7 +48,6 @@ public class UIDrawCall
 public class UIPanel : UIRect
 {
     [SerializeField] protected float mAlpha = 1f;
-    public int depth;
     public UIDrawCall.Clipping clipping = UIDrawCall.Clipping.None;
     public Vector2 clipSoftness = new Vector2(4f, 4f);
     public Vector4 baseClipRegion = new Vector4(0f, 0f, 300f, 400f);
@@ -97,7 +95,7 @@ public class UICamera : MonoBehaviour
             foreach (UICamera c in list)
                 if (c != null && c.cachedCamera != null)
                     return c.cachedCamera;
-            return Camera.main;
+            return null;
         }
     }
 

@@ -55,10 +55,10 @@ public class ObjReader
     {
         readonly string name;
         readonly Dictionary<string, int> map = new Dictionary<string, int>();
-        readonly List<Vector3> verts = new List<Vector3>(), norms = new List<Vector3>();
+        readonly List<Vector3> verts = new List<Vector3>();
         readonly List<Vector2> uvs = new List<Vector2>();
         public readonly List<int> tris = new List<int>();
-        bool hasUv, hasNormal;
+        bool hasUv;
 
         public Group(string name) { this.name = name; }
 
@@ -80,9 +80,7 @@ public class ObjReader
                 return found;
             verts.Add(pos[v]);
             uvs.Add(t >= 0 ? tex[t] : Vector2.zero);
-            norms.Add(n >= 0 ? nrm[n] : Vector3.zero);
             hasUv |= t >= 0;
-            hasNormal |= n >= 0;
             map[key] = verts.Count - 1;
             return verts.Count - 1;
         }
@@ -96,10 +94,7 @@ public class ObjReader
             mesh.vertices = verts.ToArray();
             if (hasUv)
                 mesh.uv = uvs.ToArray();
-            if (hasNormal)
-                mesh.normals = norms.ToArray();
             mesh.triangles = tris.ToArray();
-            mesh.RecalculateBounds();
             GameObject go = new GameObject(name);
             go.AddComponent<MeshFilter>().mesh = mesh;
             go.AddComponent<MeshRenderer>();

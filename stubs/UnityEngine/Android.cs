@@ -9,9 +9,8 @@ namespace UnityEngine
     {
         // What UnityGetNetType answers with ("kind:name"); tests may set another.
         public static string NetType = "wifi:HoloNet";
-        protected readonly string m_className;
 
-        public AndroidJavaObject(string className, params object[] args) { m_className = className; }
+        public AndroidJavaObject(string className, params object[] args) { }
 
         public void Call(string methodName, params object[] args)
         {

@@ -103,10 +103,10 @@ namespace UnityEngine
             }
         }
 
-        internal static void Stop(MonoBehaviour owner, Predicate<Coroutine> which)
+        internal static void Stop(MonoBehaviour owner)
         {
             foreach (Coroutine c in Engine.coroutines.ToArray())
-                if (c.owner == (object)owner && which(c))
+                if (c.owner == (object)owner)
                 {
                     c.done = true;
                     Engine.coroutines.Remove(c);

@@ -11,18 +11,15 @@ namespace UnityEngine
         readonly Transform m_tr;
 
         public int layer;
-        public string tag = "Untagged";
 
         public GameObject() : this("New Game Object") { }
-        public GameObject(string name, params Type[] components)
+        public GameObject(string name)
         {
             this.name = name;
             m_tr = new Transform();
             m_tr.m_go = this;
             m_comps.Add(m_tr);
             Engine.objects.Add(this);
-            foreach (Type t in components)
-                AddComponent(t);
         }
 
         public Transform transform { get { return m_tr; } }
@@ -42,10 +39,6 @@ namespace UnityEngine
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
         public Component AddComponent(Type type)
         {
-            foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (Type need in new[] { r.m_Type0, r.m_Type1 })
-                    if (need != null && GetComponent(need) == null)
-                        AddComponent(need);
             Component c = AddRaw(type);
             if (activeInHierarchy)
                 Engine.Wake(c);

@@ -218,7 +218,7 @@ namespace UnityEngine
                     foreach (Component c in g.m_comps.ToArray())
                         if (c is MonoBehaviour mb && mb.m_awoken && !c.m_destroyed)
                         {
-                            CoroutineRunner.Stop(mb, r => true);
+                            CoroutineRunner.Stop(mb);
                             if (mb.enabled)
                                 Call(mb, "OnDisable");
                         }
@@ -264,7 +264,7 @@ namespace UnityEngine
                 return;
             if (c is MonoBehaviour mb)
             {
-                CoroutineRunner.Stop(mb, r => true);
+                CoroutineRunner.Stop(mb);
                 if (mb.m_awoken)
                     Call(mb, "OnDestroy");
                 behaviours.Remove(mb);

@@ -9,7 +9,7 @@ namespace UnityEngine
 {
     internal static class Cloner
     {
-        internal static Object Clone(Object original, Transform parent, bool placed, Vector3 position, Quaternion rotation)
+        internal static Object Clone(Object original)
         {
             if (!Object.Alive(original))
                 throw new ArgumentException("The Object you want to instantiate is null.");
@@ -22,13 +22,6 @@ namespace UnityEngine
             foreach (KeyValuePair<object, object> p in map)
                 if (p.Key is Component c && !(c is Transform))
                     CopyFields(c, p.Value, c.GetType(), map, 0);
-            if (parent != null)
-                copy.transform.SetParent(parent, false);
-            if (placed)
-            {
-                copy.transform.position = position;
-                copy.transform.rotation = rotation;
-            }
             foreach (GameObject g in Engine.ActiveSubtree(copy))
                 foreach (Component c in g.m_comps.ToArray())
                     Engine.Wake(c);
@@ -40,7 +33,6 @@ namespace UnityEngine
             GameObject s = t.gameObject, g = new GameObject(s.name);
             g.m_activeSelf = s.m_activeSelf;
             g.layer = s.layer;
-            g.tag = s.tag;
             map[s] = g;
             map[t] = g.transform;
             g.transform.localPosition = t.localPosition;

@@ -19,17 +19,15 @@ namespace UnityEngine
 
     public class Texture2D : Texture
     {
-        byte[] m_data;
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
         public Texture2D(int width, int height, TextureFormat format, bool mipmap) : this(width, height) { }
 
-        // Keeps the bytes and takes the size from a PNG or JPEG header.
+        // Takes the size from a PNG or JPEG header.
         public bool LoadImage(byte[] data)
         {
             int w, h;
             if (!ImageSize(data, out w, out h))
                 return false;
-            m_data = data;
             width = w;
             height = h;
             return true;
@@ -136,7 +134,6 @@ namespace UnityEngine
     public class Mesh : Object
     {
         Vector3[] m_vertices = new Vector3[0];
-        public Vector3[] normals;
         public Vector2[] uv;
         public int[] triangles;
         public Bounds bounds;
@@ -167,17 +164,6 @@ namespace UnityEngine
     {
         public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
         public float orthographicSize = 5f;
-        public bool orthographic = true;
-        public static Camera main
-        {
-            get
-            {
-                foreach (GameObject go in Engine.objects)
-                    if (!go.m_destroyed && go.tag == "MainCamera" && go.activeInHierarchy && go.GetComponent<Camera>() is Camera c && c.enabled)
-                        return c;
-                return null;
-            }
-        }
         float Aspect { get { return (float)Screen.width / Screen.height; } }
         public Vector3 WorldToScreenPoint(Vector3 p)
         {
@@ -199,8 +185,7 @@ namespace UnityEngine
     public class AnimationClip : Object
     {
         public float length;
-        internal readonly List<AnimationEvent> m_events = new List<AnimationEvent>();
-        public void AddEvent(AnimationEvent e) { m_events.Add(e); }
+        public void AddEvent(AnimationEvent e) { }
     }
 
     // Plays nothing (no skeleton here); knows its clips and which one was asked for.
@@ -249,11 +234,8 @@ namespace UnityEngine
         }
     }
 
-    // A clip knows its bytes; no sound device here.
-    public class AudioClip : Object
-    {
-        public byte[] bytes { get; internal set; }
-    }
+    // No sound device here: a clip is its name.
+    public class AudioClip : Object { }
 
     public class AudioSource : Behaviour
     {

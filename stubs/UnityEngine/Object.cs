@@ -14,7 +14,6 @@ namespace UnityEngine
         internal bool m_destroyed;
 
         public virtual string name { get { return m_name; } set { m_name = value; } }
-        public int GetInstanceID() { return m_id; }
         public override int GetHashCode() { return m_id; }
         public override bool Equals(object other) { return other is Object o ? this == o : other == null && m_destroyed; }
         public override string ToString() { return name + " (" + GetType().FullName + ")"; }
@@ -43,11 +42,7 @@ namespace UnityEngine
         }
 
         public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original); }
-        public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Instantiate((Object)original, parent); }
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Instantiate((Object)original, position, rotation); }
-        public static Object Instantiate(Object original) { return Cloner.Clone(original, null, false, default(Vector3), default(Quaternion)); }
-        public static Object Instantiate(Object original, Transform parent) { return Cloner.Clone(original, parent, false, default(Vector3), default(Quaternion)); }
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Cloner.Clone(original, null, true, position, rotation); }
+        public static Object Instantiate(Object original) { return Cloner.Clone(original); }
     }
 
     public class Component : Object
@@ -91,9 +86,7 @@ namespace UnityEngine
     {
 
         public Coroutine StartCoroutine(IEnumerator routine) { return CoroutineRunner.Start(this, routine); }
-        public void StopCoroutine(Coroutine routine) { CoroutineRunner.Stop(this, c => c == routine); }
-        public void StopCoroutine(IEnumerator routine) { CoroutineRunner.Stop(this, c => c.routine == routine); }
-        public void StopAllCoroutines() { CoroutineRunner.Stop(this, c => true); }
+        public void StopAllCoroutines() { CoroutineRunner.Stop(this); }
 
     }
 }

@@ -88,7 +88,7 @@ namespace UnityEngine
         }
         public AudioClip GetAudioClip(bool threeD, bool stream)
         {
-            return new AudioClip { name = Path.GetFileNameWithoutExtension(m_url), bytes = bytes };
+            return new AudioClip { name = Path.GetFileNameWithoutExtension(m_url) };
         }
         public AssetBundle assetBundle
         {

@@ -34,7 +34,7 @@ namespace Player.Scenes
             UI_EditorView ed = editor.AddComponent<UI_EditorView>();
             UI_Remote rm = remote.AddComponent<UI_Remote>();
             UI_ExbitionHall webQhWin = Web(webQh, main, webWait, UI_WebPublicModel.WebType.AR_Model);
-            UI_ExbitionHall exhibWin = Web(exhib, main, webWait, UI_WebPublicModel.WebType.VR_Exhibition);
+            Web(exhib, main, webWait, UI_WebPublicModel.WebType.VR_Exhibition);
 
             // Main: top bar, menu, title tabs.
             B.Btn(main, "Top/ar_btn", main, "ClickAR");

@@ -53,11 +53,6 @@ namespace SolJSON.Types
         public JsonNumber(float value) : this(value.ToString("R", CultureInfo.InvariantCulture)) { }
         public JsonNumber(double value) : this(value.ToString("R", CultureInfo.InvariantCulture)) { }
 
-        public double ToDouble()
-        {
-            return double.Parse(Text, NumberStyles.Float, CultureInfo.InvariantCulture);
-        }
-
         public override string ToString()
         {
             return Text;
