@@ -12,11 +12,6 @@ namespace Tests
         const string UM = "UI/UI_Main/", Ed = UM + "Editor", Person = UM + "Main/Top/scrollView/QH/person";
         const string Row = Person + "/QHList/UIGride/";
 
-        static bool On(string path)
-        {
-            GameObject go = Game.Find(path);
-            return go != null && go.activeInHierarchy;
-        }
 
         // Signed in, on the member's hologram list with its rows fetched.
         static void OpenList()
@@ -24,18 +19,18 @@ namespace Tests
             App.Start();
             App.Login();
             Game.Click(UM + "Main", "ClickDisplayQHList");
-            Assert.True(App.RunUntil(() => On(Row + "201")), "no rows");
+            Assert.True(App.RunUntil(() => App.On(Row + "201")), "no rows");
         }
 
         // Opens a chooser from the editor and waits for its rows.
         static string Choose(string fn, string view, string list, string id)
         {
-            if (!On(UM + view))
+            if (!App.On(UM + view))
             {
                 Game.Click(Ed, fn);
             }
             string grid = UM + view + "/" + list + "/UIGrid/";
-            Assert.True(App.RunUntil(() => On(grid + id)), view + " rows");
+            Assert.True(App.RunUntil(() => App.On(grid + id)), view + " rows");
             Game.Click(UM + view, "ClickChoose", grid + id);
             return grid;
         }
@@ -50,7 +45,7 @@ namespace Tests
         {
             OpenList();
             Game.Click(Person, "ClickEditor");
-            Assert.True(On(Ed) && !On(Ed + "/delete_btn"));
+            Assert.True(App.On(Ed) && !App.On(Ed + "/delete_btn"));
             Assert.Equal("无", Label("choose_effect_btn"));
 
             // The model chooser refuses yes with nothing chosen; a choice ticks only its row.
@@ -59,14 +54,14 @@ namespace Tests
             Assert.Contains("请选择一个模型", App.Prompts());
             string grid = Choose("ClickChooseModel", "ChooseModel", "Model/ModelList", "2");
             Assert.Equal("Pyramid", App.Text(UM + "ChooseModel/currentUse/text"));
-            Assert.True(On(grid + "2/gou") && !On(grid + "1/gou"));
+            Assert.True(App.On(grid + "2/gou") && !App.On(grid + "1/gou"));
             Game.Click(UM + "ChooseModel", "ClickYes");
-            Assert.True(On(Ed) && !On(UM + "ChooseModel"));
+            Assert.True(App.On(Ed) && !App.On(UM + "ChooseModel"));
             Assert.Equal("Pyramid", Label("choose_model_btn"));
 
             // Effect: the choice ticks its row only (not the fixed "none" row) and is handed back.
             grid = Choose("ClickChooseEffect", "ChooseEffect", "Effect/EffectList", "12");
-            Assert.True(On(grid + "12/gou") && !On(grid + "11/gou") && !On(grid + "-1/gou"));
+            Assert.True(App.On(grid + "12/gou") && !App.On(grid + "11/gou") && !App.On(grid + "-1/gou"));
             Assert.Equal("Snow", App.Text(UM + "ChooseEffect/currentUse/text"));
             Game.Click(UM + "ChooseEffect", "ClickYes");
             Assert.Equal("Snow", Label("choose_effect_btn"));
@@ -74,7 +69,7 @@ namespace Tests
             // Music: back drops the choice, yes keeps it.
             Choose("ClickChooseMusic", "ChooseMusic", "Music/musicList", "22");
             Game.Click(UM + "ChooseMusic", "ClickBack");
-            Assert.True(On(Ed));
+            Assert.True(App.On(Ed));
             Assert.Equal("无", Label("choose_backmusic_btn"));
             Choose("ClickChooseMusic", "ChooseMusic", "Music/musicList", "21");
             Game.Click(UM + "ChooseMusic", "ClickYes");
@@ -91,15 +86,15 @@ namespace Tests
             Game.Click(Ed, "ClickFinish");
             Assert.Contains("请先选择模型", App.Prompts());
             Assert.Contains("请输入名称", App.Prompts());
-            Assert.False(On(UM + "Waiting"));
+            Assert.False(App.On(UM + "Waiting"));
             // A model but no name: refused before sending.
             Choose("ClickChooseModel", "ChooseModel", "Model/ModelList", "1");
             Game.Click(UM + "ChooseModel", "ClickYes");
             Game.Step(Game.FrameTime, 40);
             Game.Click(Ed, "ClickFinish");
             Assert.Equal(new[] { "请输入名称" }, App.Prompts());
-            Assert.False(On(UM + "Waiting"));
-            Assert.True(On(Ed));
+            Assert.False(App.On(UM + "Waiting"));
+            Assert.True(App.On(Ed));
         }
 
         static string RowNamed(string name)
@@ -128,7 +123,7 @@ namespace Tests
             Game.Type(Ed + "/editor_list/offset/customName/input_name", "Editor test");
             Game.Click(Ed, "ClickFinish");
             Assert.True(App.WaitPrompt("添加成功"), "no add reply");
-            Assert.True(On(UM + "Main") && !On(Ed));
+            Assert.True(App.On(UM + "Main") && !App.On(Ed));
             Assert.True(App.RunUntil(() => RowNamed("Editor test") != null), "new row not fetched");
             string id = RowNamed("Editor test");
             Assert.Equal(0f, Game.Find(Row + id).transform.localPosition.y);
@@ -137,7 +132,7 @@ namespace Tests
 
             // Modify: other name and model; the item is updated and its thumbnail fetched again.
             Game.Click(Person, "ClickEditorSelf", Row + id + "/" + id);
-            Assert.True(On(Ed + "/delete_btn"));
+            Assert.True(App.On(Ed + "/delete_btn"));
             Assert.Equal("Editor test", App.Text(Ed + "/editor_list/offset/customName/input_name"));
             Assert.Equal("Pyramid", Label("choose_model_btn"));
             Assert.Equal("Sparkle", Label("choose_effect_btn"));
@@ -160,7 +155,7 @@ namespace Tests
             Assert.True(App.WaitPrompt("删除成功"), "no delete reply");
             Game.Step();
             Assert.Null(Game.Find(Row + id));
-            Assert.True(On(UM + "Main") && On(Row + "201"));
+            Assert.True(App.On(UM + "Main") && App.On(Row + "201"));
         }
     }
 }

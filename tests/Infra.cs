@@ -62,6 +62,13 @@ namespace Tests
             return Game.RunUntil(cond, seconds);
         }
 
+        // Whether the object at a path is there and active in the hierarchy.
+        public static bool On(string path)
+        {
+            GameObject go = Game.Find(path);
+            return go != null && go.activeInHierarchy;
+        }
+
         // The text of a label, input or other widget at a path (null when the path is not there).
         public static string Text(string path)
         {

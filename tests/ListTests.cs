@@ -16,10 +16,6 @@ namespace Tests
         const string List = Model + "/ModelList";
         const string QH = M + "/Top/scrollView/QH";
 
-        static bool On(string path)
-        {
-            return MainTests.On(path);
-        }
 
         static List<string> Logs()
         {
@@ -80,13 +76,13 @@ namespace Tests
             Config.pageSize = 2;
             OpenModels();
             Transform grid = Game.Find(List + "/UIGride").transform;
-            Assert.True(App.RunUntil(() => grid.childCount == 2 && !On("UI/UI_Main/Waiting")), "no first page");
+            Assert.True(App.RunUntil(() => grid.childCount == 2 && !App.On("UI/UI_Main/Waiting")), "no first page");
             // A small pull down does nothing; past 80 it asks for page 1 again.
             Pull(-60);
-            Assert.False(On("UI/UI_Main/Waiting"));
+            Assert.False(App.On("UI/UI_Main/Waiting"));
             Pull(-120);
-            Assert.True(On("UI/UI_Main/Waiting"));
-            Assert.True(App.RunUntil(() => !On("UI/UI_Main/Waiting")), "no reply");
+            Assert.True(App.On("UI/UI_Main/Waiting"));
+            Assert.True(App.RunUntil(() => !App.On("UI/UI_Main/Waiting")), "no reply");
             // Up past the end: the next page.
             Pull(400);
             Assert.True(App.RunUntil(() => grid.childCount == 3), "no next page");
@@ -104,13 +100,13 @@ namespace Tests
             Assert.True(App.RunUntil(() => Game.Find(List + "/UIGride/2") != null), "no rows");
             Game.Click(Model, "ClickDisplay", List + "/UIGride/2");
             string url = "http://www.showroom.example/upload/pyramid/index.html";
-            Assert.True(On("UI/UI_Main/WebQH") && !On(M));
+            Assert.True(App.On("UI/UI_Main/WebQH") && !App.On(M));
             Assert.Equal(url, Game.Find("UI/UI_Main/WebQH").GetComponent<UI_ExbitionHall>().m_uri);
             List<string> log = Logs();
             Assert.Equal("Log: WebView WebQH: load " + url, log.Last(l => l.Contains("WebView")));
             Assert.Contains("Log: WebView WebQH: margins 0,0,0,0", log);
             Game.Click("UI/UI_Main/WebQH", "ClickBack");
-            Assert.True(On(M) && !On("UI/UI_Main/WebQH"));
+            Assert.True(App.On(M) && !App.On("UI/UI_Main/WebQH"));
         }
 
         [Fact]
@@ -131,14 +127,14 @@ namespace Tests
             // The page's load messages show and hide the waiting overlay.
             GameObject pub = Game.Find(M + "/Top/scrollView/page/PublicModel");
             pub.SendMessage("onLoadStart", "x");
-            Assert.True(On("UI/UI_Main/WebWaiting"));
+            Assert.True(App.On("UI/UI_Main/WebWaiting"));
             pub.SendMessage("onLoadFinish", "x");
-            Assert.False(On("UI/UI_Main/WebWaiting"));
+            Assert.False(App.On("UI/UI_Main/WebWaiting"));
 
             // The exhibition: full screen.
             Game.Click(M, "ClickDisplaySetting");
             Game.Click(M + "/setting", "ClickExhib");
-            Assert.True(On("UI/UI_Main/Exhibition"));
+            Assert.True(App.On("UI/UI_Main/Exhibition"));
             List<string> ex = Logs().Where(l => l.Contains("WebView Exhibition")).ToList();
             Assert.Equal("Log: WebView Exhibition: load http://www.showcase.example/car/vr/VR-PC3.html", ex.Last());
             Assert.Equal("Log: WebView Exhibition: margins 0,0,0,0", ex[ex.Count - 2]);
@@ -153,13 +149,13 @@ namespace Tests
             App.Login();
             Game.Click(M, "ClickDisplayQHList");
             string person = QH + "/person", pub = QH + "/public";
-            Assert.True(On(person) && !On(pub));
+            Assert.True(App.On(person) && !App.On(pub));
             // (Its thumbnail first: a second request for the same picture while one waits gets no reply.)
             Assert.True(App.RunUntil(() => Game.Find(person + "/QHList/UIGride/201/icon")?.GetComponent<UITexture>().mainTexture != null), "no own rows");
             Assert.Equal("My cube", App.Text(person + "/QHList/UIGride/201/name"));
 
             Game.Click(QH, "clickPublic");
-            Assert.True(On(pub) && !On(person));
+            Assert.True(App.On(pub) && !App.On(person));
             string grid = pub + "/QHList/UIGride";
             Assert.True(App.RunUntil(() => IconsLoaded(grid, 3)), "public rows or icons missing");
             string[] names = { "Robot", "Pyramid in the snow", "Spinning cube" };
@@ -172,22 +168,22 @@ namespace Tests
                 Assert.True(icon.width == 120 && icon.height == 120);
             }
             Game.Click(pub, "ClickDisplay", grid + "/101");
-            Assert.True(On("UI/UI_Main/WebQH") && !On(M));
+            Assert.True(App.On("UI/UI_Main/WebQH") && !App.On(M));
             Assert.Contains("Log: WebView WebQH: load http://www.showroom.example/test/parse.html?id=cube&angle=3&direction=1", Logs());
             Game.Click("UI/UI_Main/WebQH", "ClickBack");
 
             Game.Click(QH, "clickPerson");
-            Assert.True(On(person) && !On(pub));
+            Assert.True(App.On(person) && !App.On(pub));
             Game.Click(person, "clickRemote");
-            Assert.True(On("UI/UI_Main/Remote") && !On(M));
+            Assert.True(App.On("UI/UI_Main/Remote") && !App.On(M));
             Game.Click("UI/UI_Main/Remote", "Back");
-            Assert.True(On(M));
+            Assert.True(App.On(M));
             Game.Click(person, "ClickEditor");
-            Assert.True(On("UI/UI_Main/Editor") && !On(M));
+            Assert.True(App.On("UI/UI_Main/Editor") && !App.On(M));
             Assert.Null(Game.Find("UI/UI_Main/Editor").GetComponent<UI_EditorView>().m_updateItem);
             Game.Click("UI/UI_Main/Editor", "ClickBack");
             Game.Click(person, "ClickEditorSelf", person + "/QHList/UIGride/201/201");
-            Assert.True(On("UI/UI_Main/Editor"));
+            Assert.True(App.On("UI/UI_Main/Editor"));
             Assert.Equal(201, Game.Find("UI/UI_Main/Editor").GetComponent<UI_EditorView>().m_updateItem.id);
         }
     }

@@ -15,11 +15,6 @@ namespace Tests
     {
         const string M = "UI/UI_Main/Main";
 
-        internal static bool On(string path)
-        {
-            GameObject go = Game.Find(path);
-            return go != null && go.activeInHierarchy;
-        }
 
         // Signs the seeded member in beside the app, gives it a head picture and returns its nick.
         static string SetHead()
@@ -53,19 +48,19 @@ namespace Tests
             Assert.Null(Game.Find("UI/Prompt/download"));
 
             string page = M + "/Top/scrollView/page";
-            Assert.True(On(page + "/PublicModel") && !On(page + "/Model"));
+            Assert.True(App.On(page + "/PublicModel") && !App.On(page + "/Model"));
             Game.Click(M, "ClickDisplaySetting");
-            Assert.True(On(M + "/setting") && !On(page) && !On(M + "/Top/Title/switchBtn") && !On(M + "/Top/ar_btn"));
+            Assert.True(App.On(M + "/setting") && !App.On(page) && !App.On(M + "/Top/Title/switchBtn") && !App.On(M + "/Top/ar_btn"));
             Assert.Equal("设置", App.Text(M + "/Top/Title/name"));
             Game.Click(M, "ClickDisplayQHList");
-            Assert.True(On(M + "/Top/scrollView/QH") && !On(M + "/setting"));
+            Assert.True(App.On(M + "/Top/scrollView/QH") && !App.On(M + "/setting"));
             Assert.Equal(string.Empty, App.Text(M + "/Top/Title/name"));
             Game.Click(M, "ClickDisplayModel");
-            Assert.True(On(page + "/PublicModel") && !On(M + "/Top/scrollView/QH") && On(M + "/Top/Title/switchBtn") && On(M + "/Top/ar_btn"));
+            Assert.True(App.On(page + "/PublicModel") && !App.On(M + "/Top/scrollView/QH") && App.On(M + "/Top/Title/switchBtn") && App.On(M + "/Top/ar_btn"));
             Game.Click(M, "ClickModelView");
-            Assert.True(On(page + "/Model") && !On(page + "/PublicModel"));
+            Assert.True(App.On(page + "/Model") && !App.On(page + "/PublicModel"));
             Game.Click(M, "ClickWebModel");
-            Assert.True(On(page + "/PublicModel") && !On(page + "/Model"));
+            Assert.True(App.On(page + "/PublicModel") && !App.On(page + "/Model"));
         }
 
         [Fact]
@@ -84,10 +79,10 @@ namespace Tests
                 App.Server.SetVersion(3, "1");
                 App.Start();
                 App.Login();
-                Assert.True(App.RunUntil(() => On("UI/Prompt/download")), "download view not opened");
+                Assert.True(App.RunUntil(() => App.On("UI/Prompt/download")), "download view not opened");
                 Assert.True(Config.canUpdate);
                 Assert.Equal(3, Config.nowVersion);
-                Assert.False(On(M + "/Top/scrollView/page/PublicModel"));
+                Assert.False(App.On(M + "/Top/scrollView/page/PublicModel"));
                 // Let the update's download end before the next test boots the app again.
                 UISlider bar = Game.Find("UI/Prompt/download/box/bar").GetComponent<UISlider>();
                 Assert.True(App.RunUntil(() => bar.value >= 1f, 5), "download did not end");
@@ -107,7 +102,7 @@ namespace Tests
             string text = "您还未登录，是否返回登录？";
             Game.Click(M, "ClickDisplayQHList");
             Assert.Equal(new[] { text }, App.Prompts());
-            Assert.False(On(M + "/Top/scrollView/QH"));
+            Assert.False(App.On(M + "/Top/scrollView/QH"));
             Game.Click("UI/Prompt/prompt", "ClickNo");
             Game.Step();
             Assert.Empty(App.Prompts());
@@ -115,11 +110,11 @@ namespace Tests
 
             Game.Click(M, "ClickModelView");
             Assert.Equal(new[] { text }, App.Prompts());
-            Assert.False(On(M + "/Top/scrollView/page/Model"));
+            Assert.False(App.On(M + "/Top/scrollView/page/Model"));
             Game.Click("UI/Prompt/prompt", "ClickYes");
             Game.Step(Game.FrameTime, 2);
             Assert.Equal("UI_Login", Game.Scene());
-            Assert.True(On("UI Root/Login"));
+            Assert.True(App.On("UI Root/Login"));
         }
     }
 }

@@ -14,11 +14,6 @@ namespace Tests
         const string UM = "UI/UI_Main/", Main = UM + "Main", Set = Main + "/setting", User = UM + "UserView";
         const string Nick = User + "/button_list/offset/nick_btn/input", Pass = UM + "UpdatePass/FindPass/Input/";
 
-        static bool On(string path)
-        {
-            GameObject go = Game.Find(path);
-            return go != null && go.activeInHierarchy;
-        }
 
         // Signed in (as user), on the settings tab with the profile reply in.
         static void OpenSettings(string user = "13800138000", string password = "123456")
@@ -27,7 +22,7 @@ namespace Tests
             App.Login(user, password);
             Assert.True(App.RunUntil(() => Game.Find(Main).GetComponent<UI_Main>().m_member != null && Config.updateURL != string.Empty), "no profile/version reply");
             Game.Click(Main, "ClickDisplaySetting");
-            Assert.True(On(Set));
+            Assert.True(App.On(Set));
             Game.Step();
         }
 
@@ -66,9 +61,9 @@ namespace Tests
             Assert.Equal("270", PlayerPrefs.GetString("QH_Angle"));
 
             Game.Click(Set, "ClickAbout");
-            Assert.True(On(UM + "About") && !On(Main));
+            Assert.True(App.On(UM + "About") && !App.On(Main));
             Game.Click(UM + "About", "ClickBack");
-            Assert.True(On(Main) && !On(UM + "About"));
+            Assert.True(App.On(Main) && !App.On(UM + "About"));
 
             // The viewing set shows the saved values; yes saves both and copies them into Config.
             Game.Click(Set, "ClickQHView");
@@ -76,23 +71,23 @@ namespace Tests
             Game.Type(UM + "ViewSet/offset/QH_Angle", "180");
             Game.Type(UM + "ViewSet/offset/QH_Dir", "1");
             Game.Click(UM + "ViewSet", "ClickYes");
-            Assert.True(On(Main) && !On(UM + "ViewSet"));
+            Assert.True(App.On(Main) && !App.On(UM + "ViewSet"));
             Assert.Equal(new[] { "180", "1", "180", "1" }, new[] { PlayerPrefs.GetString("QH_Angle"), PlayerPrefs.GetString("QH_Dir"), Config.m_angle, Config.m_direction });
 
             Game.Click(Set, "ClickExhib");
-            Assert.True(On(UM + "Exhibition") && !On(Main));
+            Assert.True(App.On(UM + "Exhibition") && !App.On(Main));
             Game.Click(UM + "Exhibition", "ClickBack");
-            Assert.True(On(Main));
+            Assert.True(App.On(Main));
 
             // Signed in: the user view with the profile's username and nick; the remote.
             Game.Click(Set, "ClickUser");
-            Assert.True(On(User) && !On(Main));
+            Assert.True(App.On(User) && !App.On(Main));
             Game.Step();
             Assert.Equal("13800138000", App.Text(User + "/button_list/offset/userName_btn/name"));
             Assert.Equal("Demo", App.Text(Nick));
             Game.Click(User, "ClickBack");
             Game.Click(Set, "MyRemote");
-            Assert.True(On(UM + "Remote") && !On(Main));
+            Assert.True(App.On(UM + "Remote") && !App.On(Main));
         }
 
         [Fact]
@@ -116,9 +111,9 @@ namespace Tests
             Game.Click(Main, "ClickDisplaySetting");
             Game.Click(Set, "MyRemote");
             Assert.Equal(new[] { "请先登录" }, App.Prompts());
-            Assert.False(On(UM + "Remote"));
+            Assert.False(App.On(UM + "Remote"));
             Game.Click(Set, "ClickUser");
-            Assert.False(On(User));
+            Assert.False(App.On(User));
             UI_Dialog dialog = Game.Find("UI/Prompt").GetComponentsInChildren<UI_Dialog>().Single();
             Assert.Equal("您还未登录，是否返回登录？", dialog.transform.Find("box/content").GetComponent<UILabel>().text);
             dialog.SendMessage("ClickYes");
@@ -131,7 +126,7 @@ namespace Tests
         {
             OpenSettings();
             Game.Click(Set, "ClickFankui");
-            Assert.True(On(UM + "Feedback"));
+            Assert.True(App.On(UM + "Feedback"));
             Game.Step();
             Game.Type(UM + "Feedback/Top/content", "too short");
             Game.Click(UM + "Feedback", "ClickSend");
@@ -142,7 +137,7 @@ namespace Tests
             Assert.True(App.WaitPrompt("感谢您的反馈"), "no reply");
             Assert.Equal(text, App.Server.Feedback.Last());
             Assert.DoesNotContain("too short", App.Server.Feedback);
-            Assert.True(On(Main) && !On(UM + "Feedback"));
+            Assert.True(App.On(Main) && !App.On(UM + "Feedback"));
         }
 
         [Fact]
@@ -157,7 +152,7 @@ namespace Tests
             // A changed nick is sent and shown in settings.
             Game.Type(Nick, "Holo fan");
             Game.Click(User, "submitNick");
-            Assert.True(On(Main));
+            Assert.True(App.On(Main));
             Assert.True(App.WaitPrompt("修改成功"), "nick not sent");
             Assert.Equal("Holo fan", App.Text(Set + "/userDeatil/offset/Label"));
             // A blank one is put back, an unchanged one sends nothing.
@@ -194,7 +189,7 @@ namespace Tests
             OpenSettings(phone, "abc123");
             Game.Click(Set, "ClickUser");
             Game.Click(User, "ClickUpdatePass");
-            Assert.True(On(UM + "UpdatePass") && !On(User));
+            Assert.True(App.On(UM + "UpdatePass") && !App.On(User));
             Game.Step();
             Game.Type(Pass + "account_input", phone);
             Game.Type(Pass + "password_input", "new");
@@ -209,11 +204,11 @@ namespace Tests
             Game.Type(Pass + "authcode_input", "0");
             Game.Click(UM + "UpdatePass", "ClickFindPass");
             Assert.True(App.WaitPrompt("验证码错误"), "no refusal");
-            Assert.True(On(UM + "UpdatePass"));
+            Assert.True(App.On(UM + "UpdatePass"));
             Game.Type(Pass + "authcode_input", App.Server.LastSmsCode(phone, "resetPassword"));
             Game.Click(UM + "UpdatePass", "ClickFindPass");
             Assert.True(App.WaitPrompt("密码已重置"), "no reset reply");
-            Assert.True(On(User) && !On(UM + "UpdatePass"));
+            Assert.True(App.On(User) && !App.On(UM + "UpdatePass"));
             Game.Step(Game.FrameTime, Frames(59));
             Assert.Equal("获取验证码", App.Text(Pass + "send_btn/Label"));
 

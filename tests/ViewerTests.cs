@@ -28,11 +28,6 @@ namespace Tests
             return new CYDAVIK_Component { id = id, name = name, type = type, path = Config.URL + "/upload/" + file, fileSize = size };
         }
 
-        static bool On(string path)
-        {
-            GameObject go = Game.Find(path);
-            return go != null && go.activeInHierarchy;
-        }
 
         // The object of that name under path (inactive ones too), or null.
         static GameObject Under(string path, string name)
@@ -81,7 +76,7 @@ namespace Tests
             Game.Click(Main, "ClickVR");
             Assert.True(App.RunUntil(() => Game.Scene() == "VR"));
             Host.KeyDown(KeyCode.A);
-            Assert.True(App.RunUntil(() => Game.Scene() == "ModelShow" && On("ModelShow/View")));
+            Assert.True(App.RunUntil(() => Game.Scene() == "ModelShow" && App.On("ModelShow/View")));
             Game.Step();
             UI_ModelShow ms = Game.Find("ModelShow/View").GetComponent<UI_ModelShow>();
             if (m != null)
@@ -113,7 +108,7 @@ namespace Tests
             Assert.True(Logged("shareInSDK(" + Config.URL + "/shop/products/view/cube.jhtml, 1, " + Cube.image + ", Cube)"));
             Game.Click("ModelShow/View", "ClickBack");
             Game.Step();
-            Assert.True(On("UI") && Game.Find("ModelShow") == null);
+            Assert.True(App.On("UI") && Game.Find("ModelShow") == null);
         }
 
         [Fact]
@@ -153,7 +148,7 @@ namespace Tests
         {
             Show(Cube);
             Game.Type(List, Localization.Get("hq_name"));
-            Assert.True(On(HQ) && !On("ModelShow/View"));
+            Assert.True(App.On(HQ) && !App.On("ModelShow/View"));
             for (int i = 0; i < 4; i++)
             {
                 Loaded("ModelShow/HQCamera/p" + i + "/parent/model", "cube");
@@ -165,17 +160,17 @@ namespace Tests
                 Assert.Equal((int)side, t.width);
             }
             // The remark labels come two seconds after the model.
-            Assert.False(On(HQ + "/Textures/up/Label"));
+            Assert.False(App.On(HQ + "/Textures/up/Label"));
             Game.Step(Game.FrameTime, 65);
-            Assert.True(On(HQ + "/Textures/up/Label"));
+            Assert.True(App.On(HQ + "/Textures/up/Label"));
 
             // A tap shows back until the next three-second tick.
             Game.Click(HQ, "ClickScreen");
-            Assert.True(On(HQ + "/back_btn") && !On(HQ + "/screen_btn"));
+            Assert.True(App.On(HQ + "/back_btn") && !App.On(HQ + "/screen_btn"));
             Game.Step(Game.FrameTime, 95);
-            Assert.False(On(HQ + "/back_btn"));
+            Assert.False(App.On(HQ + "/back_btn"));
             Game.Click(HQ, "ClickBack");
-            Assert.True(!On(HQ) && On("ModelShow/View"));
+            Assert.True(!App.On(HQ) && App.On("ModelShow/View"));
         }
 
         [Fact]
@@ -197,7 +192,7 @@ namespace Tests
             {
                 Loaded("ModelShow/HQCamera/p" + i + "/parent/model", "cube");
             }
-            Assert.False(On("ModelShow/HQCamera/p0"));
+            Assert.False(App.On("ModelShow/HQCamera/p0"));
             Assert.Equal(0.001f, Game.Find(HQ + "/Textures/left").transform.localScale.x, 5);
             int side = (int)(Math.Min(Screen.width / 2f, Screen.height / 3f) * UIRoot.GetPixelSizeAdjustment(Game.Find(HQ)));
             Assert.Equal(side, Game.Find(HQ + "/Textures/right").GetComponent<UITexture>().width);
@@ -207,7 +202,7 @@ namespace Tests
             Assert.Equal("Public demo", App.Text(HQ + "/Textures/down/Label"));
             // Its back goes to UI_Main.
             Game.Click(HQ, "ClickBack");
-            Assert.True(On("UI"));
+            Assert.True(App.On("UI"));
 
             // 180: one view, the model in the last slot only.
             PlayerPrefs.SetString("QH_Angle", "180");
@@ -238,7 +233,7 @@ namespace Tests
 
             Host.KeyDown(KeyCode.A);
             Game.Step(Game.FrameTime, 2);
-            Assert.True(Game.Find("QHVideo") == null && On("UI"));
+            Assert.True(Game.Find("QHVideo") == null && App.On("UI"));
             Assert.True(Logged("RotateScreen(1)"));
 
             // With no music the video's own sound plays.
@@ -279,20 +274,20 @@ namespace Tests
             Assert.Contains(Sounds(), a => a.clip != null && a.clip.name == "show" && a.isPlaying);
 
             Game.Click(V, "TakePhoto");
-            Assert.False(On(V + "/Sprite") || On(V + "/TakePhone"));
+            Assert.False(App.On(V + "/Sprite") || App.On(V + "/TakePhone"));
             Game.Step(Game.FrameTime, 16);
             string shot = Res("../Sceenshot.png");
             byte[] png = File.ReadAllBytes(shot);
             Assert.Equal(Screen.width, png[16] << 24 | png[17] << 16 | png[18] << 8 | png[19]);
             Assert.Equal(Screen.height, png[20] << 24 | png[21] << 16 | png[22] << 8 | png[23]);
-            Assert.True(On(V + "/pict") && Game.Find(V + "/pict/Texture").GetComponent<UITexture>().mainTexture != null);
+            Assert.True(App.On(V + "/pict") && Game.Find(V + "/pict/Texture").GetComponent<UITexture>().mainTexture != null);
             Game.Step(Game.FrameTime, 25);
-            Assert.True(On(V + "/Sprite") && On(V + "/pict/share"));
+            Assert.True(App.On(V + "/Sprite") && App.On(V + "/pict/share"));
             Assert.True(Logged("CompressPict(" + ResourceManager.Instance().GetSavePath() + "Sceenshot.png)"));
 
             Game.Click(V, "ClickShare");
             Assert.True(Logged("shareInSDK(" + ResourceManager.Instance().GetSavePath() + "Sceenshot.png, 0"));
-            Assert.False(On(V + "/pict"));
+            Assert.False(App.On(V + "/pict"));
             Game.Click(V, "ClickBack");
             Assert.True(App.RunUntil(() => App.Text("ModelShow/View/btnList/name/value") == "Cube"));
         }
@@ -305,17 +300,17 @@ namespace Tests
             Game.Click(Main, "ClickAR");
             Assert.True(App.RunUntil(() => Game.Scene() == "AR"));
             Game.Step();
-            Assert.True(Game.Find("UI") != null && !On("UI"));
+            Assert.True(Game.Find("UI") != null && !App.On("UI"));
             // A recognised picture shows its page over the camera.
             Game.Find("UI Root/AR/webview").SetActive(true);
-            Assert.False(On("EasyAR_Startup"));
+            Assert.False(App.On("EasyAR_Startup"));
             Game.Click("UI Root/AR", "ClickBack");
-            Assert.True(!On("UI Root/AR/webview") && On("EasyAR_Startup") && !On("UI"));
+            Assert.True(!App.On("UI Root/AR/webview") && App.On("EasyAR_Startup") && !App.On("UI"));
             // Then back to the main view, its web page shown again.
             int loads = Count("WebView PublicModel: load");
             Game.Click("UI Root/AR", "ClickBack");
             Game.Step();
-            Assert.True(On("UI") && Count("WebView PublicModel: load") > loads);
+            Assert.True(App.On("UI") && Count("WebView PublicModel: load") > loads);
             Assert.True(Game.Find("EasyAR_Startup") == null && Game.Find("UI Root") == null);
         }
 
