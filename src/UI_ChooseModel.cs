@@ -182,7 +182,7 @@ public class UI_ChooseModel : MonoBehaviour
     void ClickBack()
     {
         m_currentChooseLabel.text = Localization.Get("not_have");
-        m_editorView.m_musicCom = null;
+        m_editorView.m_modelData = null;
 
         SwitchUIAnimation.Instance().SwitchUIAlpha(gameObject, m_editorView.gameObject);
     }

@@ -91,6 +91,8 @@ public class UI_Download : MonoBehaviour {
     //下载完成
     private void fileDownCallBack(string url)
     {
+        m_loadingOver = true;
+        m_Bar.value = 1;
         if (File.Exists(zipTempPath))
         {
           File.Move(zipTempPath, Path.ChangeExtension(zipTempPath, "apk"));

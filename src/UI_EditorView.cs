@@ -177,6 +177,7 @@ public class UI_EditorView : MonoBehaviour {
         }
         else {
             PromptManager.Instance().AddPrompt(Localization.Get("choose_error_1"));
+            return;
         }
 
         if (customName_input.value.Equals(string.Empty)) {
@@ -194,17 +195,17 @@ public class UI_EditorView : MonoBehaviour {
         if (m_updateItem == null) {
             string _Url = string.Format("{0}/api/member/playListItem/add.jhtml", Config.URL);
             string _parameter = string.Format("name={0}&material={1}&model={2}&remark={3}&pid=0",
-                customName_input.value, string.Format("{0},{1}",_effectId, _musicId),
-                _modelId, remark_input.value);
+                Uri.EscapeDataString(customName_input.value), string.Format("{0},{1}",_effectId, _musicId),
+                _modelId, Uri.EscapeDataString(remark_input.value));
 
             HttpClient.Instance().RegisterEvent(_Url + "?" + _parameter, EidtorAddCallBack);
             HttpClient.Instance().AsyncHttpPost(_Url, _parameter);
         } else {
             string _Url = string.Format("{0}/api/member/playListItem/modify.jhtml", Config.URL);
             string _parameter = string.Format("pListItem={0}&name={1}&material={2}&model={3}&remark={4}",
-                m_updateItem.id, customName_input.value,
+                m_updateItem.id, Uri.EscapeDataString(customName_input.value),
                 string.Format("{0},{1}", _effectId, _musicId),
-                _modelId, remark_input.value);
+                _modelId, Uri.EscapeDataString(remark_input.value));
 
             HttpClient.Instance().RegisterEvent(_Url + "?" + _parameter, EidtorCallBack);
             HttpClient.Instance().AsyncHttpPost(_Url, _parameter);
@@ -255,6 +256,7 @@ public class UI_EditorView : MonoBehaviour {
 
         if (message.type.Equals("success")) {
             m_qhListView.RequestAll();
+            restLabel();
             SwitchUIAnimation.Instance().SwitchUIAlpha(gameObject, m_mainView.gameObject);
         }
 

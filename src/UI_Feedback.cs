@@ -35,10 +35,9 @@ public class UI_Feedback : MonoBehaviour {
 
         string _Url = string.Format("{0}/api/member/feedback/add.jhtml", Config.URL);
 
-        // The text goes into the body unencoded, so a typed '&' or '=' splits it into extra form
-        // fields.
+        // The text is escaped, so a typed '&' or '=' stays part of the question.
         string _parameter = string.Format("question={0}&application={1}",
-            m_content_input.value, "svshow");
+            System.Uri.EscapeDataString(m_content_input.value), "svshow");
 
         // The callback is registered under the URL plus query string, matching the key the post is
         // made with.

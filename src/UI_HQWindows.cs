@@ -202,15 +202,15 @@ public class UI_HQWindows : MonoBehaviour
 		m_currentModel = model;
 		m_currentEffect = effect;
 		m_currentAudio = audio;
-		// At 180 only slot 3 gets a parent, placed under m_parentlist[3] with pose 1 and angle 3.
-		// Yet m_parentlist[1] is the object that gets enabled.
+		// At 180 only slot 3 gets a parent, placed under m_parentlist[3] with pose 1 and angle 3,
+		// and m_parentlist[3] is the object that gets enabled.
 		if(m_starIndex == 2)
 		{
 			if(m_allMaterails[1] == null)
 			{
 				GameObject parent = new GameObject("parent");
 				Helper.SetGameObjectLayer(parent,LAYER.AR);
-				m_parentlist[1].SetActive(true);
+				m_parentlist[3].SetActive(true);
 				parent.transform.parent = m_parentlist[3].transform;
 				// A negative X scale mirrors each view, as the pyramid reflection needs.
 				parent.transform.localScale = new Vector3(-1, 1, 1);
@@ -539,7 +539,7 @@ public class UI_HQWindows : MonoBehaviour
 			GameObject model = finish;
 			model.name = "model";
 			Helper.SetGameObjectLayer(model,LAYER.AR);
-			m_parentlist[1].SetActive(true);
+			m_parentlist[3].SetActive(true);
 			model.transform.parent = m_allMaterails[3].transform;
 			model.transform.localPosition = Vector3.zero;
 			model.transform.localScale = Vector3.one;

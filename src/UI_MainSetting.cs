@@ -43,6 +43,7 @@ public class UI_MainSetting : MonoBehaviour {
                         ? Localization.Get(UIPopupList.current.value) : UIPopupList.current.value;
 
             PlayerPrefs.SetString("QH_Angle", name);
+            Config.m_angle = name;
         }
     }
 

@@ -75,6 +75,12 @@ namespace Tests
             Game.Click(UM + "ChooseMusic", "ClickYes");
             Assert.Equal("Bell", Label("choose_backmusic_btn"));
             Assert.Equal("Pyramid", Label("choose_model_btn"));
+            // The model chooser's back drops the model, not the music.
+            Game.Click(Ed, "ClickChooseModel");
+            Game.Click(UM + "ChooseModel", "ClickBack");
+            Assert.Equal("Bell", Label("choose_backmusic_btn"));
+            Game.Click(Ed, "ClickFinish");
+            Assert.Contains("请先选择模型", App.Prompts());
         }
     
         [Fact]
@@ -82,11 +88,12 @@ namespace Tests
         {
             OpenList();
             Game.Click(Person, "ClickEditor");
-            // Neither: both prompts, nothing sent.
+            // A name but no model: refused before sending.
+            Game.Type(Ed + "/editor_list/offset/customName/input_name", "No model");
             Game.Click(Ed, "ClickFinish");
-            Assert.Contains("请先选择模型", App.Prompts());
-            Assert.Contains("请输入名称", App.Prompts());
+            Assert.Equal(new[] { "请先选择模型" }, App.Prompts());
             Assert.False(App.On(UM + "Waiting"));
+            Game.Type(Ed + "/editor_list/offset/customName/input_name", string.Empty);
             // A model but no name: refused before sending.
             Choose("ClickChooseModel", "ChooseModel", "Model/ModelList", "1");
             Game.Click(UM + "ChooseModel", "ClickYes");
@@ -120,12 +127,18 @@ namespace Tests
             Game.Click(UM + "ChooseModel", "ClickYes");
             Choose("ClickChooseEffect", "ChooseEffect", "Effect/EffectList", "11");
             Game.Click(UM + "ChooseEffect", "ClickYes");
-            Game.Type(Ed + "/editor_list/offset/customName/input_name", "Editor test");
+            Game.Type(Ed + "/editor_list/offset/customName/input_name", "Editor & test");
+            Game.Type(Ed + "/editor_list/offset/offset/choose_customcontent_btn/input_name", "a=1&b=2");
             Game.Click(Ed, "ClickFinish");
             Assert.True(App.WaitPrompt("添加成功"), "no add reply");
             Assert.True(App.On(UM + "Main") && !App.On(Ed));
-            Assert.True(App.RunUntil(() => RowNamed("Editor test") != null), "new row not fetched");
-            string id = RowNamed("Editor test");
+            Assert.True(App.RunUntil(() => RowNamed("Editor & test") != null), "new row not fetched");
+            string id = RowNamed("Editor & test");
+            // The next new item starts empty.
+            Game.Click(Person, "ClickEditor");
+            Assert.Equal(string.Empty, App.Text(Ed + "/editor_list/offset/customName/input_name"));
+            Assert.Equal("请选择", Label("choose_model_btn"));
+            Game.Click(Ed, "ClickBack");
             Assert.Equal(0f, Game.Find(Row + id).transform.localPosition.y);
             UITexture icon = Game.Find(Row + id + "/icon").GetComponent<UITexture>();
             Assert.True(App.RunUntil(() => icon.mainTexture != null && HttpClient.Instance().m_registerList.Count == 0), "no thumbnail");
@@ -133,18 +146,19 @@ namespace Tests
             // Modify: other name and model; the item is updated and its thumbnail fetched again.
             Game.Click(Person, "ClickEditorSelf", Row + id + "/" + id);
             Assert.True(App.On(Ed + "/delete_btn"));
-            Assert.Equal("Editor test", App.Text(Ed + "/editor_list/offset/customName/input_name"));
+            Assert.Equal("Editor & test", App.Text(Ed + "/editor_list/offset/customName/input_name"));
+            Assert.Equal("a=1&b=2", App.Text(Ed + "/editor_list/offset/offset/choose_customcontent_btn/input_name"));
             Assert.Equal("Pyramid", Label("choose_model_btn"));
             Assert.Equal("Sparkle", Label("choose_effect_btn"));
             Choose("ClickChooseModel", "ChooseModel", "Model/ModelList", "1");
             Game.Click(UM + "ChooseModel", "ClickYes");
-            Game.Type(Ed + "/editor_list/offset/customName/input_name", "Editor test 2");
+            Game.Type(Ed + "/editor_list/offset/customName/input_name", "Editor & test 2");
             Texture before = icon.mainTexture;
             Game.Click(Ed, "ClickFinish");
             Assert.True(App.WaitPrompt("操作成功"), "no modify reply");
             Assert.True(App.RunUntil(() => icon.mainTexture != before), "thumbnail not fetched again");
             Game.Click(Person, "ClickEditorSelf", Row + id + "/" + id);
-            Assert.Equal("Editor test 2", App.Text(Ed + "/editor_list/offset/customName/input_name"));
+            Assert.Equal("Editor & test 2", App.Text(Ed + "/editor_list/offset/customName/input_name"));
             Assert.Equal("Cube", Label("choose_model_btn"));
 
             // Delete: the dialog's yes removes the row.

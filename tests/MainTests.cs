@@ -84,8 +84,7 @@ namespace Tests
                 Assert.Equal(3, Config.nowVersion);
                 Assert.False(App.On(M + "/Top/scrollView/page/PublicModel"));
                 // Let the update's download end before the next test boots the app again.
-                UISlider bar = Game.Find("UI/Prompt/download/box/bar").GetComponent<UISlider>();
-                Assert.True(App.RunUntil(() => bar.value >= 1f, 5), "download did not end");
+                Assert.True(App.RunUntil(() => App.Text("UI/Prompt/download/box/no") == "安装", 5), "download did not end");
             }
             finally
             {

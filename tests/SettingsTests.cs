@@ -59,6 +59,7 @@ namespace Tests
             // The angle popup is saved as QH_Angle.
             Game.Type(Set + "/btn_list/offset/angle", "270");
             Assert.Equal("270", PlayerPrefs.GetString("QH_Angle"));
+            Assert.Equal("270", Config.m_angle);
 
             Game.Click(Set, "ClickAbout");
             Assert.True(App.On(UM + "About") && !App.On(Main));
@@ -131,7 +132,7 @@ namespace Tests
             Game.Type(UM + "Feedback/Top/content", "too short");
             Game.Click(UM + "Feedback", "ClickSend");
             Assert.Equal(new[] { "反馈内容不能少于10个字" }, App.Prompts());
-            string text = "The hologram turns too fast " + System.Guid.NewGuid();
+            string text = "Price & quality: 100% great = " + System.Guid.NewGuid();
             Game.Type(UM + "Feedback/Top/content", text);
             Game.Click(UM + "Feedback", "ClickSend");
             Assert.True(App.WaitPrompt("感谢您的反馈"), "no reply");
@@ -225,6 +226,7 @@ namespace Tests
             PromptManager.Instance().AddDownload("ss");
             Assert.True(down.activeSelf);
             Assert.True(App.RunUntil(() => no.text == "安装"), "not downloaded");
+            Assert.Equal(1f, down.transform.Find("box/bar").GetComponent<UISlider>().value);
             string file = Application.dataPath + "/res/Icon/showroom.apk";
             Assert.Equal(275, new FileInfo(file).Length);
             string install = "Android activity: InstallApk(" + file + ")";

@@ -209,6 +209,7 @@ namespace Tests
             Show(Cube, false);
             Game.Type(List, Localization.Get("hq_name"));
             Loaded("ModelShow/HQCamera/p3/parent/model", "cube");
+            Assert.True(App.On("ModelShow/HQCamera/p3/parent/model"));
             Assert.True(new[] { 0, 1, 2 }.All(i => Game.Find("ModelShow/HQCamera/p" + i + "/parent") == null));
             Assert.Equal((int)(Screen.width * UIRoot.GetPixelSizeAdjustment(Game.Find(HQ))), Game.Find(HQ + "/Textures/down").GetComponent<UITexture>().width);
         }
