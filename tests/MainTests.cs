@@ -57,9 +57,13 @@ namespace Tests
             Assert.Equal(string.Empty, App.Text(M + "/Top/Title/name"));
             Game.Click(M, "ClickDisplayModel");
             Assert.True(App.On(page + "/PublicModel") && !App.On(M + "/Top/scrollView/QH") && App.On(M + "/Top/Title/switchBtn") && App.On(M + "/Top/ar_btn"));
-            Game.Click(M, "ClickModelView");
+            // A tap on a tab chooses it; the model tab brings back the one chosen.
+            Game.Exec("click " + M + "/Top/Title/switchBtn/my_btn OnClick");
             Assert.True(App.On(page + "/Model") && !App.On(page + "/PublicModel"));
-            Game.Click(M, "ClickWebModel");
+            Game.Click(M, "ClickDisplaySetting");
+            Game.Click(M, "ClickDisplayModel");
+            Assert.True(App.On(page + "/Model") && !App.On(page + "/PublicModel"));
+            Game.Exec("click " + M + "/Top/Title/switchBtn/web_btn OnClick");
             Assert.True(App.On(page + "/PublicModel") && !App.On(page + "/Model"));
         }
 

@@ -206,7 +206,7 @@ namespace Tests
             Connect();
             int n = App.Server.DeviceCommands.Count;
             Game.Step(F, 5);
-            Game.Find(R + "/Title/slider").GetComponent<UISlider>().value = 0.25f;
+            Game.Exec("type " + R + "/Title/slider 0.25");
             // (270, 360) from the centre: the knob stops at the 105 radius, at (63, 84).
             Host.MousePosition = new Vector3(Screen.width * 0.75f, Screen.height * 0.6875f, 0);
             Game.Press(Thumb, true);

@@ -225,6 +225,7 @@ namespace Tests
             UILabel no = down.transform.Find("box/no").GetComponent<UILabel>();
             PromptManager.Instance().AddDownload("ss");
             Assert.True(down.activeSelf);
+            Assert.Equal(0f, down.transform.Find("box/bar").GetComponent<UISlider>().value);
             Assert.True(App.RunUntil(() => no.text == "安装"), "not downloaded");
             Assert.Equal(1f, down.transform.Find("box/bar").GetComponent<UISlider>().value);
             string file = Application.dataPath + "/res/Icon/showroom.apk";

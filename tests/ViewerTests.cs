@@ -1,12 +1,13 @@
 // The model viewers (ModelShow with LoadModelZip, the hologram pyramid and video views, VR, local AR,
-// HiAR, FBX models), each started as issue 8 says: ModelShow's LoadMdoel, or the model (effect, audio)
-// SwitchSceneManager holds when a scene loads; the models are the server stand-in's catalogue's.
+// HiAR, FBX models), each started with the model (effect, audio, remark) the Player's hand command
+// puts into SwitchSceneManager, or ModelShow's LoadMdoel; the models are the server stand-in's catalogue's.
 using System;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using CYDAVIK_Json;
 using Player;
+using SolJSON.Convert;
 using UnityEngine;
 using Xunit;
 
@@ -64,8 +65,8 @@ namespace Tests
             return Under(path, name);
         }
 
-        // From UI_Main to ModelShow the way the app goes there: VR (which keeps the main view) and its
-        // back, which hands SwitchSceneManager's model on; then LoadMdoel(m) when m is given.
+        // From UI_Main to ModelShow the way the app goes there, m handed over first: VR (which keeps
+        // the main view) and its back, which hands SwitchSceneManager's model on to ModelShow.
         static UI_ModelShow Show(CYDAVIK_ModelData m, bool login = true)
         {
             if (login)
@@ -73,18 +74,17 @@ namespace Tests
                 App.Start();
                 App.Login();
             }
+            Game.Exec("hand model " + (m == null ? "" : JsonConverter.ToJSON(m)));
             Game.Click(Main, "ClickVR");
             Assert.True(App.RunUntil(() => Game.Scene() == "VR"));
             Host.KeyDown(KeyCode.A);
             Assert.True(App.RunUntil(() => Game.Scene() == "ModelShow" && App.On("ModelShow/View")));
             Game.Step();
-            UI_ModelShow ms = Game.Find("ModelShow/View").GetComponent<UI_ModelShow>();
             if (m != null)
             {
-                ms.LoadMdoel(m);
                 Loaded("ModelShow/Model3D", m.sn);
             }
-            return ms;
+            return Game.Find("ModelShow/View").GetComponent<UI_ModelShow>();
         }
 
         [Fact]
@@ -181,12 +181,11 @@ namespace Tests
             PlayerPrefs.SetString("QH_Dir", "90");
             App.Login();
             Show(null, false);
-            // Shown on its own (no view to go back to), it takes all from SwitchSceneManager.
-            SwitchSceneManager s = SwitchSceneManager.Instance();
-            s.m_localModelData = Cube;
-            s.m_localEffect = Material(11, "Sparkle", "special", "effect/sparkle.unity3d");
-            s.m_localAudio = Material(21, "Bell", "sound", "sound/bell.wav");
-            s.m_remark = "Public demo";
+            // Shown on its own (no view to go back to), it takes all that was handed over.
+            Game.Exec("hand model " + JsonConverter.ToJSON(Cube));
+            Game.Exec("hand effect " + JsonConverter.ToJSON(Material(11, "Sparkle", "special", "effect/sparkle.unity3d")));
+            Game.Exec("hand audio " + JsonConverter.ToJSON(Material(21, "Bell", "sound", "sound/bell.wav")));
+            Game.Exec("hand remark Public demo");
             Game.Find(HQ).SetActive(true);
             for (int i = 1; i < 4; i++)
             {
@@ -222,9 +221,9 @@ namespace Tests
             App.Login();
             Game.Click(Main, "ClickVR");
             Assert.True(App.RunUntil(() => Game.Scene() == "VR"));
-            SwitchSceneManager.Instance().m_localEffect = Material(12, "Snow", "special", "effect/snow.unity3d");
-            SwitchSceneManager.Instance().m_localAudio = Material(22, "Chime", "sound", "sound/chime.wav");
-            Game.Load("QHVideo");
+            Game.Exec("hand effect " + JsonConverter.ToJSON(Material(12, "Snow", "special", "effect/snow.unity3d")));
+            Game.Exec("hand audio " + JsonConverter.ToJSON(Material(22, "Chime", "sound", "sound/chime.wav")));
+            Game.Exec("load QHVideo");
             UITexture left = Game.Find("QHVideo/View/left").GetComponent<UITexture>();
             Assert.Equal((int)(Screen.width * UIRoot.GetPixelSizeAdjustment(left.gameObject) / 3), left.width);
             Assert.Equal(90f, left.transform.localEulerAngles.z, 3);
@@ -238,17 +237,26 @@ namespace Tests
             Assert.True(Logged("RotateScreen(1)"));
 
             // With no music the video's own sound plays.
-            SwitchSceneManager.Instance().m_localAudio = null;
-            Game.Load("QHVideo");
+            Game.Exec("hand audio");
+            Game.Exec("load QHVideo");
             Assert.Equal(1f, Game.Find("QHVideo/Video").GetComponent<RenderHeads.Media.AVProVideo.MediaPlayer>().m_Volume);
         }
 
         [Fact]
-        public void VRSpinsTheModelAndGoesBackToModelShow()
+        public void HandedModelSpinsInVRAndGoesOnToModelShowAndBackToVR()
         {
+            // The Player's own commands: the model handed over, the main view's VR button.
+            App.Start();
+            App.Login();
+            Game.Exec("hand model {\"id\":1,\"name\":\"Cube\",\"type\":1,\"sn\":\"cube\",\"path\":\"model/cube.zip\",\"image\":\"" + Cube.image + "\"}");
+            Game.Exec("click " + Main + " ClickVR");
+            Assert.True(App.RunUntil(() => Game.Scene() == "VR"));
+            Loaded("VR/View/Cube", "cube");
+            Game.Exec("key A");
+            Assert.True(App.RunUntil(() => App.Text("ModelShow/View/btnList/name/value") == "Cube"));
+            Loaded("ModelShow/Model3D", "cube");
             // ModelShow's VR item hands its model on.
-            Show(Cube);
-            Game.Type(List, "VR");
+            Game.Exec("type " + List + " VR");
             Assert.True(App.RunUntil(() => Game.Scene() == "VR"));
             Transform holder = Loaded("VR/View/Cube", "cube").transform.parent;
             Assert.Equal(3f, holder.localScale.x, 3);
@@ -318,11 +326,15 @@ namespace Tests
         [Fact]
         public void FBXModelDownloadsAndEndsInLoadError()
         {
-            Show(null);
-            UI_ModelShow ms = Game.Find("ModelShow/View").GetComponent<UI_ModelShow>();
+            App.Start();
+            App.Login();
+            Game.Exec("hand model " + JsonConverter.ToJSON(Model(4, "1004", "Robot (FBX)", 3, "fbx/1004.zip")));
+            Game.Click(Main, "ClickVR");
+            Assert.True(App.RunUntil(() => Game.Scene() == "VR"));
+            Host.KeyDown(KeyCode.A);
             // ModelShow's own loader finds no .obj in the FBX zip.
-            ms.LoadMdoel(Model(4, "1004", "Robot (FBX)", 3, "fbx/1004.zip"));
             Assert.True(App.WaitPrompt("当前状态不支持改类型"));
+            Assert.Equal("ModelShow", Game.Scene());
             Game.Type(List, Localization.Get("hq_name"));
             Assert.True(App.WaitPrompt(Localization.Get("load_model_error")));
             Assert.True(File.Exists(Res("Model/1004.zip")));

@@ -9,6 +9,8 @@ using System.IO;
 using System.Reflection;
 using System.Text;
 using System.Threading;
+using CYDAVIK_Json;
+using SolJSON.Convert;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -183,12 +185,13 @@ namespace Player
             return go;
         }
 
-        // Sets an input's value (or picks a popup list's item).
+        // Sets an input's value (or picks a popup list's item, or moves a slider).
         public static void Type(string path, string text)
         {
             GameObject go = Need(path);
             UIInput input = go.GetComponent<UIInput>();
             UIPopupList popup = go.GetComponent<UIPopupList>();
+            UISlider slider = go.GetComponent<UISlider>();
             if (input != null)
             {
                 input.value = text;
@@ -197,9 +200,37 @@ namespace Player
             {
                 popup.value = text;
             }
+            else if (slider != null)
+            {
+                slider.value = Num(text);
+            }
             else
             {
-                throw new ArgumentException(path + " has no UIInput");
+                throw new ArgumentException(path + " has no UIInput, UIPopupList or UISlider");
+            }
+        }
+
+        // What the page that opens a viewer hands it (no file of this version does): the model,
+        // effect or music (JSON as the server sends it; none clears it) or the remark.
+        public static void Hand(string what, string text)
+        {
+            SwitchSceneManager s = SwitchSceneManager.Instance();
+            switch (what)
+            {
+                case "model":
+                    s.m_localModelData = text == null ? null : JsonConverter.ToObject<CYDAVIK_ModelData>(text);
+                    break;
+                case "effect":
+                    s.m_localEffect = text == null ? null : JsonConverter.ToObject<CYDAVIK_Component>(text);
+                    break;
+                case "audio":
+                    s.m_localAudio = text == null ? null : JsonConverter.ToObject<CYDAVIK_Component>(text);
+                    break;
+                case "remark":
+                    s.m_remark = text ?? string.Empty;
+                    break;
+                default:
+                    throw new ArgumentException("hand model|effect|audio <json>, or hand remark <text>");
             }
         }
 
@@ -319,6 +350,12 @@ namespace Player
                     case UIProgressBar p:
                         sb.Append(' ').Append(p.value.ToString("0.00", CultureInfo.InvariantCulture));
                         break;
+                    case AudioSource a:
+                        sb.Append(' ').Append(a.clip != null ? a.clip.name : "none").Append(a.isPlaying ? " playing" : string.Empty);
+                        break;
+                    case UIToggle tg:
+                        sb.Append(tg.value ? " on" : " off");
+                        break;
                     case UIPopupList pl:
                         sb.Append(" \"").Append(pl.value).Append('"');
                         break;
@@ -369,6 +406,12 @@ namespace Player
                     case "drag":
                         n = PathWords(w, 1);
                         Drag(Join(w, 1, n), Num(w[1 + n]), Num(w[2 + n]));
+                        break;
+                    case "hand":
+                        Hand(w[1], Rest(w, 2));
+                        break;
+                    case "load":
+                        Load(w[1]);
                         break;
                     case "key":
                         Host.KeyDown((KeyCode)Enum.Parse(typeof(KeyCode), w[1], true));

@@ -1,4 +1,4 @@
-// Stand-in for NGUI (the UI package): widgets, panel, root, camera, input, sliders, popup list, button message.
+// Stand-in for NGUI (the UI package): widgets, panel, root, camera, input, sliders, popup list, button message, toggle.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -218,5 +218,39 @@ public class UIPopupList : MonoBehaviour
     public void AddItem(string text)
     {
         items.Add(text);
+    }
+}
+
+/// <summary>A toggle: a click chooses it (in a group, only one is chosen); its active sprite shows while chosen.</summary>
+public class UIToggle : MonoBehaviour
+{
+    static readonly List<UIToggle> list = new List<UIToggle>();
+
+    public int group;
+    public UIWidget activeSprite;
+    public bool startsActive;
+    bool mIsActive = true;
+
+    public bool value { get { return mIsActive; } set { Set(value); } }
+
+    void OnEnable() { list.Add(this); }
+    void OnDisable() { list.Remove(this); }
+    void Start() { Set(startsActive); }
+
+    void OnClick()
+    {
+        if (enabled)
+            value = group == 0 ? !value : true;
+    }
+
+    void Set(bool state)
+    {
+        if (state && group != 0)
+            foreach (UIToggle t in list.ToArray())
+                if (t != this && t.group == group)
+                    t.Set(false);
+        mIsActive = state;
+        if (activeSprite != null)
+            activeSprite.alpha = state ? 1f : 0f;
     }
 }

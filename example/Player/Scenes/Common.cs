@@ -203,6 +203,7 @@ namespace Player.Scenes
             Btn(down, "box/no", down, "ClickNo");
             UI_Download d = down.AddComponent<UI_Download>();
             d.m_Bar = Add<UISlider>(down, "box/bar");
+            d.m_Bar.value = 0f;
             pm.m_DownloadNew = Off(down);
             return pm;
         }

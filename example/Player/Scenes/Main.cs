@@ -46,11 +46,15 @@ namespace Player.Scenes
             Menu(main, "model_btn", "ClickDisplayModel");
             Menu(main, "self_btn", "ClickDisplaySetting");
             B.Label(main, "Top/Title/name");
+            // The two tabs are one toggle group: the chosen one's Sprite shows (the web tab first).
             foreach (string tab in new[] { "web_btn", "my_btn" })
             {
                 B.Label(main, "Top/Title/switchBtn/" + tab + "/Label");
-                B.Sprite(main, "Top/Title/switchBtn/" + tab + "/Sprite", "tab");
-                B.Btn(main, "Top/Title/switchBtn/" + tab, main, tab == "web_btn" ? "ClickWebModel" : "ClickModelView");
+                UISprite sprite = B.Sprite(main, "Top/Title/switchBtn/" + tab + "/Sprite", "tab");
+                UIToggle toggle = B.Btn(main, "Top/Title/switchBtn/" + tab, main, tab == "web_btn" ? "ClickWebModel" : "ClickModelView").AddComponent<UIToggle>();
+                toggle.group = 1;
+                toggle.activeSprite = sprite;
+                toggle.startsActive = tab == "web_btn";
             }
             um.m_ui_MainView = ui;
             um.ar_btn_object = vr;
