@@ -34,8 +34,8 @@ public class LoadFBXZip : MonoBehaviour
 
 
     /// <summary>
-    /// Both the downward offset and the scale of the model; stays 0 unless the archive name is
-    /// numeric.
+    /// Both the downward offset and the scale of the model; stays 0 (scale 1) unless the archive
+    /// name is numeric.
     /// </summary>
     private float m_modelOffset = 0f;
 
@@ -43,6 +43,10 @@ public class LoadFBXZip : MonoBehaviour
     {
         dependencies[0] = string.Empty;
         objfile = string.Empty;
+        if (m_waitingObj != null)
+        {
+            m_progressLabel = m_waitingObj.transform.Find("Box/Label").GetComponent<UILabel>();
+        }
         if (m_currentModel != null)
         {
             Load(m_currentModel.path);
@@ -194,8 +198,8 @@ public class LoadFBXZip : MonoBehaviour
         m_modelObj.transform.parent = transform;
         m_modelObj.transform.localPosition = new Vector3(0f, -m_modelOffset, 0f);
         m_modelObj.transform.localEulerAngles = new Vector3(0f, 0f, 0);
-        // With the default offset of 0 the model is scaled to zero.
-        m_modelObj.transform.localScale = Vector3.one * m_modelOffset;
+        // With the default offset of 0 the model keeps its own scale.
+        m_modelObj.transform.localScale = m_modelOffset > 0f ? Vector3.one * m_modelOffset : Vector3.one;
 
         m_effect = transform.Find("effect");
         if (m_effect != null)

@@ -165,7 +165,11 @@ public class LoadModelZip : MonoBehaviour
             if (objfile != string.Empty)
             {
                 objfile = string.Format("Model/{0}/{1}", dicName, objfile);
-                this.checkLoadOver();
+                // With no diffuse file in the folder the model's icon is the texture.
+                if (dependencies[0] == string.Empty)
+                    LoadImage();
+                else
+                    this.checkLoadOver();
             }
             else
             {
@@ -233,9 +237,10 @@ public class LoadModelZip : MonoBehaviour
                             {
                                 File.Delete(path);
                             }
-                            FileStream fs = File.OpenWrite(path);
-                            e.Extract(fs);
-                            fs.Close();
+                            using (FileStream fs = File.OpenWrite(path))
+                            {
+                                e.Extract(fs);
+                            }
                             // Yields the thread briefly between entries.
                             System.Threading.Thread.Sleep(1);
                         }
@@ -330,8 +335,8 @@ public class LoadModelZip : MonoBehaviour
             float y = 1 / meshSize.y;
             float z = 1 / meshSize.z;
             float scale = Math.Min(x, y);
-            // Captures the x/y minimum before z is included; it is used for the shadow offset.
-            big = scale;
+            // The applied scale, z included; it is used for the shadow offset.
+            big = Math.Min(scale, z);
             scale = Math.Min(scale, z);
 
             m_modelObj.transform.localScale = new Vector3(scale, scale, scale);

@@ -22,6 +22,10 @@ public class PlayAction : MonoBehaviour {
             m_canPlay = true;
             m_time = m_interval;
         }
+        else
+        {
+            return;
+        }
         // Adds a new event each time the object is enabled, so FinishCallback can run several
         // times per play after repeated enables.
         AnimationEvent anim = new AnimationEvent();

@@ -193,12 +193,10 @@ public class ResourceManager
                         Helper.Log("www.progress = " + www.progress);
                     }
 
-                    if (www.texture == null)
+                    if ((texture2d = www.texture) == null)
                     {
                         Helper.LogError("Load Faild");
                     }
-
-                    texture2d = www.texture;
 
                 }
 
@@ -275,6 +273,7 @@ public class ResourceManager
                     {
                         Resource res = new Resource();
                         mCachedResource.Add(depend[i], res);
+                        m_dependBundle.Add(assetBundle);
                     }
                 }
             }
@@ -291,10 +290,12 @@ public class ResourceManager
         yield return wwww;
         if (wwww.error != null)
         {
+            Helper.Log("load faild :" + wwww.error);
         }
 
         if (!wwww.isDone)
         {
+            Helper.Log("www.progress = " + wwww.progress);
         }
 
         if (wwww.assetBundle == null)

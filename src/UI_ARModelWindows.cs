@@ -198,6 +198,7 @@ public class UI_ARModelWindows : MonoBehaviour {
     void ClosePict()
     {
         transform.Find("pict").gameObject.SetActive(false);
+        if (m_sharePict.mainTexture != null) Destroy(m_sharePict.mainTexture);
         m_sharePict.mainTexture = null;
         m_shareBtn.SetActive(false);
     }
@@ -224,9 +225,12 @@ public class UI_ARModelWindows : MonoBehaviour {
         Debug.Log(string.Format("截屏了一张图片: {0}", uri));
 
         transform.Find("pict").gameObject.SetActive(true);
+        // OnDisable hides the preview texture; the tween below only runs while it is active.
+        m_sharePict.gameObject.SetActive(true);
 
         // The in-memory texture is shown directly, so the preview does not wait for the file to be
-        // read back.
+        // read back. A capture still shown is released first.
+        if (m_sharePict.mainTexture != null) Destroy(m_sharePict.mainTexture);
         m_sharePict.mainTexture = tex;
         TweenScale ts = m_sharePict.gameObject.GetComponent<TweenScale>();
         // Any earlier TweenScale is replaced, so every preview starts fresh from 0.3 scale.

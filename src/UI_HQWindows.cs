@@ -116,7 +116,6 @@ public class UI_HQWindows : MonoBehaviour
 	{
 		WaitingManager.Instance().HiddenWaiting();
 		list_lab.Clear ();
-		listobj.Clear ();
 		// Drops the pending ResetModel timer and the interval timer before ResetModel runs below,
 		// so neither timer fires after the window is hidden.
 		ServerTime.Instance ().UnRegisterTriggerTime (new TimeCallBack (ResetModel));
@@ -129,9 +128,10 @@ public class UI_HQWindows : MonoBehaviour
 		m_Texture_down.height = 1;
 		m_Texture_up.width = 1;
 		m_Texture_up.height = 1;
-		// Must run before listobj is emptied, yet listobj.Clear() sits above it, so the effect
-		// cleanup loop in ResetModel finds no entries here.
+		// Runs before listobj is emptied, so the effect cleanup loop in ResetModel finds the
+		// entries the cancelled timer would have removed.
 		ResetModel ();
+		listobj.Clear ();
 		if (AudioManager.Instance () != null) 
 		{
 			AudioManager.Instance ().Stop ();

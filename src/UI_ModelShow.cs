@@ -70,7 +70,7 @@ public class UI_ModelShow : MonoBehaviour
             if (icon != null)
             {
                 float angle = icon.localEulerAngles.z;
-                angle = angle < 0 ? 90 : -90;
+                angle = angle > 180 ? 90 : -90;
                 icon.localEulerAngles = new Vector3(0, 0, angle);
             }
         }

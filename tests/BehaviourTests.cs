@@ -84,6 +84,10 @@ namespace Tests
             Assert.False(anim.isPlaying);
             Game.Step(0.1f, 2);
             Assert.True(anim.isPlaying);
+            // On a model part with no animation it does nothing.
+            Make("still", go => go.AddComponent<PlayAction>());
+            Game.Step(0.1f, 31);
+            lock (App.Log) Assert.DoesNotContain(App.Log, l => l.StartsWith("Exception"));
 
             // A 300-wide notice runs from +250 to -250 in 30 s, again and again.
             GameObject notice = Make("notice", go =>

@@ -465,6 +465,7 @@ namespace Tests
             GameApplication app = GameApplication.Initialize();
             Assert.IsType<AndriodApplication>(app);
             Assert.Same(app, GameApplication.Initialize());
+            Assert.Same(ApplicationMain.GetManager().transform, app.transform.parent);
             string vf = Application.dataPath + "/Version.tw";
             Assert.Equal(string.Empty, app.Version());
             app.SetVersion("9");

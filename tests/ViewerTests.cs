@@ -134,6 +134,16 @@ namespace Tests
             Assert.Equal(10f, tiny.transform.localScale.x, 3);
             Assert.False(File.Exists(Res("Model/evil.txt")) || File.Exists(Res("Model/tiny.zip")));
 
+            // With no diffuse file the model's icon is its texture.
+            using (ZipArchive z = ZipFile.Open(Res("Model/bare.zip"), ZipArchiveMode.Create))
+            {
+                Write(z, "bare.obj", "v 0 0 0\nv 1 0 0\nv 0 1 0\nf 1 2 3\n");
+            }
+            CYDAVIK_ModelData bare = Model(8, "bare", "Bare", 1, "model/bare.zip");
+            bare.image = Cube.image;
+            ms.LoadMdoel(bare);
+            Assert.Equal(16, Loaded("ModelShow/Model3D", "bare").GetComponentInChildren<MeshRenderer>().material.mainTexture.width);
+
             ms.LoadMdoel(Model(3, "poster", "Poster (no model)", 1, "model/poster.zip"));
             Assert.True(App.WaitPrompt("当前状态不支持改类型"));
         }
@@ -294,9 +304,18 @@ namespace Tests
             Assert.True(App.On(V + "/Sprite") && App.On(V + "/pict/share"));
             Assert.True(Logged("CompressPict(" + ResourceManager.Instance().GetSavePath() + "Sceenshot.png)"));
 
+            Texture photo = Game.Find(V + "/pict/Texture").GetComponent<UITexture>().mainTexture;
             Game.Click(V, "ClickShare");
             Assert.True(Logged("shareInSDK(" + ResourceManager.Instance().GetSavePath() + "Sceenshot.png, 0"));
             Assert.False(App.On(V + "/pict"));
+            Game.Step();
+            Assert.True(photo == null);
+            // Hidden and shown again, the window still previews a photo and brings its buttons back.
+            Game.Find(V).SetActive(false);
+            Game.Find(V).SetActive(true);
+            Game.Click(V, "TakePhoto");
+            Game.Step(Game.FrameTime, 41);
+            Assert.True(App.On(V + "/pict/Texture") && App.On(V + "/Sprite") && App.On(V + "/TakePhone"));
             Game.Click(V, "ClickBack");
             Assert.True(App.RunUntil(() => App.Text("ModelShow/View/btnList/name/value") == "Cube"));
         }

@@ -278,9 +278,10 @@ public class AndriodApplication : GameApplication
             GameObject obj = GameObject.Find("UI");
             if (obj != null)
             {
-                // Find returns null if any part of this path is missing, and GetComponent on it
-                // then throws, so the path must match the scene tree exactly.
-                UITexture icon = obj.transform.Find("UI_Main/UserView/button_list/offset/head_btn/icon").GetComponent<UITexture>();
+                // Find returns null if any part of this path is missing, as before the user view
+                // is made; then there is no icon to set.
+                Transform iconTrans = obj.transform.Find("UI_Main/UserView/button_list/offset/head_btn/icon");
+                UITexture icon = iconTrans != null ? iconTrans.GetComponent<UITexture>() : null;
                 if (icon != null)
                 {
                     icon.mainTexture = texure;
@@ -295,6 +296,7 @@ public class AndriodApplication : GameApplication
                 Debug.LogError(www.error);
             }
         }
+        www.Dispose();
     }
 }
 }

@@ -22,7 +22,7 @@ namespace GameSDK
             {
                 GameObject gameObj = new GameObject("GameApplication");
                 Transform manager = ApplicationMain.GetManager().transform;
-                manager = gameObj.transform.parent;
+                gameObj.transform.parent = manager;
                 m_app = gameObj.AddComponent<AndriodApplication>();
             }
             return m_app;
