@@ -92,7 +92,7 @@ public class UI_ChooseModel : MonoBehaviour
         WaitingManager.Instance().HiddenWaiting(m_waitingObj, "UI_ChooseMusic_http");
 
         CYDAVIK_ProductsPackage package = JsonConverter.ToObject<CYDAVIK_ProductsPackage>(msg.s_result);
-       if(package.code != 1)
+       if(package == null || package.code != 1)
        {
            m_scrollView.currentMomentum = new Vector3(0, 0.01f, 0f);
            return;
@@ -157,7 +157,8 @@ public class UI_ChooseModel : MonoBehaviour
         m_grid.repositionNow = true;
         m_scrollView.verticalScrollBar.value = 0f;
 
-        UrlRequest();
+        if (package.page.Count == pageSize)
+            UrlRequest();
 
         // 编辑另存为后,选择之前的模型
         if (m_modelData != null)

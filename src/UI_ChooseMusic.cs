@@ -87,6 +87,8 @@ public class UI_ChooseMusic : MonoBehaviour
     }
     void requestAllMusics(HttpClient.Message msg)
     {
+        WaitingManager.Instance().HiddenWaiting(m_waitingObj, "UI_Music_http");
+
         CYDAVIK_ComponentPackage package = JsonConverter.ToObject<CYDAVIK_ComponentPackage>(msg.s_result);
 
         if (package == null || package.message == null || !package.message.type.Equals("success") ||
@@ -97,8 +99,6 @@ public class UI_ChooseMusic : MonoBehaviour
         Dictionary<int, CYDAVIK_Component> musics = CYDAVIK_JsonDataManager.Instance().GetComonpents(m_key);
         if (musics == null)
             return;
-
-        WaitingManager.Instance().HiddenWaiting(m_waitingObj, "UI_Music_http");
 
         #region 生成
         //生成控件

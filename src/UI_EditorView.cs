@@ -90,6 +90,8 @@ public class UI_EditorView : MonoBehaviour {
 
         if (m_modelData != null) {
             chooseModel_label.text = m_modelData.name;
+        } else {
+            chooseModel_label.text = Localization.Get("plz_choose");
         }
 
         if (m_effectCom != null) {
@@ -148,6 +150,9 @@ public class UI_EditorView : MonoBehaviour {
 
     void DeleteCallBack( HttpClient.Message msg) {
         CYDAVIK_Json.CYDAVIK_Message message = JsonConverter.ToObject<CYDAVIK_Json.CYDAVIK_Message>(msg.s_result);
+        if (message == null) {
+            return;
+        }
         PromptManager.Instance().AddPrompt(message.content);
 
         if (message.type.Equals("success")) {
@@ -218,7 +223,7 @@ public class UI_EditorView : MonoBehaviour {
 
         CYDAVIK_Json.CYDAVIK_ModifyImg message = JsonConverter.ToObject<CYDAVIK_Json.CYDAVIK_ModifyImg>(msg.s_result);
 
-        if (message.code == 1) {
+        if (message != null && message.code == 1) {
             if (m_updateItem != null) {
                 System.Collections.Generic.List<CYDAVIK_Json.CYDAVIK_Component> _compoents = new System.Collections.Generic.List<CYDAVIK_Json.CYDAVIK_Component>();
                 if (m_effectCom != null) {
@@ -251,6 +256,9 @@ public class UI_EditorView : MonoBehaviour {
         WaitingManager.Instance().HiddenWaiting(m_waitingObjs, "EidtorWindows");
 
         CYDAVIK_Json.CYDAVIK_Message message = JsonConverter.ToObject<CYDAVIK_Json.CYDAVIK_Message>(msg.s_result);
+        if (message == null) {
+            return;
+        }
 
         PromptManager.Instance().AddPrompt(message.content);
 

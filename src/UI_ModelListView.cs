@@ -202,7 +202,7 @@ public class UI_ModelListView : MonoBehaviour
         CYDAVIK_ModelPackage package = SolJSON.Convert.JsonConverter.ToObject<CYDAVIK_ModelPackage>(msg.s_result);
         // A failed code, an empty catalogue or a total equal to what is already shown ends paging;
         // the small momentum nudges the scroll view to settle.
-        if (package.code != 1 || package.total == m_allModels.Count || package.total == 0)
+        if (package == null || package.code != 1 || package.total == m_allModels.Count || package.total == 0)
         {
             m_isRquestEnd = true;
             m_scrollView.currentMomentum = new Vector3(0f, 0.01f, 0f);
@@ -290,7 +290,7 @@ public class UI_ModelListView : MonoBehaviour
     void requestImage(HttpClient.Message msg)
     {
         string url = msg.url;
-        url.Replace("//","/");
+        url = url.Replace("//","/");
         // The file name is taken from the last path segment before the final slash of the URL,
         // plus the configured icon extension.
         string key =url.Substring(0,url.LastIndexOf("/"));

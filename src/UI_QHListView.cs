@@ -169,19 +169,20 @@ public class UI_QHListView : MonoBehaviour {
         CYDAVIK_QHPackage package = SolJSON.Convert.JsonConverter.ToObject<CYDAVIK_QHPackage>(msg.s_result);
         // An empty page or a non-"success" message aborts, showing the server's message text when
         // there is one.
-        if (package.page == null || package.page.Count == 0 ||package.message==null||!package.message.type.Equals("success"))
+        if (package == null || package.page == null || package.page.Count == 0 ||package.message==null||!package.message.type.Equals("success"))
         {
-            if (package.message != null)
+            if (package != null && package.message != null)
                 PromptManager.Instance().AddPrompt(package.message.content);
             return;
         }
         m_currentPlayList = package.currentPlayList;
         // When the server's total equals the rows shown, paging is marked ended and nothing is
-        // rebuilt.
+        // rebuilt, except on a page-1 reload, which still takes the changed items.
         if (package.total == m_allQHObjs.Count)
         {
             m_isRquestEnd = true;
-            return;
+            if (m_barValue != 0f)
+                return;
         }
 			
         m_totalNum = package.total;
@@ -316,13 +317,13 @@ public class UI_QHListView : MonoBehaviour {
     {
         CYDAVIK_PlayListItem md = null;
         m_allPlayList.TryGetValue(key,out md);
-        if (md == null)
+        if (md == null || md.product == null || md.product.Count == 0)
             return;
         // 180 is only the fallback; TryParse overwrites angle and sets 0 when the setting is not a
         // number. The URL sends angle divided by 90, e.g. 360 becomes 4.
         int angle = 180;
         int.TryParse(Config.m_angle, out angle);
-        // Uses the first product's sn, so the playlist is expected to have at least one product.
+        // Uses the first product's sn; a playlist with no product opens nothing.
         string url = string.Format("{0}/test/parse.html?id={1}&angle={2}&direction={3}", Config.URL, md.product[0].sn, angle / 90, Config.m_direction);
         m_webQhWin.m_uri = url;
         SwitchUIAnimation.Instance().SwitchUIAlpha(m_MainView.gameObject, m_webQhWin.gameObject);

@@ -163,22 +163,24 @@ public class UI_QHPublic : MonoBehaviour
         }
 
         CYDAVIK_QHPackage data = (CYDAVIK_QHPackage)JsonConverter.ToObject<CYDAVIK_QHPackage>(msg.s_result);
-        // Any failure, including an empty page, only shows a prompt; the rows already loaded stay
-        // as they are.
-        if (data.page == null || data.page.Count == 0 || data.message == null || !data.message.type.Equals("success"))
+        // Any failure, including an empty page, only shows the server's message, if any; the rows
+        // already loaded stay as they are.
+        if (data == null || data.page == null || data.page.Count == 0 || data.message == null || !data.message.type.Equals("success"))
         {
-            PromptManager.Instance().AddPrompt(data.message.content);
+            if (data != null && data.message != null)
+                PromptManager.Instance().AddPrompt(data.message.content);
             return;
         }
 
         m_currentPlayList = data.currentPlayList;
 
         // Once every playlist the server reports already has a row, the rest of the merge is
-        // skipped.
+        // skipped, except on a page-1 reload, which still takes the changed items.
         if (data.total == m_allQHObjs.Count)
         {
             m_isRquestEnd = true;
-            return;
+            if (m_barValue != 0f)
+                return;
         }
 
         m_totalNum = data.total;
@@ -350,7 +352,7 @@ public class UI_QHPublic : MonoBehaviour
     {
         CYDAVIK_PlayListItem _item = null;
         m_allPlayList.TryGetValue(key, out _item);
-        if(_item == null)
+        if(_item == null || _item.product == null || _item.product.Count == 0)
         {
             return;
         }

@@ -49,11 +49,17 @@ namespace Tests
             Assert.Equal("无", Label("choose_effect_btn"));
 
             // The model chooser refuses yes with nothing chosen; a choice ticks only its row.
+            System.IO.TextWriter con = System.Console.Out, srv = new System.IO.StringWriter();
+            System.Console.SetOut(srv);
             Game.Click(Ed, "ClickChooseModel");
             Game.Click(UM + "ChooseModel", "ClickYes");
             Assert.Contains("请选择一个模型", App.Prompts());
             string grid = Choose("ClickChooseModel", "ChooseModel", "Model/ModelList", "2");
             Assert.Equal("Pyramid", App.Text(UM + "ChooseModel/currentUse/text"));
+            // Its one short page is asked for once.
+            App.RunUntil(() => false, 1);
+            System.Console.SetOut(con);
+            Assert.Single(srv.ToString().Split('\n'), l => l.Contains("products/page"));
             Assert.True(App.On(grid + "2/gou") && !App.On(grid + "1/gou"));
             Game.Click(UM + "ChooseModel", "ClickYes");
             Assert.True(App.On(Ed) && !App.On(UM + "ChooseModel"));
@@ -79,6 +85,7 @@ namespace Tests
             Game.Click(Ed, "ClickChooseModel");
             Game.Click(UM + "ChooseModel", "ClickBack");
             Assert.Equal("Bell", Label("choose_backmusic_btn"));
+            Assert.Equal("请选择", Label("choose_model_btn"));
             Game.Click(Ed, "ClickFinish");
             Assert.Contains("请先选择模型", App.Prompts());
         }

@@ -153,6 +153,9 @@ namespace Tests
             // (Its thumbnail first: a second request for the same picture while one waits gets no reply.)
             Assert.True(App.RunUntil(() => Game.Find(person + "/QHList/UIGride/201/icon")?.GetComponent<UITexture>().mainTexture != null), "no own rows");
             Assert.Equal("My cube", App.Text(person + "/QHList/UIGride/201/name"));
+            // A playlist with no model opens nothing, without an error.
+            Game.Click(person, "ClickDisplay", person + "/QHList/UIGride/200");
+            Assert.True(App.On(person) && !Logs().Any(l => l.StartsWith("Exception")));
 
             Game.Click(QH, "clickPublic");
             Assert.True(App.On(pub) && !App.On(person));
