@@ -67,13 +67,15 @@ public class ServerTime
         if (m_triggerTimes.Count <= 0)
             return;
         // Count is read again on every pass, so a timer added by a callback is updated in the same
-        // frame.
+        // frame. A non-looping timer that fired is removed; a removed timer leaves its index to the next.
         for (int i = 0; i < m_triggerTimes.Count; i++ )
         {
             var timer = m_triggerTimes[i];
             if (timer != null)
             {
                 timer.Update();
+                if (!timer.m_loop && timer.m_currentTime >= timer.m_triggerTime) m_triggerTimes.Remove(timer);
+                if (i < m_triggerTimes.Count && m_triggerTimes[i] != timer) i--;
             }
         }
     }

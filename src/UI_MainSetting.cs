@@ -37,10 +37,8 @@ public class UI_MainSetting : MonoBehaviour {
 
     public void SetCurrentSelection() {
          if(UIPopupList.current != null) {
-            // Stores the localized text when the list is localized, so the saved value can differ
-            // from the raw key Start feeds back into value.
-            string name = UIPopupList.current.isLocalized
-                        ? Localization.Get(UIPopupList.current.value) : UIPopupList.current.value;
+            // Stores the item's key (not its localized text), the value Start feeds back and readers parse.
+            string name = UIPopupList.current.value;
 
             PlayerPrefs.SetString("QH_Angle", name);
             Config.m_angle = name;

@@ -54,7 +54,8 @@ class Client
         //获取当前ip
         IPAddress[] ipArray;
         ipArray = Dns.GetHostAddresses(Dns.GetHostName());
-        MyIPAddress = ipArray[0];
+        MyIPAddress = Array.Find(ipArray, ip => ip.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork && !IPAddress.IsLoopback(ip))
+            ?? Array.Find(ipArray, ip => ip.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork) ?? ipArray[0];
         string str = MyIPAddress.ToString();
         m_ipstr = str.Substring(0, str.LastIndexOf(".") + 1);
 
@@ -83,7 +84,7 @@ class Client
             }
             if (info.StartsWith("quanxi"))
             {
-                list.Add(info);
+                lock (list) list.Add(info);
                 hasNews = true;
             }
         }
@@ -158,6 +159,7 @@ class Client
             listener = null;
             if (sock != null)
             {
+                sock.Close();
                 sock = null;
             }
         }
@@ -371,6 +373,7 @@ public class UI_Remote : MonoBehaviour {
     {
         m_timeCount += Time.deltaTime;
 
+        lock (Client.Instance().list) // the listen thread adds replies to it
         if (Client.Instance().hasNews)
         {
             List<string> ss = Client.Instance().list;
@@ -560,7 +563,7 @@ public class UI_Remote : MonoBehaviour {
 
         m_alpha.PlayForward();
         m_scale.PlayForward();
-        Destroy(newCircle.gameObject, 1f);
+        Destroy(newCircle.gameObject, 1.2f);
             m_scale.AddOnFinished(() =>
         {
             if (m_isRearching)

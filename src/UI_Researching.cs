@@ -90,8 +90,8 @@ public class UI_Researching : MonoBehaviour {
 
         alpha.PlayForward();
         scale.PlayForward();
-        // The copy is destroyed after 1 s, when the 1 s scale tween ends and the next ring starts.
-        Destroy(circle.gameObject, 1);
+        // The copy is destroyed once faded (1.2 s), after the 1 s scale tween ends and starts the next ring.
+        Destroy(circle.gameObject, 1.2f);
         scale.AddOnFinished(() => 
         {
             if (!m_isRearching)

@@ -5,6 +5,9 @@ public class UI_SureDialog : MonoBehaviour {
 
     public void setEvent(DiagLogEvent _sure) {
         sure = _sure;
+    }
+
+    private void ClickYes() {
         if (sure != null)
         {
             sure();

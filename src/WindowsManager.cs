@@ -46,9 +46,9 @@ public class WindowsManager
     public Vector2 GetBackSize()
     {
         Vector2 backRate = GetBackRate();
-        // m_screenScale is stored inverted, so this multiplies by the ratio again (×2 for
-        // 1080x1920).
-        return backRate * (1 / m_screenScale);
+        // Pixels to the 640x960 units of the adapted UI camera: m_screenScale is stored inverted, so
+        // 1080x1920 gives 1080x2160 × 0.5 = 540x1080.
+        return backRate * m_screenScale;
     }
     //获取规格
     private Vector2 GetBackRate()

@@ -67,6 +67,8 @@ namespace Tests
         {
             string text = "{\"a\":[1,-2.5e3,true,false,null],\"b\":{\"c\":\"x\\\"y\\\\z\\n\"},\"d\":[]}";
             Assert.Equal(text, JsonConverter.ToJsonObject(text).ToString());
+            // A struct's own-type property (DateTime.Date) is left out; the others print.
+            Assert.Contains("\"Year\":2020", JsonConverter.ToJSON(new { at = new DateTime(2020, 1, 2) }));
         }
 
         [Theory]

@@ -318,6 +318,9 @@ namespace Tests
             Game.Step(0.25f, 1);
             Assert.Equal(new[] { 1, 1, 2 }, new[] { once, reset, loop });
             Assert.False(st.IsInTriggerEvent(onceCb));
+            // Fired, a one-shot timer is done: it does not fire again on the next frames.
+            Game.Step(0.25f, 1);
+            Assert.Equal(1, reset);
             st.UnRegisterTriggerTime(resetCb);
             Assert.True(st.IsInTriggerEvent(loopCb));
             Game.Step(0.25f, 4);
@@ -380,6 +383,10 @@ namespace Tests
             int sure = 0;
             pm.AddSingButton("ok", () => sure++);
             Game.Step();
+            Assert.Equal(0, sure);
+            Assert.Equal(new[] { "ok" }, App.Prompts());
+            Game.Find("UI Root/Prompt/prompt/box/yes").SendMessage("OnClick");
+            Game.Step();
             Assert.Equal(1, sure);
             Assert.Empty(App.Prompts());
 
@@ -428,7 +435,8 @@ namespace Tests
             App.Start();
             WindowsManager wm = WindowsManager.getManager();
             Assert.Equal(0.5f, wm.m_screenScale, 4);
-            Assert.Equal(new Vector2(2160, 4320), wm.GetBackSize());
+            // The 1080x2160 pixel cover in the adapted camera's 640x960 units.
+            Assert.Equal(new Vector2(540, 1080), wm.GetBackSize());
             GameObject win = new GameObject("Win");
             win.SetActive(false);
             GameObject cam = new GameObject("Camera");

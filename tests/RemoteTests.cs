@@ -17,12 +17,13 @@ namespace Tests
         const string Hq = Main + "/Top/scrollView/QH/person", QhRow = Hq + "/QHList/UIGride/201", Thumb = R + "/joystick/thumb";
         const float F = Game.FrameTime;
 
-        // The search sends to .100-.210 beside the host name's first address: only loopback may get it.
+        // The search sends to .100-.210 beside the host name's first IPv4 address that is not loopback (else its
+        // loopback one): only loopback may get it.
         static void Loopback()
         {
-            IPAddress ip = Dns.GetHostAddresses(Dns.GetHostName())[0];
-            Assert.True(ip.ToString().StartsWith("127."), "The remote's search would send to " + ip + "'s network (.100-.210): "
-                + "run the tests inside unshare -n sh -c 'ip link set lo up && ...', where the host name gives 127.x");
+            IPAddress[] ip = Dns.GetHostAddresses(Dns.GetHostName()).Where(a => a.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork).ToArray();
+            Assert.True(ip.Length > 0 && ip.All(IPAddress.IsLoopback), "The remote's search would send to " + string.Join(", ", ip) + "'s network (.100-.210): "
+                + "run the tests inside unshare -n sh -c 'ip link set lo up && ...', where the host name gives 127.x only");
         }
 
         // Signed in (again: the saved session signs in at start), the remote view opened from settings.

@@ -195,6 +195,7 @@ namespace Player.Scenes
 
             GameObject sure = Go(go, "SureTemplate");
             Label(sure, "box/content");
+            Btn(sure, "box/yes", sure, "ClickYes");
             sure.AddComponent<UI_SureDialog>();
             pm.m_SingButtonObj = Off(sure);
 

@@ -99,6 +99,8 @@ namespace SolJSON.Convert.JSHelper
                 var properties = objType.GetProperties();
                 foreach (var i in properties)
                 {
+                    // A struct's property of its own type (DateTime.Date, Vector3.normalized) would recurse without end.
+                    if (isValueType && i.PropertyType == objType) continue;
                     dic.Add(i.Name, Convert(i.GetGetMethod().FastInvoke(obj2)));
                 }
 
