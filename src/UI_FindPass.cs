@@ -67,8 +67,8 @@ public class UI_FindPass : MonoBehaviour {
     {
         WaitingManager.Instance().HiddenWaiting(m_Waitingobj, "UI_FindPass");
         CYDAVIK_MessagePackage message = JsonConverter.ToObject<CYDAVIK_MessagePackage>(msg.s_result);
-        // Success needs both a message object and code 1; the else branch then reads
-        // message.message.content, which assumes message.message is present on failure too.
+        // Success needs both a message object and code 1; a failure prompts the message when
+        // there is one.
         if (message.message != null && message.code == 1)
         {
             // Counting starts at 60; CountDownTime ticks once per second, so the button unlocks
@@ -78,7 +78,7 @@ public class UI_FindPass : MonoBehaviour {
             send_btn_sprite.color = new Color(0, 255, 255, 255);
             ServerTime.Instance().RegisterTriggerTime(1.0f, true, CountDownTime);
         }
-        else
+        else if (message.message != null)
         {
             PromptManager.Instance().AddPrompt((message.message).content);
         }
@@ -110,7 +110,7 @@ public class UI_FindPass : MonoBehaviour {
             string url = string.Format("{0}/api/password/reset.jhtml", Config.URL);
             // The same password value goes in both password and confirmPassword, because the
             // screen has a single password field.
-            string data = string.Format("username={0}&password={1}&confirmPassword={2}&captcha={3}",m_account_input.value,m_pass_input.value,m_pass_input.value,m_authcode_input.value);
+            string data = string.Format("username={0}&password={1}&confirmPassword={2}&captcha={3}",System.Uri.EscapeDataString(m_account_input.value),System.Uri.EscapeDataString(m_pass_input.value),System.Uri.EscapeDataString(m_pass_input.value),System.Uri.EscapeDataString(m_authcode_input.value));
             HttpClient.Instance().RegisterEvent(string.Format("{0}?{1}", url, data), RegisterCallBack);
             HttpClient.Instance().AsyncHttpPost(url, data);
             WaitingManager.Instance().DisplayWaiting(m_Waitingobj, "UI_FindPass", 10f);
@@ -126,7 +126,8 @@ public class UI_FindPass : MonoBehaviour {
         {
             ClickBack();
         }
-        PromptManager.Instance().AddPrompt((message.message).content);
+        if (message.message != null)
+            PromptManager.Instance().AddPrompt((message.message).content);
     }
 
     /// <summary>
@@ -140,7 +141,7 @@ public class UI_FindPass : MonoBehaviour {
             PromptManager.Instance().AddPrompt(Localization.Get("regsiter_accout_error_1"));
             return false;
         }
-        else if (!System.Text.RegularExpressions.Regex.IsMatch(m_account_input.value, @"^0?1[3|4|5|8][0-9]\d{8}"))
+        else if (!System.Text.RegularExpressions.Regex.IsMatch(m_account_input.value, @"^0?1[3458][0-9]\d{8}$"))
         {
             PromptManager.Instance().AddPrompt(Localization.Get("regsiter_accout_error_2"));
             return false;

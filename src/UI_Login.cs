@@ -41,7 +41,7 @@ public class UI_Login : MonoBehaviour {
     void OnClickLogin()
     {
         // Built before validation, but only sent when CheckAccountPass succeeds.
-        string data = string.Format("username={0}&password={1}", m_account_input.value, m_password_input.value);
+        string data = string.Format("username={0}&password={1}", System.Uri.EscapeDataString(m_account_input.value), System.Uri.EscapeDataString(m_password_input.value));
         if (CheckAccountPass())
         {
             HttpClient.Instance().RegisterEvent(string.Format("{0}?{1}", URL, data), LoginCallBack);
@@ -157,7 +157,7 @@ public class UI_Login : MonoBehaviour {
             PromptManager.Instance().AddPrompt(Localization.Get("regsiter_accout_error_1"));
             return false;
         }
-        else if (!System.Text.RegularExpressions.Regex.IsMatch(m_account_input.value, @"^0?1[3|4|5|8][0-9]\d{8}"))
+        else if (!System.Text.RegularExpressions.Regex.IsMatch(m_account_input.value, @"^0?1[3458][0-9]\d{8}$"))
         {
            PromptManager.Instance().AddPrompt(Localization.Get("regsiter_accout_error_2"));
            return false;

@@ -66,8 +66,8 @@ public class UI_Register : MonoBehaviour {
     {
         WaitingManager.Instance().HiddenWaiting(m_Waitingobj, "UI_Register");
         CYDAVIK_MessagePackage message = JsonConverter.ToObject<CYDAVIK_MessagePackage>(msg.s_result);
-        // Success requires code 1 with a message; the failure branch uses message.message.content
-        // without checking it.
+        // Success requires code 1 with a message; a failure prompts the message when there is
+        // one.
         if (message.message != null && message.code == 1)
         {
             // Starts the 60-second lockout; CountDownTime brings it back to 0.
@@ -76,7 +76,7 @@ public class UI_Register : MonoBehaviour {
             send_btn_sprite.color = new Color(0, 255, 255, 255);
             ServerTime.Instance().RegisterTriggerTime(1.0f, true, CountDownTime);
         }
-        else
+        else if (message.message != null)
         {
            PromptManager.Instance().AddPrompt((message.message).content);
         }
@@ -101,7 +101,7 @@ public class UI_Register : MonoBehaviour {
         {
             string url = string.Format("{0}/api/register/submit.jhtml", Config.URL);
             // The single password value is sent as both password and enPassword.
-            string data = string.Format("username={0}&password={1}&enPassword={2}&captcha={3}",m_account_input.value,m_pass_input.value,m_pass_input.value,m_authcode_input.value);
+            string data = string.Format("username={0}&password={1}&enPassword={2}&captcha={3}",Uri.EscapeDataString(m_account_input.value),Uri.EscapeDataString(m_pass_input.value),Uri.EscapeDataString(m_pass_input.value),Uri.EscapeDataString(m_authcode_input.value));
             HttpClient.Instance().RegisterEvent(string.Format("{0}?{1}", url, data), RegisterCallBack);
             HttpClient.Instance().AsyncHttpPost(url, data);
             WaitingManager.Instance().DisplayWaiting(m_Waitingobj, "UI_Register", 10f);
@@ -110,9 +110,6 @@ public class UI_Register : MonoBehaviour {
     
     void RegisterCallBack(HttpClient.Message msg)
     {
-        // The login flag is set before the response is parsed, so it is true even when
-        // registration fails.
-        ApplicationMain.GetManager().m_islogin = true;
         WaitingManager.Instance().HiddenWaiting(m_Waitingobj,"UI_Register");
         CYDAVIK_MessagePackage message = JsonConverter.ToObject<CYDAVIK_MessagePackage>(msg.s_result);
         if (message.message != null && message.code == 1)
@@ -139,13 +136,15 @@ public class UI_Register : MonoBehaviour {
                 PlayerPrefs.SetString("cookieDomain_2", cookie2.Domain);
             }
 
+            ApplicationMain.GetManager().m_islogin = true;
             GameObject hMainApp = GameObject.Find("ApplicationMain");
             DontDestroyOnLoad(hMainApp);
             SceneManager.LoadScene("UI_Main");
         }
-        // Shown after the scene load is requested as well as on failure; it assumes
-        // message.message is not null.
-        PromptManager.Instance().AddPrompt((message.message).content);
+        // Shown after the scene load is requested as well as on failure, when the reply has a
+        // message.
+        if (message.message != null)
+            PromptManager.Instance().AddPrompt((message.message).content);
     }
 
     bool CheckAccountPass()
@@ -155,7 +154,7 @@ public class UI_Register : MonoBehaviour {
             PromptManager.Instance().AddPrompt(Localization.Get("regsiter_accout_error_1"));
             return false;
         }
-        else if (!System.Text.RegularExpressions.Regex.IsMatch(m_account_input.value, @"^0?1[3|4|5|8][0-9]\d{8}"))
+        else if (!System.Text.RegularExpressions.Regex.IsMatch(m_account_input.value, @"^0?1[3458][0-9]\d{8}$"))
         {
             PromptManager.Instance().AddPrompt(Localization.Get("regsiter_accout_error_2"));
             return false;

@@ -75,7 +75,7 @@ public class UI_UpdatePassWindows : MonoBehaviour
 			
 			ServerTime.Instance().RegisterTriggerTime(1f, true, CountDownTime);
 		}
-		else
+		else if (_package.message != null)
 		{	
 			PromptManager.Instance().AddPrompt(_package.message.content);
 		}
@@ -128,7 +128,8 @@ public class UI_UpdatePassWindows : MonoBehaviour
 		{
 			ClickBack();
 		}
-		PromptManager.Instance().AddPrompt(_package.message.content);
+		if (_package.message != null)
+			PromptManager.Instance().AddPrompt(_package.message.content);
 	}
 
 	private bool CheckAccountPass()
@@ -139,9 +140,9 @@ public class UI_UpdatePassWindows : MonoBehaviour
 			return false;
 		}
 		
-		// The account must start like a mobile number, an optional 0 then 1 and an allowed second
-		// digit; the pattern has no end anchor, so longer input also passes.
-		if (!Regex.IsMatch(m_account_input.value, @"^0?1[3|4|5|8][0-9]\d{8}"))
+		// The account must be a mobile number, an optional 0 then 1 and an allowed second digit,
+		// and nothing after it.
+		if (!Regex.IsMatch(m_account_input.value, @"^0?1[3458][0-9]\d{8}$"))
 		{
 			PromptManager.Instance().AddPrompt(Localization.Get("regsiter_accout_error_2"));
 			return false;

@@ -131,8 +131,8 @@ namespace Tests
             Open("ClickRegister");
             Assert.True(Active("UI Root/Register"));
             Assert.False(Active(LoginView));
-            string n = NewNumber();
-            AskCode("Register", n, "abcdef");
+            string n = NewNumber(), pass = "p&ss=w+rd%1";
+            AskCode("Register", n, pass);
             string code = App.Server.LastSmsCode(n, "memberRegister");
             Assert.NotNull(code);
 
@@ -157,6 +157,9 @@ namespace Tests
             Game.Click("UI Root/Register", "ClickRegister");
             Assert.True(App.RunUntil(() => Game.Scene() == "UI_Main"));
             AssertCookiesSaved();
+            // The password as typed, & = + % included, signs in on the next start.
+            App.Start();
+            App.Login(n, pass);
         }
 
         [Fact]
@@ -166,7 +169,7 @@ namespace Tests
             App.Start();
             Open("ClickFindPass");
             Assert.True(Active("UI Root/FindPass"));
-            AskCode("FindPass", n, "newpass1");
+            AskCode("FindPass", n, "new&pass=1+2%");
             string code = App.Server.LastSmsCode(n, "findPassword");
             Assert.NotNull(code);
             Game.Type("UI Root/FindPass/FindPass/Input/authcode_input", code);
@@ -174,7 +177,7 @@ namespace Tests
             Assert.True(App.WaitPrompt("密码已重置"));
             Assert.True(Active(LoginView));
             Assert.False(Active("UI Root/FindPass"));
-            App.Login(n, "newpass1");
+            App.Login(n, "new&pass=1+2%");
         }
 
         [Fact]
