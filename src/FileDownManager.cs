@@ -93,9 +93,12 @@ public class FileDownManager
                 {
                     m_allDownFiles.Remove(url);
                 }
-                if (m_allDownFileSizes.ContainsKey(url))
+                lock (m_lockSize)
                 {
-                    m_allDownFileSizes.Remove(url);
+                    if (m_allDownFileSizes.ContainsKey(url))
+                    {
+                        m_allDownFileSizes.Remove(url);
+                    }
                 }
             }
 
@@ -210,6 +213,8 @@ public class FileDownManager
             string fileName = fullName.Remove(fullName.LastIndexOf('.'));
             if (File.Exists(fullName))
             {
+                // A file from an earlier download of the same url is replaced.
+                File.Delete(fileName);
                 File.Move(fullName, fileName);
             }
             lock (m_locakObj)

@@ -104,6 +104,9 @@ public class HttpClient
                     //弹出事件
                     MessageEvent evt = null;
                     m_registerList.TryGetValue( uri, out evt );
+                    // Handlers are one-shot: the registration is removed before the handler runs, so
+                    // one it makes again for the next request to the same url stays.
+                    m_registerList.Remove( uri );
                     // Runs on the thread that calls Update, under m_lockObj, so a handler that
                     // blocks also blocks every network callback waiting in HttCallBack.
                     evt.Invoke( result );                   
@@ -123,13 +126,6 @@ public class HttpClient
                 {
                     m_notityList.Remove( m_removeList[i] );
                 }
-
-                // Handlers are one-shot: after one reply the registration is removed and must be
-                // made again for the next request to the same url.
-                if( m_registerList.ContainsKey(m_removeList[i]) )
-                {
-                    m_registerList.Remove( m_removeList[i] );
-                }
             }
             m_removeList.Clear();           
         }
@@ -140,23 +136,29 @@ public class HttpClient
     /// </summary>
 	public void RegisterEvent( string url, MessageEvent evt )
     {
-        //判断是否已经存在
-        if( m_registerList.ContainsKey( url ) )
+        lock( m_lockObj )
         {
-            // A second registration for a url already waiting keeps the first handler and silently
-            // ignores the new one.
-            return;
-        }
+            //判断是否已经存在
+            if( m_registerList.ContainsKey( url ) )
+            {
+                // A second registration for a url already waiting keeps the first handler and silently
+                // ignores the new one.
+                return;
+            }
 
-        //调用消息
-        m_registerList.Add( url , evt );
+            //调用消息
+            m_registerList.Add( url , evt );
+        }
     }
 
     public void UnRegisterEvent( string url )
     {
-        if( m_registerList.ContainsKey( url ) )
+        lock( m_lockObj )
         {
-            m_registerList.Remove( url );
+            if( m_registerList.ContainsKey( url ) )
+            {
+                m_registerList.Remove( url );
+            }
         }
     }
 
@@ -180,9 +182,8 @@ public class HttpClient
             state.Destroy();
             state = null;
 
-            // Add throws if the same url already has an undelivered reply in this frame, so two
-            // identical requests finishing before one Update will fail on the second.
-            m_notityList.Add( result.url, result );
+            // A later reply to the same url replaces one not yet delivered in this frame.
+            m_notityList[result.url] = result;
         }
     }
 
@@ -393,7 +394,7 @@ public class HttpClient
 			HttpWebRequest request       = state.request;
 
 			//response
-            HttpWebResponse response     = request.GetResponse() as HttpWebResponse;
+            HttpWebResponse response     = request.EndGetResponse(asynR) as HttpWebResponse;
             // Response cookies are replaced by those the shared container holds for the reply's
             // uri, so the first two cookies it has for that uri are copied below.
             response.Cookies = m_Cookie.GetCookies(response.ResponseUri);
@@ -541,6 +542,12 @@ public class HttpClient
             state.info              = info;
             state.md5               = md5;
 
+            //push
+            lock( m_requestList )
+            {
+                m_requestList.Add( state );
+            }
+
             //begin
             IAsyncResult asynR      = request.BeginGetResponse(DownFileRespCallBack,state);
             ThreadPool.RegisterWaitForSingleObject(asynR.AsyncWaitHandle, new WaitOrTimerCallback(TimeoutCallback), state, TIME_OUT, true);
@@ -550,6 +557,8 @@ public class HttpClient
            
             Helper.LogError( "downFile Request error ..." );
 
+            removeRquest( state );
+
             //note complete
             if( state.completeCallback != null )
             {
@@ -558,9 +567,6 @@ public class HttpClient
 
             return;
         }
-
-        //push
-        m_requestList.Add( state );
     }
 
     //请求回调
@@ -580,7 +586,7 @@ public class HttpClient
             state.request                = null;
 
             //query the content-length
-            state.content_length         = int.Parse(state.response.Headers.Get("Content-Length"));
+            state.content_length         = Convert.ToInt32(state.response.Headers.Get("Content-Length"));
 
             //query the range
             string content_range         = state.response.Headers.Get("Content-Range");
@@ -633,6 +639,11 @@ public class HttpClient
                     }
                 }
             }          
+            else if( state.completeCallback != null )
+            {
+                // A reply without a range (e.g. a plain 200) is not the asked range: failure.
+                state.completeCallback( state, -1, string.Empty );
+            }
         }
         catch( WebException ex )
         {
@@ -652,8 +663,8 @@ public class HttpClient
             return;
         }
 
-        // Reached when there is no usable Content-Range or after a re-request, so this response is
-        // closed and the state leaves the list without a completion call.
+        // Reached when there is no usable Content-Range (reported above) or after a re-request, so
+        // this response is closed and the state leaves the list.
         if( state.response != null )
         {
             state.response.Close();
@@ -742,7 +753,7 @@ public class HttpClient
                 }
             }
         }
-        catch( WebException ex)
+        catch( Exception ex)
         {
             Helper.LogError( "DownFileReadCallBack error ..." + ex.ToString() );
             if ( state.response != null ) 
@@ -755,9 +766,8 @@ public class HttpClient
             //note complete
             if( state.completeCallback != null )
             {
-                // A read error reports what was gathered so far with the md5, so a receiver must
-                // compare the size itself to tell it from success.
-                state.completeCallback( state, state.requestData.Count, state.md5 );
+                // A read error reports -1, the same as a failed start.
+                state.completeCallback( state, -1, string.Empty );
             }
             
             return;

@@ -95,7 +95,7 @@ public class UI_Download : MonoBehaviour {
         m_Bar.value = 1;
         if (File.Exists(zipTempPath))
         {
-          File.Move(zipTempPath, Path.ChangeExtension(zipTempPath, "apk"));
+          File.Move(zipTempPath, filePath);
           InstallApk();
         }
         else if(File.Exists(filePath))

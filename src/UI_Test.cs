@@ -80,7 +80,8 @@ public class UI_Test : WindowsBase
         string savePath = "D://xx.temp";
         if (File.Exists(savePath))
         {
-            // File.Move throws if the target already exists.
+            // File.Move throws if the target already exists, so an earlier one is deleted first.
+            File.Delete("D://xx.obj");
             File.Move(savePath,"D://xx.obj");
         }
     }

@@ -177,6 +177,18 @@ namespace Tests
                 Assert.All(proxy.Heads, h => Assert.Contains("Range: bytes=0-1000000000", h));
             }
 
+            // A plain 200 (no range) and a body cut short both end with -1.
+            using (new FakeProxy("HTTP/1.1 200 OK\r\nContent-Length: 5\r\nConnection: close\r\n\r\nhello", FakeProxy.Partial("0-9/10", "hello").Replace("Length: 5", "Length: 10")))
+            {
+                for (int i = 0; i < 2; i++)
+                {
+                    size = 0;
+                    http.requestDownFile("http://www.showroom.example/x.bin", 0, 0, null, (s, n, md5) => size = n, null, "m");
+                    Assert.True(Until(() => size != 0), "no end " + i);
+                    Assert.Equal(-1, size);
+                }
+            }
+
             // ClearAllRequest while a chunk is being read: the download ends with -1.
             ManualResetEventSlim reading = new ManualResetEventSlim(), cleared = new ManualResetEventSlim();
             size = 0;
@@ -209,6 +221,18 @@ namespace Tests
             Thread.Sleep(200);
             Assert.Equal(1, calls);
             Assert.Equal(file, data);
+
+            // A plain 200 (no range) and a body cut short both end with -1.
+            using (new FakeProxy("HTTP/1.1 200 OK\r\nContent-Length: 5\r\nConnection: close\r\n\r\nhello", FakeProxy.Partial("0-9/10", "hello").Replace("Length: 5", "Length: 10")))
+            {
+                for (int i = 0; i < 2; i++)
+                {
+                    size = 0;
+                    FileDownloader.Request("http://www.showroom.example/x.bin", 0, 9, null, (s, n, md5) => size = n, null, "m");
+                    Assert.True(Until(() => size != 0), "no end " + i);
+                    Assert.Equal(-1, size);
+                }
+            }
 
             ManualResetEventSlim reading = new ManualResetEventSlim(), cleared = new ManualResetEventSlim();
             size = 0;
@@ -255,6 +279,12 @@ namespace Tests
             App.RunUntil(() => false, 1);
             Assert.Equal(1, calls);
             Assert.False(File.Exists(Path.Combine(dir, "none.wav")));
+
+            // Downloaded again over the finished file: the new one replaces it and the callback comes.
+            File.WriteAllBytes(Path.Combine(dir, "bell.wav"), new byte[] { 1 });
+            fdm.requestModelDown(url, 0, 1024, "Effect", string.Empty, u => calls++);
+            Assert.True(App.RunUntil(() => calls == 2, 5));
+            Assert.Equal(file, File.ReadAllBytes(Path.Combine(dir, "bell.wav")));
         }
 
         [Fact]

@@ -48,8 +48,7 @@ namespace GameNet
         public delegate void OnDownloadComplete(RequestState state, int size,string md5);
 
         /// <summary>
-        /// Requests in flight; ClearRequests and RemoveRequest lock it, while Add and the timeout's
-        /// Remove do not.
+        /// Requests in flight; every change to it locks it.
         /// </summary>
         static List<RequestState> requests = new List<RequestState>();
 		
@@ -86,7 +85,7 @@ namespace GameNet
                     {
                         request.request.Abort();
                     }
-                    requests.Remove(request);
+                    RemoveRequest(request);
                 }
             }
         }
@@ -108,6 +107,10 @@ namespace GameNet
                 myRequestState.completeCallback = completeCallback;
                 myRequestState.info = info;
                 myRequestState.md5 = md5;
+                lock (requests)
+                {
+                    requests.Add(myRequestState);
+                }
 
                 IAsyncResult result = (IAsyncResult)myHttpWebRequest.BeginGetResponse(new AsyncCallback(RespCallback), myRequestState);
                 // The timeout guards only the wait for response headers; reading the body has no
@@ -118,14 +121,14 @@ namespace GameNet
             {
                 Helper.LogError("FileDownloader  Request error ...");
                 Helper.LogError("Source :"+ e.Source+ " Message :"+e.ToString());
-                // Setup failures report size -1 synchronously on the caller's thread, before the
-                // request is ever tracked.
+                // Setup failures report size -1 synchronously on the caller's thread, and the request
+                // is no longer tracked.
+                RemoveRequest(myRequestState);
                 if (myRequestState.completeCallback != null) {
                     myRequestState.completeCallback.Invoke(myRequestState,-1, string.Empty);
                 }
                 return;
             }
-            requests.Add(myRequestState);
         }
 
         static void RespCallback(IAsyncResult asynchronousResult)
@@ -174,6 +177,11 @@ namespace GameNet
                             return;
                         }
                     }
+                }
+                else if (myRequestState.completeCallback != null)
+                {
+                    // A reply without a range (e.g. a plain 200) is not the asked range: failure.
+                    myRequestState.completeCallback.Invoke(myRequestState, -1, string.Empty);
                 }
             }
             catch (WebException e)
@@ -256,7 +264,7 @@ namespace GameNet
                     myRequestState.completeCallback.Invoke(myRequestState, myRequestState.requestData.Count, myRequestState.md5);
                 }
             }
-            catch (WebException e)
+            catch (Exception e)
             {
                 Helper.LogError("ReadCallBack Exception raised:" + e.ToString());
                 if (myRequestState.response != null)
@@ -267,9 +275,8 @@ namespace GameNet
 
                 if (myRequestState.completeCallback != null)
                 {
-                    // A read failure still reports success-style: the bytes gathered so far and
-                    // the md5, not -1.
-                    myRequestState.completeCallback.Invoke(myRequestState, myRequestState.requestData.Count, myRequestState.md5);
+                    // A read failure reports -1, the same as a failed start.
+                    myRequestState.completeCallback.Invoke(myRequestState, -1, string.Empty);
                 }
                 return;
             }
