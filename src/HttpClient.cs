@@ -104,6 +104,9 @@ public class HttpClient
                     //弹出事件
                     MessageEvent evt = null;
                     m_registerList.TryGetValue( uri, out evt );
+                    // Handlers are one-shot: the registration is removed before the handler runs, so
+                    // one it makes again for its next request to the same url stays.
+                    m_registerList.Remove( uri );
                     // Runs on the thread that calls Update, under m_lockObj, so a handler that
                     // blocks also blocks every network callback waiting in HttCallBack.
                     evt.Invoke( result );                   
@@ -122,13 +125,6 @@ public class HttpClient
                 if( m_notityList.ContainsKey(m_removeList[i]) )
                 {
                     m_notityList.Remove( m_removeList[i] );
-                }
-
-                // Handlers are one-shot: after one reply the registration is removed and must be
-                // made again for the next request to the same url.
-                if( m_registerList.ContainsKey(m_removeList[i]) )
-                {
-                    m_registerList.Remove( m_removeList[i] );
                 }
             }
             m_removeList.Clear();           
