@@ -49,9 +49,10 @@ public class UI_Feedback : MonoBehaviour {
         CYDAVIK_Json.CYDAVIK_MessagePackage _pack = JsonConverter.ToObject<CYDAVIK_Json.CYDAVIK_MessagePackage>(msg.s_result);
 
         // A reply that fails to parse leaves the screen open with no prompt; any parsed reply
-        // shows its message and goes back.
+        // shows its message, when it has one, and goes back.
         if (_pack != null) {
-            PromptManager.Instance().AddPrompt(_pack.message.content);
+            if (_pack.message != null)
+                PromptManager.Instance().AddPrompt(_pack.message.content);
             ClickBack();
         }   
     }
