@@ -335,9 +335,9 @@ public class LoadModelZip : MonoBehaviour
             float y = 1 / meshSize.y;
             float z = 1 / meshSize.z;
             float scale = Math.Min(x, y);
-            // The applied scale, z included; it is used for the shadow offset.
-            big = Math.Min(scale, z);
             scale = Math.Min(scale, z);
+            // The applied scale, z included; it is used for the shadow offset.
+            big = scale;
 
             m_modelObj.transform.localScale = new Vector3(scale, scale, scale);
         }

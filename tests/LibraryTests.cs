@@ -92,6 +92,22 @@ namespace Tests
             }
         }
 
+        // Starts a ranged download through a fake proxy that answers a plain 200, then one whose body
+        // is cut short: both must end with -1.
+        static void RangeLessAndCutShortEndWithMinusOne(Action<Action<int>> download)
+        {
+            using (new FakeProxy("HTTP/1.1 200 OK\r\nContent-Length: 5\r\nConnection: close\r\n\r\nhello", FakeProxy.Partial("0-9/10", "hello").Replace("Length: 5", "Length: 10")))
+            {
+                for (int i = 0; i < 2; i++)
+                {
+                    int size = 0;
+                    download(n => size = n);
+                    Assert.True(Until(() => size != 0), "no end " + i);
+                    Assert.Equal(-1, size);
+                }
+            }
+        }
+
         [Fact]
         public void HttpClientPostGetKeysCookiesAndOneShotHandlers()
         {
@@ -178,16 +194,7 @@ namespace Tests
             }
 
             // A plain 200 (no range) and a body cut short both end with -1.
-            using (new FakeProxy("HTTP/1.1 200 OK\r\nContent-Length: 5\r\nConnection: close\r\n\r\nhello", FakeProxy.Partial("0-9/10", "hello").Replace("Length: 5", "Length: 10")))
-            {
-                for (int i = 0; i < 2; i++)
-                {
-                    size = 0;
-                    http.requestDownFile("http://www.showroom.example/x.bin", 0, 0, null, (s, n, md5) => size = n, null, "m");
-                    Assert.True(Until(() => size != 0), "no end " + i);
-                    Assert.Equal(-1, size);
-                }
-            }
+            RangeLessAndCutShortEndWithMinusOne(end => http.requestDownFile("http://www.showroom.example/x.bin", 0, 0, null, (s, n, md5) => end(n), null, "m"));
 
             // ClearAllRequest while a chunk is being read: the download ends with -1.
             ManualResetEventSlim reading = new ManualResetEventSlim(), cleared = new ManualResetEventSlim();
@@ -222,17 +229,7 @@ namespace Tests
             Assert.Equal(1, calls);
             Assert.Equal(file, data);
 
-            // A plain 200 (no range) and a body cut short both end with -1.
-            using (new FakeProxy("HTTP/1.1 200 OK\r\nContent-Length: 5\r\nConnection: close\r\n\r\nhello", FakeProxy.Partial("0-9/10", "hello").Replace("Length: 5", "Length: 10")))
-            {
-                for (int i = 0; i < 2; i++)
-                {
-                    size = 0;
-                    FileDownloader.Request("http://www.showroom.example/x.bin", 0, 9, null, (s, n, md5) => size = n, null, "m");
-                    Assert.True(Until(() => size != 0), "no end " + i);
-                    Assert.Equal(-1, size);
-                }
-            }
+            RangeLessAndCutShortEndWithMinusOne(end => FileDownloader.Request("http://www.showroom.example/x.bin", 0, 9, null, (s, n, md5) => end(n), null, "m"));
 
             ManualResetEventSlim reading = new ManualResetEventSlim(), cleared = new ManualResetEventSlim();
             size = 0;
