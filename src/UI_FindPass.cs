@@ -67,6 +67,7 @@ public class UI_FindPass : MonoBehaviour {
     {
         WaitingManager.Instance().HiddenWaiting(m_Waitingobj, "UI_FindPass");
         CYDAVIK_MessagePackage message = JsonConverter.ToObject<CYDAVIK_MessagePackage>(msg.s_result);
+        if (message == null) return;
         // Success needs both a message object and code 1; a failure prompts the message when
         // there is one.
         if (message.message != null && message.code == 1)
@@ -121,6 +122,7 @@ public class UI_FindPass : MonoBehaviour {
     {
         WaitingManager.Instance().HiddenWaiting(m_Waitingobj, "UI_FindPass");
         CYDAVIK_MessagePackage message = JsonConverter.ToObject<CYDAVIK_MessagePackage>(msg.s_result);
+        if (message == null) return;
         // On success the view goes back to login; the server's message is shown in both cases.
         if (message.message != null && message.code == 1)
         {

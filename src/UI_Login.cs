@@ -54,6 +54,7 @@ public class UI_Login : MonoBehaviour {
     {
         WaitingManager.Instance().HiddenWaiting(m_waitingObj, "UI_Login");
         CYDAVIK_Message m = JsonConverter.ToObject<CYDAVIK_Message>(state.s_result);
+        if (m == null) return;
         success = m.type;
         PromptManager.Instance().AddPrompt(m.content);
         // Success is decided by the message type string "success"; the server's content is

@@ -66,6 +66,7 @@ public class UI_Register : MonoBehaviour {
     {
         WaitingManager.Instance().HiddenWaiting(m_Waitingobj, "UI_Register");
         CYDAVIK_MessagePackage message = JsonConverter.ToObject<CYDAVIK_MessagePackage>(msg.s_result);
+        if (message == null) return;
         // Success requires code 1 with a message; a failure prompts the message when there is
         // one.
         if (message.message != null && message.code == 1)
@@ -112,6 +113,7 @@ public class UI_Register : MonoBehaviour {
     {
         WaitingManager.Instance().HiddenWaiting(m_Waitingobj,"UI_Register");
         CYDAVIK_MessagePackage message = JsonConverter.ToObject<CYDAVIK_MessagePackage>(msg.s_result);
+        if (message == null) return;
         if (message.message != null && message.code == 1)
         {
             UI_LoadingManager.Instance().Clear();

@@ -63,6 +63,7 @@ public class UI_UpdatePassWindows : MonoBehaviour
 		WaitingManager.Instance().HiddenWaiting(m_Waitingobj, "UI_FindPass");
 		
 		CYDAVIK_Json.CYDAVIK_MessagePackage _package = (CYDAVIK_Json.CYDAVIK_MessagePackage)JsonConverter.ToObject<CYDAVIK_Json.CYDAVIK_MessagePackage>(msg.s_result);
+		if (_package == null) return;
 		if (_package.message != null && _package.code == 1)
 		{
 			// The countdown starts only after the server accepts the send, ticking once a second
@@ -124,6 +125,7 @@ public class UI_UpdatePassWindows : MonoBehaviour
 		WaitingManager.Instance().HiddenWaiting(m_Waitingobj, "UI_FindPass");
 		
 		CYDAVIK_Json.CYDAVIK_MessagePackage _package = (CYDAVIK_Json.CYDAVIK_MessagePackage)JsonConverter.ToObject<CYDAVIK_Json.CYDAVIK_MessagePackage>(msg.s_result);
+		if (_package == null) return;
 		if (_package.message != null && _package.code == 1)
 		{
 			ClickBack();
