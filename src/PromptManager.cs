@@ -93,6 +93,5 @@ public class PromptManager : MonoBehaviour {
         _newprompt.transform.localPosition = Vector3.zero;
         _newprompt.transform.localScale = Vector3.one;
         _newprompt.SetActive(true);
-        UI_Download dialog = _newprompt.GetComponent<UI_Download>();
     }
 }

@@ -7,8 +7,8 @@ public class UI_Prompt : MonoBehaviour
 
     void Awake()
     {
-        float m_height = 150;
-        float pos = m_height / UIRoot.GetPixelSizeAdjustment(gameObject);
+        float height = 150;
+        float pos = height / UIRoot.GetPixelSizeAdjustment(gameObject);
         m_position= gameObject.AddComponent<TweenPosition>();
         m_position.from = new Vector3(0, 0, 0);
         m_position.to = new Vector3(0, pos, 0);

@@ -106,7 +106,7 @@ int openTime = 2;
 
 	public void loadUrl()
     {
-		UnityEngine.GameObject root = UnityEngine.GameObject.Find("UI_Main");
+		GameObject root = GameObject.Find("UI_Main");
 		// Scales the 100-unit NGUI menu bar to screen pixels; example: adjustment 0.5 gives a 200
 		// px margin.
 		m_scale = 1 / UIRoot.GetPixelSizeAdjustment(root);
@@ -163,7 +163,7 @@ int openTime = 2;
     public void showQHView(string url)
 	{
         Debug.LogError(url);
-		UnityEngine.GameObject root = UnityEngine.GameObject.Find("UI_Main");
+		GameObject root = GameObject.Find("UI_Main");
 		m_scale = 1 / UIRoot.GetPixelSizeAdjustment(root);
 		menuHeight = (int)(100 * m_scale);
 		m_callback = new WebPublicModelCallback(m_waitingObj);

@@ -25,9 +25,9 @@ public class WebViewTest : MonoBehaviour
         // 100 UI units in pixels: an adjustment of 0.5 gives m_scale 2 and offset 200.
         int offset = (int)(100 * m_scale);
 
-        int MT = 0;
-        int MR = offset;
         int ML = 0;
+        int MT = offset;
+        int MR = 0;
         int MB = offset;
         Debug.LogError(offset);
 
@@ -42,7 +42,7 @@ public class WebViewTest : MonoBehaviour
 
         if (behavior != null)
         {
-            behavior.SetMargins(MT, MR, ML, MB);
+            behavior.SetMargins(ML, MT, MR, MB);
             behavior.LoadURL("http://www.shop.example/shop/model/mobile/0/1.jhtml");
             behavior.SetVisibility(true);
             behavior.setCallback(m_callback);

@@ -25,18 +25,17 @@ public class WindowsManager
         int screenHeight = Screen.height;
         Vector2 ScreenSize = new Vector2(screenWidth, screenHeight);
         Vector2 StandardSize = new Vector2(640, 960);
-        float ratioVertical = ScreenSize.x / StandardSize.x;
+        float ratioWidth = ScreenSize.x / StandardSize.x;
         float ratioHeight = ScreenSize.y / StandardSize.y;
 
         // Larger ratio against 640x960: 1080x1920 gives max(1.6875, 2.0) = 2.0, stored below as
         // 0.5.
-        m_screenScale = Mathf.Max(ratioVertical, ratioHeight);
+        m_screenScale = Mathf.Max(ratioWidth, ratioHeight);
         // Wider screens are treated as 1536 wide: 2048x1536 gives 3.2 × 0.75 = 2.4, stored as
         // about 0.417.
         if (Screen.width > 1536)
         {
-            float tempRatio = 1536f / Screen.width;
-            m_screenScale *= tempRatio;
+            m_screenScale *= 1536f / Screen.width;
         }
 
         m_screenScale = 1 / m_screenScale;
@@ -54,11 +53,11 @@ public class WindowsManager
     private Vector2 GetBackRate()
     {
         // Cover-fits a 512x1024 background: 1080x1920 gives max(2.109, 1.875), so 1080x2160.
-        float visionRatio = Screen.width / 512.0f;
+        float widthRatio = Screen.width / 512.0f;
         float heightRatio = Screen.height / 1024.0f;
-        float ratio = Mathf.Max(visionRatio, heightRatio);
-        float visionSize = ratio * 512.0f;
+        float ratio = Mathf.Max(widthRatio, heightRatio);
+        float visionWidth = ratio * 512.0f;
         float visionHeight = ratio * 1024.0f;
-        return new Vector2(visionSize, visionHeight);
+        return new Vector2(visionWidth, visionHeight);
     }
 }
