@@ -1,4 +1,4 @@
-// The remote control (issue 9): the device panel and search, connecting, commands, the joystick and
+// The remote control: the device panel and search, connecting, commands, the joystick and
 // hologram swipes, against the device stand-in on 127.0.0.150. Run inside a loopback-only namespace.
 using System;
 using System.Collections.Generic;
