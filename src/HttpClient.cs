@@ -329,17 +329,17 @@ public class HttpClient
 
 
 		HttpWebResponse wresp = (HttpWebResponse)wr.GetResponse();    
-		StreamReader reader2 = new StreamReader(wresp.GetResponseStream());    
+		StreamReader reader = new StreamReader(wresp.GetResponseStream());    
 		try 
 		{  
-			string result = reader2.ReadToEnd();
+			string result = reader.ReadToEnd();
 			if (callback != null)
 				callback(result);
 		}
 		finally 
 		{
-			if (reader2 != null)
-				reader2.Dispose();  
+			if (reader != null)
+				reader.Dispose();  
 		}
 	}
 
@@ -444,9 +444,7 @@ public class HttpClient
             //返回数据
             using ( StreamReader sr = new StreamReader( response.GetResponseStream() ) ) 
             {
-                string result           = sr.ReadToEnd();  
-
-                state.result = result;
+                state.result = sr.ReadToEnd();
 
                 state.callBack(state);
             }
@@ -619,11 +617,8 @@ public class HttpClient
                     //check to exceed size
                     if( from == 0 && to == 0 )
                     {
-                        //重新请求
-                        int reqLenth            = length;
-
                         //重新发出请求
-                        requestDownFile( state.url, 0, reqLenth, state.readCallback, state.completeCallback, state.info, state.md5 );
+                        requestDownFile( state.url, 0, length, state.readCallback, state.completeCallback, state.info, state.md5 );
 
                     }
                     else
