@@ -112,7 +112,7 @@ namespace GameNet
                     requests.Add(myRequestState);
                 }
 
-                IAsyncResult result = (IAsyncResult)myHttpWebRequest.BeginGetResponse(new AsyncCallback(RespCallback), myRequestState);
+                IAsyncResult result = myHttpWebRequest.BeginGetResponse(new AsyncCallback(RespCallback), myRequestState);
                 // The timeout guards only the wait for response headers; reading the body has no
                 // timeout.
                 ThreadPool.RegisterWaitForSingleObject(result.AsyncWaitHandle, new WaitOrTimerCallback(TimeoutCallback), myRequestState, TIME_OUT, true);
@@ -164,8 +164,7 @@ namespace GameNet
                         {
                             // The end offset is inclusive, so this asks one byte past the last one
                             // (47021); the server clamps it to the file size.
-                            int rangeEnd = iSize;
-                            Request(myRequestState.url, 0, rangeEnd, myRequestState.readCallback, myRequestState.completeCallback, myRequestState.info, myRequestState.md5);
+                            Request(myRequestState.url, 0, iSize, myRequestState.readCallback, myRequestState.completeCallback, myRequestState.info, myRequestState.md5);
                         }
                         else
                         {
