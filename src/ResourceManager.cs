@@ -150,9 +150,9 @@ public class ResourceManager
             // parsing yields nothing.
             holder.obj = obj;
 
-            string str = SetScrectInfo(wwwBundle.text);
+            string objText = SetScrectInfo(wwwBundle.text);
 
-            GameObject[] objs = ObjReader.use.ConvertString(str);
+            GameObject[] objs = ObjReader.use.ConvertString(objText);
 
 
             if (objs != null)
@@ -286,24 +286,24 @@ public class ResourceManager
         }
 
         string path = "file:///" + bundlePath;
-        WWW wwww = new WWW(path);
-        yield return wwww;
-        if (wwww.error != null)
+        WWW mainWww = new WWW(path);
+        yield return mainWww;
+        if (mainWww.error != null)
         {
-            Helper.Log("load faild :" + wwww.error);
+            Helper.Log("load faild :" + mainWww.error);
         }
 
-        if (!wwww.isDone)
+        if (!mainWww.isDone)
         {
-            Helper.Log("www.progress = " + wwww.progress);
+            Helper.Log("www.progress = " + mainWww.progress);
         }
 
-        if (wwww.assetBundle == null)
+        if (mainWww.assetBundle == null)
         {
             yield break;
         }
 
-        assetBundle = wwww.assetBundle;
+        assetBundle = mainWww.assetBundle;
         if (assetBundle != null)
         {
             string assetName = name.Substring(name.LastIndexOf("/") + 1);
@@ -349,14 +349,14 @@ public class ResourceManager
         FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read);
         MemoryStream ms = new MemoryStream();
         byte[] data = new byte[fs.Length];
-        int k = 4096;
-        byte[] buff = new byte[k];
-        // k starts at 4096 only to enter the loop, which ends when Read returns 0. It yields once
+        int bytesRead = 4096;
+        byte[] buff = new byte[bytesRead];
+        // bytesRead starts at 4096 only to enter the loop, which ends when Read returns 0. It yields once
         // per chunk, so a 1 MiB file takes 257 frames.
-        while (k > 0)
+        while (bytesRead > 0)
         {
-            k = fs.Read(buff, 0, 4096);
-            ms.Write(buff, 0, k);
+            bytesRead = fs.Read(buff, 0, 4096);
+            ms.Write(buff, 0, bytesRead);
             yield return ms;
         }
         data = ms.GetBuffer();
