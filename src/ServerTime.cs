@@ -109,11 +109,11 @@ public class ServerTime
         bool hasFind = false;
         for( int i = 0; i < m_triggerTimes.Count; i++ )
         {
-            var time = m_triggerTimes[i];
-            if (time.m_callback == call)
+            var timer = m_triggerTimes[i];
+            if (timer.m_callback == call)
             {
-                time.m_currentTime = 0f;
-                time.m_triggerTime = newTime;
+                timer.m_currentTime = 0f;
+                timer.m_triggerTime = newTime;
                 hasFind = true;
                 break;
             }
