@@ -100,10 +100,10 @@ namespace SolJSON.Convert.JSHelper
             object obj = Activator.CreateInstance(type);
             if (obj is IDictionary)
             {
-                Type value = type.IsGenericType ? type.GetGenericArguments()[1] : typeof(object);
+                Type valueType = type.IsGenericType ? type.GetGenericArguments()[1] : typeof(object);
                 foreach (KeyValuePair<string, JsonObject> i in dic)
                 {
-                    ((IDictionary)obj)[i.Key] = Convert(value, i.Value);
+                    ((IDictionary)obj)[i.Key] = Convert(valueType, i.Value);
                 }
                 return obj;
             }

@@ -58,8 +58,7 @@ namespace SolJSON.Convert.JSHelper
             else if (typeof(JsonObject).IsAssignableFrom(objType))
             {
                 // An existing JsonObject is returned as it is, not rebuilt.
-                JsonObject json_object = (JsonObject)obj;
-                return json_object;
+                return (JsonObject)obj;
             }
             else if (typeof(IList).IsAssignableFrom(objType))
             {
@@ -77,7 +76,6 @@ namespace SolJSON.Convert.JSHelper
                 var dic = obj as IDictionary;
                 var dicjson = new JsonDictonary();
 
-                var t_args = objType.GetGenericArguments();
                 foreach (DictionaryEntry i in dic)
                 {
                     // Keys become strings through ToString.
@@ -92,7 +90,6 @@ namespace SolJSON.Convert.JSHelper
             else if (objType.IsClass ||isValueType)
             {
 
-                object obj2 = obj;
                 var dic = new JsonDictonary();
 
                 // Only properties are read. Fields never appear in the output.
@@ -101,7 +98,7 @@ namespace SolJSON.Convert.JSHelper
                 {
                     // A struct's property of its own type (DateTime.Date, Vector3.normalized) would recurse without end.
                     if (isValueType && i.PropertyType == objType) continue;
-                    dic.Add(i.Name, Convert(i.GetGetMethod().FastInvoke(obj2)));
+                    dic.Add(i.Name, Convert(i.GetGetMethod().FastInvoke(obj)));
                 }
 
                 return dic;
