@@ -62,7 +62,7 @@ public class UI_UpdatePassWindows : MonoBehaviour
 	{
 		WaitingManager.Instance().HiddenWaiting(m_Waitingobj, "UI_FindPass");
 		
-		CYDAVIK_Json.CYDAVIK_MessagePackage _package = (CYDAVIK_Json.CYDAVIK_MessagePackage)JsonConverter.ToObject<CYDAVIK_Json.CYDAVIK_MessagePackage>(msg.s_result);
+		CYDAVIK_Json.CYDAVIK_MessagePackage _package = JsonConverter.ToObject<CYDAVIK_Json.CYDAVIK_MessagePackage>(msg.s_result);
 		if (_package == null) return;
 		if (_package.message != null && _package.code == 1)
 		{
@@ -124,7 +124,7 @@ public class UI_UpdatePassWindows : MonoBehaviour
 	{
 		WaitingManager.Instance().HiddenWaiting(m_Waitingobj, "UI_FindPass");
 		
-		CYDAVIK_Json.CYDAVIK_MessagePackage _package = (CYDAVIK_Json.CYDAVIK_MessagePackage)JsonConverter.ToObject<CYDAVIK_Json.CYDAVIK_MessagePackage>(msg.s_result);
+		CYDAVIK_Json.CYDAVIK_MessagePackage _package = JsonConverter.ToObject<CYDAVIK_Json.CYDAVIK_MessagePackage>(msg.s_result);
 		if (_package == null) return;
 		if (_package.message != null && _package.code == 1)
 		{
