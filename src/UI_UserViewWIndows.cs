@@ -63,7 +63,7 @@ public class UI_UserViewWIndows : MonoBehaviour
 
     private void submitCallback(string msg)
     {
-        CYDAVIK_Json.CYDAVIK_MessagePackage package = (CYDAVIK_Json.CYDAVIK_MessagePackage)SolJSON.Convert.JsonConverter.ToObject<CYDAVIK_Json.CYDAVIK_MessagePackage>(msg);
+        CYDAVIK_Json.CYDAVIK_MessagePackage package = SolJSON.Convert.JsonConverter.ToObject<CYDAVIK_Json.CYDAVIK_MessagePackage>(msg);
         Debug.LogError(package.data + "--------------------------");
         if (is_waiting)
         {
@@ -116,7 +116,6 @@ public class UI_UserViewWIndows : MonoBehaviour
         }
 
         is_waiting = true;
-        string url1 = string.Format("{0}/api/version/head.jhtml", Config.URL);
         HttpClient.Instance().HttpUpLoad("http://www.showroom.example/api/member/profile/head.jhtml", new string[] { _path },null,submitCallback);
     }
 
@@ -131,7 +130,7 @@ public class UI_UserViewWIndows : MonoBehaviour
             is_waiting = false;
         }
 
-        CYDAVIK_Json.CYDAVIK_MessagePackage _package = (CYDAVIK_Json.CYDAVIK_MessagePackage)SolJSON.Convert.JsonConverter.ToObject<CYDAVIK_Json.CYDAVIK_MessagePackage>(msg.s_result);
+        CYDAVIK_Json.CYDAVIK_MessagePackage _package = SolJSON.Convert.JsonConverter.ToObject<CYDAVIK_Json.CYDAVIK_MessagePackage>(msg.s_result);
         if (_package == null || !_package.message.type.Equals("success"))
         {
             PromptManager.Instance().AddPrompt(Localization.Get("is_update_error"));
@@ -186,10 +185,10 @@ public class UI_UserViewWIndows : MonoBehaviour
         PlayerPrefs.SetString("cookieDomain_2", string.Empty);
 		HttpClient.Instance().ClearAllRequest();
         //清理内存
-        GameObject _object = UI_LoadingManager.Instance().GetGameObject("UI");
-        if (_object != null)
+        GameObject _uiRoot = UI_LoadingManager.Instance().GetGameObject("UI");
+        if (_uiRoot != null)
         {
-            Destroy(_object);
+            Destroy(_uiRoot);
         }
 
         CYDAVIK_Json.CYDAVIK_JsonDataManager.Instance().ClearModelData();
