@@ -80,11 +80,11 @@ public class UI_QHPublic : MonoBehaviour
         Vector2 min = b.min;
         Vector2 max = b.max;
         Vector4 final_clip_region = m_scrollView.panel.finalClipRegion;
-        int ai_size_y = Mathf.RoundToInt(final_clip_region.w);
+        int clip_height = Mathf.RoundToInt(final_clip_region.w);
         // Rounds the clip height down to even so the half-height is a whole number, e.g. 601
         // becomes 600 and gives 300.
-        if ((ai_size_y & 1) != 0) ai_size_y -= 1;
-        float extra_y = ai_size_y * 0.5f;
+        if ((clip_height & 1) != 0) clip_height -= 1;
+        float extra_y = clip_height * 0.5f;
         extra_y = Mathf.Round(extra_y);
 
         if (m_scrollView.panel.clipping == UIDrawCall.Clipping.SoftClip)
@@ -93,8 +93,6 @@ public class UI_QHPublic : MonoBehaviour
             extra_y -= m_scrollView.panel.clipSoftness.y;
         }
 
-        float bg_size = max.y - min.y;
-        float ai_size = extra_y * 2f;
         float b_min_y = min.y;
         float b_max_y = max.y;
         float center_min_y = final_clip_region.y - extra_y;
@@ -162,7 +160,7 @@ public class UI_QHPublic : MonoBehaviour
             return;
         }
 
-        CYDAVIK_QHPackage data = (CYDAVIK_QHPackage)JsonConverter.ToObject<CYDAVIK_QHPackage>(msg.s_result);
+        CYDAVIK_QHPackage data = JsonConverter.ToObject<CYDAVIK_QHPackage>(msg.s_result);
         // Any failure, including an empty page, only shows the server's message, if any; the rows
         // already loaded stay as they are.
         if (data == null || data.page == null || data.page.Count == 0 || data.message == null || !data.message.type.Equals("success"))
@@ -201,23 +199,23 @@ public class UI_QHPublic : MonoBehaviour
             }
             else
             {
-                CYDAVIK_PlayListItem _item = null;
-                m_allPlayList.TryGetValue(item.id, out _item);
-                _item.Update(item);
+                CYDAVIK_PlayListItem _existing = null;
+                m_allPlayList.TryGetValue(item.id, out _existing);
+                _existing.Update(item);
             }
 
-            CYDAVIK_PlayListItem _item1 = null;
-            m_allPlayList.TryGetValue(item.id, out _item1);
-            if (_item1 == null)
+            CYDAVIK_PlayListItem _merged = null;
+            m_allPlayList.TryGetValue(item.id, out _merged);
+            if (_merged == null)
                 continue;
 
-            if (_item1 != null)
+            if (_merged != null)
             {
-                if (_item1.product != null && _item1.product.Count > 0)
+                if (_merged.product != null && _merged.product.Count > 0)
                 {
-                    for (int j = 0; j < _item1.product.Count; j++)
+                    for (int j = 0; j < _merged.product.Count; j++)
                     {
-                        CYDAVIK_Product product = _item1.product[j];
+                        CYDAVIK_Product product = _merged.product[j];
                         var bundle_name = product.bundle;
                         if (bundle_name != null && bundle_name.Equals(string.Empty))
                         {
@@ -257,11 +255,11 @@ public class UI_QHPublic : MonoBehaviour
         // that are already placed.
         m_allPlayList = SortDictionary_Desc(m_allPlayList);
 
-        var _iter1 = m_allPlayList.GetEnumerator();
-        _iter1.MoveNext();
-        for (int i = 0; i < m_allPlayList.Count; i++, _iter1.MoveNext())
+        var _sortedIter = m_allPlayList.GetEnumerator();
+        _sortedIter.MoveNext();
+        for (int i = 0; i < m_allPlayList.Count; i++, _sortedIter.MoveNext())
         {
-            CYDAVIK_PlayListItem packItem = _iter1.Current.Value;
+            CYDAVIK_PlayListItem packItem = _sortedIter.Current.Value;
             if (packItem == null)
             {
                 continue;
@@ -283,7 +281,7 @@ public class UI_QHPublic : MonoBehaviour
             }
             else
             {
-                btn_item = (GameObject)Instantiate(m_template);
+                btn_item = Instantiate(m_template);
                 m_allQHObjs.Add(packItem.id, btn_item);
             }
             btn_item.SetActive(true);
@@ -300,10 +298,10 @@ public class UI_QHPublic : MonoBehaviour
 			UILabel name_label = btn_item.transform.Find("name").GetComponent<UILabel>();
 			name_label.text = packItem.name;
 
-            Transform _transform = btn_item.transform.Find("editor_btn");
-            if (_transform != null)
+            Transform _editorBtn = btn_item.transform.Find("editor_btn");
+            if (_editorBtn != null)
             {
-                _transform.gameObject.name = packItem.id.ToString();
+                _editorBtn.gameObject.name = packItem.id.ToString();
             }
 
 			// Only the first product's image is used as the row thumbnail, requested at 120x120.
@@ -317,10 +315,9 @@ public class UI_QHPublic : MonoBehaviour
             }
 		}
 
-        int _c = m_allQHObjs.Count;
         // The next page follows from the row count, e.g. 23 rows with pageSize 10 gives page 2, so
         // the next fetch asks for page 3.
-        pageNumber = _c / pageSize;
+        pageNumber = m_allQHObjs.Count / pageSize;
         if (m_barValue == 0f)
         {
             m_scrollView.UpdateScrollbars(true);
@@ -402,11 +399,11 @@ public class UI_QHPublic : MonoBehaviour
 	/// </summary>
 	private void requestImage(HttpClient.Message msg)
 	{
-		var _iter1 = m_allQHObjs.GetEnumerator();
-		_iter1.MoveNext();
-		for (int i = 0; i < m_allQHObjs.Count; i++, _iter1.MoveNext())
+		var _iter = m_allQHObjs.GetEnumerator();
+		_iter.MoveNext();
+		for (int i = 0; i < m_allQHObjs.Count; i++, _iter.MoveNext())
 		{
-			GameObject gameObj = _iter1.Current.Value;
+			GameObject gameObj = _iter.Current.Value;
 			int id = int.Parse(gameObj.name);
 			CYDAVIK_PlayListItem item = null;
 			m_allPlayList.TryGetValue(id, out item);
@@ -430,9 +427,9 @@ public class UI_QHPublic : MonoBehaviour
 					UITexture _texture = gameObj.transform.Find("icon").transform.GetComponent<UITexture>();
 					// LoadImage resizes the texture to the decoded image, so 256x256 is only the
 					// starting size.
-					Texture2D _Texture2D = new Texture2D(256, 256, TextureFormat.ARGB32, false);
-					_Texture2D.LoadImage(msg.b_result);
-					_texture.mainTexture = _Texture2D;
+					Texture2D _iconTexture = new Texture2D(256, 256, TextureFormat.ARGB32, false);
+					_iconTexture.LoadImage(msg.b_result);
+					_texture.mainTexture = _iconTexture;
 					_texture.width = 120;
 					_texture.height = 120;
 				}
@@ -451,10 +448,10 @@ public class UI_QHPublic : MonoBehaviour
 	{
 		if (m_allQHObjs.ContainsKey(id))
 		{
-            GameObject _gameobj = null;
-            m_allQHObjs.TryGetValue(id,out _gameobj);
+            GameObject _row = null;
+            m_allQHObjs.TryGetValue(id,out _row);
             m_allQHObjs.Remove(id);
-            Destroy(_gameobj);
+            Destroy(_row);
 		}
 
 		if (m_allPlayList.ContainsKey(id))
