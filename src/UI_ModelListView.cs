@@ -126,8 +126,6 @@ public class UI_ModelListView : MonoBehaviour
         if (m_scrollView.panel.clipping == UIDrawCall.Clipping.SoftClip) vy -= m_scrollView.panel.clipSoftness.y;
 
 
-        float mDragHeight = cm.y - co.y;
-        float vHeight = vy * 2;
         float top = co.y;
         float bottom = cm.y;
         float cy = clip.y - vy;
@@ -235,7 +233,7 @@ public class UI_ModelListView : MonoBehaviour
             }
             else
             {
-                obj = GameObject.Instantiate(m_template) as GameObject;
+                obj = GameObject.Instantiate(m_template);
                 m_allModels.Add(key, obj);
                 // A new row loads its icon from disk when cached, otherwise downloads it; the
                 // download key is the same URL used as the dictionary key so requestImage can find
@@ -272,8 +270,7 @@ public class UI_ModelListView : MonoBehaviour
             cmi.m_model = md;
             v_data.MoveNext();
         }
-        int count = v_datas.Count;
-        pageNumber = count / Config.pageSize;
+        pageNumber = v_datas.Count / Config.pageSize;
         // Scrollbars are only reset for the first page so appending keeps the user's position.
         if(pageNumber<2)
         {
@@ -293,9 +290,9 @@ public class UI_ModelListView : MonoBehaviour
         url = url.Replace("//","/");
         // The file name is taken from the last path segment before the final slash of the URL,
         // plus the configured icon extension.
-        string key =url.Substring(0,url.LastIndexOf("/"));
-        key = url.Substring(key.LastIndexOf("/")+1,key.Length- key.LastIndexOf("/")-1);
-        key =key+ '.' + Config.iconExtension;
+        string fileName =url.Substring(0,url.LastIndexOf("/"));
+        fileName = url.Substring(fileName.LastIndexOf("/")+1,fileName.Length- fileName.LastIndexOf("/")-1);
+        fileName =fileName+ '.' + Config.iconExtension;
         string path = string.Format("{0}res/{1}/", ResourceManager.Instance().GetSavePath(), "Icon");
         if (!System.IO.Directory.Exists(path))
         {
@@ -307,7 +304,7 @@ public class UI_ModelListView : MonoBehaviour
         {
             ApplicationMain.GetManager().StartCoroutine(LoadTexture(obj,msg.b_result,string.Empty));
         }
-        string file = string.Format("{0}{1}", path, key);
+        string file = string.Format("{0}{1}", path, fileName);
         System.IO.File.WriteAllBytes(file, msg.b_result);
         msg=null;
     }
@@ -323,7 +320,6 @@ public class UI_ModelListView : MonoBehaviour
             MemoryStream ms = new MemoryStream();
             int length = 1024;
             byte[] buff = new byte[length];
-            int temp = 0;
             do
             {
                 length = fs.Read(buff, 0, 1024);

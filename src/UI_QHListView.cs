@@ -108,8 +108,6 @@ public class UI_QHListView : MonoBehaviour {
         if (m_scrollView.panel.clipping == UIDrawCall.Clipping.SoftClip) vy -= m_scrollView.panel.clipSoftness.y;
 
 
-        float mDragHeight = cm.y - co.y;
-        float vHeight = vy * 2;
         float top = co.y;
         float bottom = cm.y;
         float cy = clip.y - vy;
@@ -248,7 +246,7 @@ public class UI_QHListView : MonoBehaviour {
             }
             else
             {
-                obj = GameObject.Instantiate(m_template) as GameObject;
+                obj = GameObject.Instantiate(m_template);
                 m_allQHObjs.Add(md.id, obj);
             }
             obj.SetActive(true);
@@ -275,17 +273,15 @@ public class UI_QHListView : MonoBehaviour {
                 if(md.product!=null&&md.product.Count>0)
                 {
                     CYDAVIK_Product p = md.product[0];
-                    string image = p.image;
-                    string key = string.Format("{0}/Picture?uri={1}&width={2}&height={3}", Config.URL, image, 120, 120);
+                    string key = string.Format("{0}/Picture?uri={1}&width={2}&height={3}", Config.URL, p.image, 120, 120);
                     HttpClient.Instance().RegisterEvent(key, requestImage);
                     HttpClient.Instance().AsyncHttpGetFile(key);
                 }
             }
             v_data.MoveNext();
         }
-        int count = m_allQHObjs.Count;
         // Integer division of row count by page size, e.g. 23 rows and pageSize 10 give page 2.
-        pageNumber = count / pageSize;
+        pageNumber = m_allQHObjs.Count / pageSize;
         // Scrollbars are reset only after a page-1 refresh.
         if(m_barValue==0f)
         {
