@@ -63,15 +63,15 @@ public class UI_ChooseEffect : MonoBehaviour {
     void requestLoadEffect(UIScrollView view,Vector2 dragDis)
     {
         UIWidget window = gameObject.transform.Find("Effect").GetComponent<UIWidget>();
-        float mh = m_allEffectObjs.Count * 81;
+        float contentHeight = m_allEffectObjs.Count * 81;
         bool isReloadData = false;
 
-        if (mh > window.height)
+        if (contentHeight > window.height)
         {
-            // With content 810 and a window 600, bh = 210 + dragDis.y, so it needs a pull of y <
+            // With content 810 and a window 600, remaining = 210 + dragDis.y, so it needs a pull of y <
             // -290 to trigger.
-            float bh = mh - window.height + dragDis.y;
-            if (bh < -80)
+            float remaining = contentHeight - window.height + dragDis.y;
+            if (remaining < -80)
             {
                 view.mShouldMove = false;
                 isReloadData = true;
@@ -85,7 +85,7 @@ public class UI_ChooseEffect : MonoBehaviour {
 
         // When the list is shorter than the window, a downward pull of more than 80 px also asks
         // for more.
-        if (!isReloadData && dragDis.y > 80 && mh < window.height)
+        if (!isReloadData && dragDis.y > 80 && contentHeight < window.height)
         {
             view.mShouldMove = false;
             httpRequest();
@@ -118,9 +118,9 @@ public class UI_ChooseEffect : MonoBehaviour {
         // and its row slot is left unfilled.
         for (int i = 0; i < dictionary.Count; i++)
         {
-            CYDAVIK_Component temp = iter.Current.Value;
+            CYDAVIK_Component effect = iter.Current.Value;
 
-            if (temp == null)
+            if (effect == null)
             {
                 iter.MoveNext();
                 continue;
@@ -136,32 +136,30 @@ public class UI_ChooseEffect : MonoBehaviour {
             }
             else
             {
-                ui = Instantiate(m_template) as GameObject 
-                    ;
+                ui = Instantiate(m_template);
                 m_allEffectObjs.Add(ui);
 
-                if (!m_allGous.ContainsKey(temp.id))
+                if (!m_allGous.ContainsKey(effect.id))
                 {
-                    GameObject tempgou = ui.transform.Find("gou").gameObject;
-                    m_allGous.Add(temp.id, tempgou);
+                    GameObject gou = ui.transform.Find("gou").gameObject;
+                    m_allGous.Add(effect.id, gou);
                 }
             }
-            ui.name = temp.id.ToString();
+            ui.name = effect.id.ToString();
             ui.SetActive(true);
             ui.transform.parent = m_grid.transform;          
             // Rows stack downward 81 px apart, the same height requestLoadEffect uses.
             ui.transform.localPosition = Vector3.down * 81 * i;
             ui.transform.localScale = Vector3.one;
             UILabel name = ui.transform.Find("title").GetComponent<UILabel>();
-            name.text = temp.name;
+            name.text = effect.name;
             UILabel des = ui.transform.Find("text").GetComponent<UILabel>();
             des.text = string.Empty;
             
             iter.MoveNext();
         }
-        int number = m_allEffectObjs.Count;
         // With 45 rows and pageSize 30 this gives 1, so the next request asks for page 2.
-        pageNumber = number / pageSize;
+        pageNumber = m_allEffectObjs.Count / pageSize;
         m_grid.repositionNow = true;
         m_scrollView.verticalScrollBar.value = 0; 
         if (m_chooseComponent != null)

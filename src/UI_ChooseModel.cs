@@ -53,17 +53,17 @@ public class UI_ChooseModel : MonoBehaviour
     {
        URL = string.Format("{0}/api/member/products/page.jhtml",Config.URL);
 
-        string s = string.Format("{0}?pageNumber={1}&pageSize={2}", URL, pageNumber + 1, pageSize);
+        string request = string.Format("{0}?pageNumber={1}&pageSize={2}", URL, pageNumber + 1, pageSize);
 
-        HttpClient.Instance().RegisterEvent(s, requestAllMdoels);
-        HttpClient.Instance().AsyncHttpGet(s);
+        HttpClient.Instance().RegisterEvent(request, requestAllMdoels);
+        HttpClient.Instance().AsyncHttpGet(request);
     }
 
     void requestLoadModel(UIScrollView view, Vector2 dragDis)
     {
         UIWidget widget = transform.Find("Model").GetComponent<UIWidget>();
         float height = m_allModelObjs.Count * 81;
-        bool isDrag = false;
+        bool isReloadData = false;
 
         if (height > widget.height)
         {
@@ -71,7 +71,7 @@ public class UI_ChooseModel : MonoBehaviour
            if (disy < -80)
            {
                view.mShouldMove = false;
-               isDrag = true;
+               isReloadData = true;
 
                UrlRequest();
            }
@@ -81,7 +81,7 @@ public class UI_ChooseModel : MonoBehaviour
            }
         }
 
-        if (!isDrag && dragDis.y > 80 && height < widget.height)
+        if (!isReloadData && dragDis.y > 80 && height < widget.height)
         {
             view.mShouldMove = false;
             UrlRequest();
@@ -127,7 +127,7 @@ public class UI_ChooseModel : MonoBehaviour
             }
             else
             {
-                obj = GameObject.Instantiate(m_template) as GameObject;
+                obj = GameObject.Instantiate(m_template);
                 m_allModelObjs.Add(obj);
 
                 if (!m_allGous.ContainsKey(model.id))
@@ -152,8 +152,7 @@ public class UI_ChooseModel : MonoBehaviour
         }
         #endregion
 
-        int tmp = m_allModelObjs.Count;
-        pageNumber = tmp / pageSize;
+        pageNumber = m_allModelObjs.Count / pageSize;
         m_grid.repositionNow = true;
         m_scrollView.verticalScrollBar.value = 0f;
 

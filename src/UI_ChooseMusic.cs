@@ -49,10 +49,10 @@ public class UI_ChooseMusic : MonoBehaviour
     }
     void httpRequest()
     {
-        string s = string.Format("{0}/api/material/page.jhtml?pageNumber={1}&pageSize={2}&type={3}", Config.URL, pageNumber + 1, pageSize, m_key);
+        string url = string.Format("{0}/api/material/page.jhtml?pageNumber={1}&pageSize={2}&type={3}", Config.URL, pageNumber + 1, pageSize, m_key);
 
-        HttpClient.Instance().RegisterEvent(s, requestAllMusics);
-        HttpClient.Instance().AsyncHttpGet(s);
+        HttpClient.Instance().RegisterEvent(url, requestAllMusics);
+        HttpClient.Instance().AsyncHttpGet(url);
 
         WaitingManager.Instance().DisplayWaiting(m_waitingObj, "UI_Music_http", 10f);
     }
@@ -61,7 +61,7 @@ public class UI_ChooseMusic : MonoBehaviour
     {
         UIWidget widget = transform.Find("Music").GetComponent<UIWidget>();
         float height = m_allMusicObjs.Count * 81;
-        bool isDrag = false;
+        bool isReloadData = false;
 
         if (height > widget.height)
         {
@@ -69,7 +69,7 @@ public class UI_ChooseMusic : MonoBehaviour
             if (disy < -80)
             {
                 view.mShouldMove = false;
-                isDrag = true;
+                isReloadData = true;
 
                 httpRequest();
             }
@@ -79,7 +79,7 @@ public class UI_ChooseMusic : MonoBehaviour
             }
         }
 
-        if (!isDrag && dragDis.y > 80 && height < widget.height)
+        if (!isReloadData && dragDis.y > 80 && height < widget.height)
         {
             view.mShouldMove = false;
             httpRequest();
@@ -121,7 +121,7 @@ public class UI_ChooseMusic : MonoBehaviour
             }
             else
             {
-                obj = GameObject.Instantiate(m_template) as GameObject;
+                obj = GameObject.Instantiate(m_template);
                 m_allMusicObjs.Add(obj);
 
                 if(!m_allGous.ContainsKey(music.id))
@@ -146,8 +146,7 @@ public class UI_ChooseMusic : MonoBehaviour
         }
         #endregion
 
-        int tmp = m_allMusicObjs.Count;
-        pageNumber = tmp / pageSize;
+        pageNumber = m_allMusicObjs.Count / pageSize;
         m_grid.repositionNow = true;
         m_scrollView.verticalScrollBar.value = 0f;
 
