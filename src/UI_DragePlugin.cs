@@ -55,7 +55,6 @@ public class UI_DragePlugin : MonoBehaviour
 
             sp = m_UI.AddComponent<SpringPosition>();
 
-            Vector3 aaa = m_UI.transform.localPosition; 
             Vector3 v = Vector3.zero;
             // On release, the panel springs fully open if the net drag is more than half of
             // m_MaxDragDis (280 for 560); otherwise it springs closed.
@@ -107,21 +106,21 @@ public class UI_DragePlugin : MonoBehaviour
 
     private void DragLeftBackX(float x)
     {
-        Vector3 aaa = m_UI.transform.localPosition;
-        aaa += x * Vector3.right;
+        Vector3 pos = m_UI.transform.localPosition;
+        pos += x * Vector3.right;
 
         // Keeps the panel's x position between 0 and m_MaxDragDis.
-        if(aaa.x > m_MaxDragDis)
+        if(pos.x > m_MaxDragDis)
         {
-            aaa = new Vector3(m_MaxDragDis , 0 , 0);
+            pos = new Vector3(m_MaxDragDis , 0 , 0);
         }
-        if (aaa.x < 0)
+        if (pos.x < 0)
         {
-            aaa = new Vector3(0, 0, 0);
+            pos = new Vector3(0, 0, 0);
         }
 
         m_dragLength += x;
-        m_UI.transform.localPosition = aaa;
+        m_UI.transform.localPosition = pos;
     }
 
     /// <summary>
