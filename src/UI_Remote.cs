@@ -6,14 +6,14 @@ using System;
 class Client
 {
     private static Client instance = null;
-    System.Threading.Thread t;
+    System.Threading.Thread listenerThread;
     System.Threading.Thread m_tBreadcast;
     int listenPort = 7789;
 
     System.Net.Sockets.Socket sock;
     public IPAddress MyIPAddress;
 
-    public List<string> list = new List<string>();
+    public List<string> replies = new List<string>();
     System.Net.Sockets.UdpClient listener;
     
     public bool hasNews = false;
@@ -45,9 +45,9 @@ class Client
         sock = new System.Net.Sockets.Socket(System.Net.Sockets.AddressFamily.InterNetwork, System.Net.Sockets.SocketType.Dgram, System.Net.Sockets.ProtocolType.Udp);   
         sock.EnableBroadcast = true;
       
-        t = new System.Threading.Thread(ListenThread);
-        t.IsBackground = true;
-        t.Start();
+        listenerThread = new System.Threading.Thread(ListenThread);
+        listenerThread.IsBackground = true;
+        listenerThread.Start();
     }
 
     public void GetIPAddress() {
@@ -56,8 +56,8 @@ class Client
         ipArray = Dns.GetHostAddresses(Dns.GetHostName());
         MyIPAddress = Array.Find(ipArray, ip => ip.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork && !IPAddress.IsLoopback(ip))
             ?? Array.Find(ipArray, ip => ip.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork) ?? ipArray[0];
-        string str = MyIPAddress.ToString();
-        m_ipstr = str.Substring(0, str.LastIndexOf(".") + 1);
+        string myIp = MyIPAddress.ToString();
+        m_ipstr = myIp.Substring(0, myIp.LastIndexOf(".") + 1);
 
         m_username = PlayerPrefs.GetString("username", "xxx");
     }
@@ -84,7 +84,7 @@ class Client
             }
             if (info.StartsWith("quanxi"))
             {
-                lock (list) list.Add(info);
+                lock (replies) replies.Add(info);
                 hasNews = true;
             }
         }
@@ -115,11 +115,9 @@ class Client
     public void Send(IPAddress ip, int port, string msg)
     {
 
-        IPAddress serverAddr = ip;
-        IPEndPoint endPoing = new IPEndPoint(serverAddr, m_myport);
-        String str = msg;
-        byte[] sendash = System.Text.Encoding.ASCII.GetBytes(str);
-        sock.SendTo(sendash, endPoing);
+        IPEndPoint endPoint = new IPEndPoint(ip, m_myport);
+        byte[] bytes = System.Text.Encoding.ASCII.GetBytes(msg);
+        sock.SendTo(bytes, endPoint);
     }
     #endregion
 
@@ -129,7 +127,7 @@ class Client
         {
             return;
         }
-        IPEndPoint endPoing = new IPEndPoint(ipaddress, m_myport);
+        IPEndPoint endPoint = new IPEndPoint(ipaddress, m_myport);
         string qihuan = string.Empty;
         if (m_qhType > 0)
         {
@@ -137,25 +135,25 @@ class Client
             m_qhType = -1;
         }
 
-        string str = string.Format("{0}:{1}:{2}:{3}{4}", m_username, msg,Config.m_angle,Config.m_direction, qihuan);
-        byte[] sendash = System.Text.Encoding.ASCII.GetBytes(str);
+        string packet = string.Format("{0}:{1}:{2}:{3}{4}", m_username, msg,Config.m_angle,Config.m_direction, qihuan);
+        byte[] bytes = System.Text.Encoding.ASCII.GetBytes(packet);
 
-        sock.SendTo(sendash, endPoing);
+        sock.SendTo(bytes, endPoint);
     }
 
     public void appQuit()
     {
         try
         {
-            if (t != null)
+            if (listenerThread != null)
             {
-                t.Interrupt(); // .NET has no Thread.Abort (it throws before the listener is closed)
+                listenerThread.Interrupt(); // .NET has no Thread.Abort (it throws before the listener is closed)
             }
             if (listener != null)
             {
                 listener.Close();
             }
-            t = null;
+            listenerThread = null;
             listener = null;
             if (sock != null)
             {
@@ -246,7 +244,7 @@ public class UI_Remote : MonoBehaviour {
                     string msg = string.Format("quanxi:{0}", Client.Instance().MyIPAddress.ToString());
                     for (int i = 0; i < 2; i++)
                     {
-                        Client.Instance().Send(ipaddress, 7788, msg);
+                        Client.Instance().Send(ipaddress, Client.Instance().m_myport, msg);
                     }
                 }
             }
@@ -273,7 +271,7 @@ public class UI_Remote : MonoBehaviour {
     }
 
    
-    void ClickButton(GameObject obj)
+    void ClickButton(GameObject button)
     {
         if (ipaddress == null)
         {
@@ -287,31 +285,31 @@ public class UI_Remote : MonoBehaviour {
         {
             return;
         }
-        string name = obj.name;
+        string buttonName = button.name;
 
-        if (name == "4")
+        if (buttonName == "4")
         {
-            obj.SetActive(false);
-            obj.transform.parent.Find("5").gameObject.SetActive(true);
+            button.SetActive(false);
+            button.transform.parent.Find("5").gameObject.SetActive(true);
         }
-        else if (name == "5")
+        else if (buttonName == "5")
         {
-            obj.SetActive(false);
-            obj.transform.parent.Find("4").gameObject.SetActive(true);
+            button.SetActive(false);
+            button.transform.parent.Find("4").gameObject.SetActive(true);
         }
 
 
         int number = 0;
-        showHint(obj.name);
-        if (int.TryParse(name, out number))
+        showHint(button.name);
+        if (int.TryParse(buttonName, out number))
         {
-            Client.Instance().SendMessage(name);
+            Client.Instance().SendMessage(buttonName);
         }
     }
 
-    void ClickSwitch(GameObject obj)
+    void ClickSwitch(GameObject stateButton)
     {
-        UISprite img = obj.transform.GetComponent<UISprite>();
+        UISprite img = stateButton.transform.GetComponent<UISprite>();
         if (img.spriteName == "open")
         {
             PromptManager.Instance().AddPrompt("遥控已断开!");
@@ -325,7 +323,7 @@ public class UI_Remote : MonoBehaviour {
         }
         else if (img.spriteName == "close2")
         {
-            if (IPAddress.TryParse(obj.transform.parent.name, out ipaddress))
+            if (IPAddress.TryParse(stateButton.transform.parent.name, out ipaddress))
             {
                 m_flag_sp.spriteName = "y_link";
             PromptManager.Instance().AddPrompt("遥控已连接!");
@@ -334,11 +332,11 @@ public class UI_Remote : MonoBehaviour {
                 {
                     m_selectTran.Find("state").GetComponent<UISprite>().spriteName = "close2";
                 }
-                string strDesc = obj.transform.parent.Find("label").GetComponent<UILabel>().text;
+                string strDesc = stateButton.transform.parent.Find("label").GetComponent<UILabel>().text;
                 m_deviceDesc.text = strDesc;
                 PlayerPrefs.SetString("remote", ipaddress.ToString() + ":" + strDesc);
                 img.spriteName = "open";
-                m_selectTran = obj.transform.parent;
+                m_selectTran = stateButton.transform.parent;
                 m_title.text = Localization.Get("isconnect");
                 m_searchHint.text = m_title.text;
             }
@@ -350,9 +348,9 @@ public class UI_Remote : MonoBehaviour {
         GameSDK.GameApplication.Initialize().RequestNetType();
     }
 
-    void ClickShezhiCallbak(bool type)
+    void ClickShezhiCallbak(bool isWifi)
     {
-        if (type)
+        if (isWifi)
         {
             if (Client.Instance().m_ipNumber < 210 &&  m_circleTran.parent.Find("circle") == null)
             {
@@ -373,32 +371,32 @@ public class UI_Remote : MonoBehaviour {
     {
         m_timeCount += Time.deltaTime;
 
-        lock (Client.Instance().list) // the listen thread adds replies to it
+        lock (Client.Instance().replies) // the listen thread adds replies to it
         if (Client.Instance().hasNews)
         {
-            List<string> ss = Client.Instance().list;
-            for (int i = ss.Count - 1; i >= 0; i--)
+            List<string> replies = Client.Instance().replies;
+            for (int i = replies.Count - 1; i >= 0; i--)
             {
                 
-                string[] dd = ss[i].Split(new string[] { "+" }, StringSplitOptions.None);
-                if (dd.Length < 3)
+                string[] parts = replies[i].Split(new string[] { "+" }, StringSplitOptions.None);
+                if (parts.Length < 3)
                 {
-                    ss.RemoveAt(i);
+                    replies.RemoveAt(i);
                     continue;
                 }
-                if (grid.transform.Find(dd[1])!= null)
+                if (grid.transform.Find(parts[1])!= null)
                 {
-                    grid.transform.Find(dd[1]).gameObject.SetActive(true);
-                    ss.RemoveAt(i);
+                    grid.transform.Find(parts[1]).gameObject.SetActive(true);
+                    replies.RemoveAt(i);
                     continue;
                 }
-                Transform newDevice = GameObject.Instantiate(m_template) as Transform;
+                Transform newDevice = GameObject.Instantiate(m_template);
                 newDevice.parent = grid.transform;
                 newDevice.gameObject.SetActive(true);
                 newDevice.localScale = Vector3.one;
-                newDevice.Find("label").GetComponent<UILabel>().text = dd[2];
-                newDevice.name = dd[1];
-                ss.RemoveAt(i);
+                newDevice.Find("label").GetComponent<UILabel>().text = parts[2];
+                newDevice.name = parts[1];
+                replies.RemoveAt(i);
                 tran_list.Add(newDevice);
             }
 
@@ -429,7 +427,7 @@ public class UI_Remote : MonoBehaviour {
                 }
             }
             m_serviceNum.text = string.Format(Localization.Get("DeviceNum"), count);
-            Client.Instance().list.Clear();
+            Client.Instance().replies.Clear();
             grid.Reposition();
             scrollview.ResetPosition();
 
@@ -439,8 +437,8 @@ public class UI_Remote : MonoBehaviour {
 
         if (m_isRearching)
         {
-            int number =Client.Instance().m_ipNumber;
-            if (number  >= 210 )
+            int ipNumber =Client.Instance().m_ipNumber;
+            if (ipNumber  >= 210 )
             {
                 m_btntran.gameObject.SetActive(true);
                 m_isRearching = false;
@@ -455,7 +453,7 @@ public class UI_Remote : MonoBehaviour {
                 }
                 return ;
             }
-            m_percentLab.text = string.Format("{0}%",((number - 100) * 100) / 110);
+            m_percentLab.text = string.Format("{0}%",((ipNumber - 100) * 100) / 110);
         }
         if ((Application.platform == RuntimePlatform.Android) && Input.GetKeyDown(KeyCode.Escape))
         {
@@ -491,41 +489,41 @@ public class UI_Remote : MonoBehaviour {
         gameObject.SetActive(true);
     }
 
-    private void showHint(string str) {
-        Transform newLabel = GameObject.Instantiate(m_hint_tran) as Transform;
+    private void showHint(string buttonName) {
+        Transform newLabel = GameObject.Instantiate(m_hint_tran);
         newLabel.parent = m_hint_tran.parent;
         newLabel.localScale = Vector3.one;
         newLabel.localPosition = Vector3.zero;
         newLabel.gameObject.SetActive(true);
         m_clone_hint = newLabel.gameObject;
 
-        newLabel.GetComponent<UILabel>().text = m_hint[str];
+        newLabel.GetComponent<UILabel>().text = m_hint[buttonName];
 
 
 
-        TweenAlpha m_alpha = newLabel.GetComponent<TweenAlpha>() ;
-        if (m_alpha != null)
+        TweenAlpha alpha = newLabel.GetComponent<TweenAlpha>() ;
+        if (alpha != null)
         {
-            Destroy(m_alpha);
+            Destroy(alpha);
         }
-        m_alpha = newLabel.gameObject.AddComponent<TweenAlpha>();
-        m_alpha.from = 1;
-        m_alpha.to = 0;
-        m_alpha.duration = 1;
+        alpha = newLabel.gameObject.AddComponent<TweenAlpha>();
+        alpha.from = 1;
+        alpha.to = 0;
+        alpha.duration = 1;
 
 
-        TweenPosition m_position = newLabel.GetComponent<TweenPosition>();
-        if (m_alpha != null)
+        TweenPosition position = newLabel.GetComponent<TweenPosition>();
+        if (alpha != null)
         {
-            Destroy(m_position);
+            Destroy(position);
         }
-        m_position = newLabel.gameObject.AddComponent<TweenPosition>();
-        m_position.from = newLabel.localPosition - new Vector3(0, 150, 0);
-        m_position.to = newLabel.localPosition;
-        m_position.duration = 1;
+        position = newLabel.gameObject.AddComponent<TweenPosition>();
+        position.from = newLabel.localPosition - new Vector3(0, 150, 0);
+        position.to = newLabel.localPosition;
+        position.duration = 1;
 
-        m_alpha.PlayForward();
-        m_position.PlayForward();
+        alpha.PlayForward();
+        position.PlayForward();
         Destroy(newLabel.gameObject, 1f);
     }
 
@@ -533,38 +531,38 @@ public class UI_Remote : MonoBehaviour {
     //播放loading动画
     private void playAnimout() {
         //下一层级
-        Transform newCircle = GameObject.Instantiate(m_circleTran) as Transform;
+        Transform newCircle = GameObject.Instantiate(m_circleTran);
         newCircle.name = "circle";
         newCircle.parent = m_circleTran.parent;
         newCircle.localScale = Vector3.one;
         newCircle.localPosition = Vector3.zero;
         newCircle.gameObject.SetActive(true);
 
-        TweenAlpha m_alpha = newCircle.GetComponent<TweenAlpha>();
-        if (m_alpha != null)
+        TweenAlpha alpha = newCircle.GetComponent<TweenAlpha>();
+        if (alpha != null)
         {
-            Destroy(m_alpha);
+            Destroy(alpha);
         }
-        m_alpha = newCircle.gameObject.AddComponent<TweenAlpha>();
-        m_alpha.from = 1;
-        m_alpha.to = 0;
-        m_alpha.duration = 1.2f;
+        alpha = newCircle.gameObject.AddComponent<TweenAlpha>();
+        alpha.from = 1;
+        alpha.to = 0;
+        alpha.duration = 1.2f;
 
 
-        TweenScale m_scale = newCircle.GetComponent<TweenScale>();
-        if (m_alpha != null)
+        TweenScale scale = newCircle.GetComponent<TweenScale>();
+        if (alpha != null)
         {
-            Destroy(m_scale);
+            Destroy(scale);
         }
-        m_scale = newCircle.gameObject.AddComponent<TweenScale>();
-        m_scale.from = new Vector3(0.7f, 0.7f, 0.7f);
-        m_scale.to = Vector3.one;
-        m_scale.duration = 1;
+        scale = newCircle.gameObject.AddComponent<TweenScale>();
+        scale.from = new Vector3(0.7f, 0.7f, 0.7f);
+        scale.to = Vector3.one;
+        scale.duration = 1;
 
-        m_alpha.PlayForward();
-        m_scale.PlayForward();
+        alpha.PlayForward();
+        scale.PlayForward();
         Destroy(newCircle.gameObject, 1.2f);
-            m_scale.AddOnFinished(() =>
+            scale.AddOnFinished(() =>
         {
             if (m_isRearching)
             {
@@ -574,8 +572,8 @@ public class UI_Remote : MonoBehaviour {
         });
     }
     //搜索
-    void Search(GameObject obj) {
-        obj.SetActive(false);
+    void Search(GameObject button) {
+        button.SetActive(false);
         Client.Instance().m_BreadcastStart = true;
         m_searchHint.text = Localization.Get("RemoteReseatching");
         Client.Instance().InitNet();
