@@ -19,9 +19,9 @@ public class UI_Researching : MonoBehaviour {
 	    
 	}
 
-    void Search(GameObject obj)
+    void Search(GameObject button)
     {
-        obj.SetActive(false);
+        button.SetActive(false);
 
         // The flag must be set before InitNet starts the search.
         Client.Instance().m_BreadcastStart = true;
@@ -41,8 +41,8 @@ public class UI_Researching : MonoBehaviour {
             return;
         }
 
-        int number = Client.Instance().m_ipNumber;
-        if (number >= 210)
+        int ipNumber = Client.Instance().m_ipNumber;
+        if (ipNumber >= 210)
         {
            //searach end
 			m_btntran.gameObject.SetActive(true);
@@ -51,7 +51,7 @@ public class UI_Researching : MonoBehaviour {
         }
         else
         {
-              m_percentLab.text =string.Format("{0}%",(number-100)*100/110);
+              m_percentLab.text =string.Format("{0}%",(ipNumber-100)*100/110);
         }
 	}
 
