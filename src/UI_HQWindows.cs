@@ -243,25 +243,24 @@ public class UI_HQWindows : MonoBehaviour
 		if(model != null)
 		{
 			m_currentModel = model;
-			GameObject m_cloneObj = new GameObject();
-			m_cloneObj.transform.position = Vector3.zero;
-			m_cloneObj.transform.localEulerAngles = Vector3.zero;
-			m_cloneObj.transform.localScale = new Vector3(1, 1, 1);
-			int m_qhtype = model.type;
+			GameObject modelObj = new GameObject();
+			modelObj.transform.position = Vector3.zero;
+			modelObj.transform.localEulerAngles = Vector3.zero;
+			modelObj.transform.localScale = new Vector3(1, 1, 1);
 			// Shows the "LoadModelZip" waiting screen. DisplayModel runs once the loader component
 			// added below finishes.
 			WaitingManager.Instance().DisplayWaiting(m_waitingObj, "LoadModelZip", 10);
 			// Type 3 packages are FBX zips, and every other type goes through LoadModelZip.
-			if(m_qhtype == 3)
+			if(model.type == 3)
 			{
-				LoadFBXZip fbxZip = m_cloneObj.AddComponent<LoadFBXZip>();
+				LoadFBXZip fbxZip = modelObj.AddComponent<LoadFBXZip>();
 				fbxZip.m_currentModel = model;
 				fbxZip.m_waitingObj = m_waitingObj;
 				fbxZip.m_finish = new LoadFBXZip.LoadMoelZipFinish(DisplayModel);
 			}
 			else
 			{
-				LoadModelZip modelZip = m_cloneObj.AddComponent<LoadModelZip>();
+				LoadModelZip modelZip = modelObj.AddComponent<LoadModelZip>();
 				modelZip.m_currentModel = model;
 				modelZip.m_waitingObj = m_waitingObj;
 				modelZip.m_finish = new LoadModelZip.LoadMoelZipFinish(DisplayModel);
@@ -337,12 +336,12 @@ public class UI_HQWindows : MonoBehaviour
 	{
 		// Uses the screen width for both axes. For example, a width of 1080 with a scale of 1
 		// gives tiles of 360, offset 180 from the centre (1080/2 - 360/2 = 360 minus half a tile).
-		float ScrnH = Screen.width * m_scale;
-		float TextureWH = ScrnH / 3f;
-		float leftpos = ScrnH / 2f - TextureWH / 2f;
-		float uppos = ScrnH / 2f - TextureWH / 2f;
-		float rightpos = ScrnH / 2f + TextureWH / 2f;
-		float downpos = ScrnH / 2f + TextureWH / 2f; 
+		float ScrnW = Screen.width * m_scale;
+		float TextureWH = ScrnW / 3f;
+		float leftpos = ScrnW / 2f - TextureWH / 2f;
+		float uppos = ScrnW / 2f - TextureWH / 2f;
+		float rightpos = ScrnW / 2f + TextureWH / 2f;
+		float downpos = ScrnW / 2f + TextureWH / 2f; 
 		// Label offset used later by calculateLabelPos.
 		hight = TextureWH;
 		// Hides the labels of the previous layout before list_lab is rebuilt.
@@ -423,10 +422,9 @@ public class UI_HQWindows : MonoBehaviour
 
 
 		float cctPosX = pic / 2;
-		float cctPosYH = pic;
 		Vector3 RgtPos = new Vector3(cctPosX, 0, 0);
-		Vector3 TopPos = new Vector3(-cctPosX, cctPosYH, 0);
-		Vector3 DwnPos = new Vector3(-cctPosX, -cctPosYH, 0);
+		Vector3 TopPos = new Vector3(-cctPosX, pic, 0);
+		Vector3 DwnPos = new Vector3(-cctPosX, -pic, 0);
 		// The left view is not used at 270, so it is shrunk almost to nothing rather than
 		// deactivated.
 		m_Texture_left.transform.localScale = new Vector3(0.001f, 0.001f, 0.001f);
@@ -559,7 +557,7 @@ public class UI_HQWindows : MonoBehaviour
 				}
 				else
 				{
-					model = (GameObject)GameObject.Instantiate(finish);
+					model = GameObject.Instantiate(finish);
 				}
 				listobj.Add(model.transform.GetChild(0).gameObject);
 				model.name = "model";
@@ -585,7 +583,7 @@ public class UI_HQWindows : MonoBehaviour
 			}
 			// An "effect" copy is placed next to each model. ResetModel later finds it by that
 			// name and destroys it.
-			Transform effect = Object.Instantiate(m_effect) as Transform;
+			Transform effect = Object.Instantiate(m_effect);
 			effect.parent = listobj[i].transform.parent;
 			effect.name = "effect";
 			effect.localScale = Vector3.one;
@@ -619,11 +617,11 @@ public class UI_HQWindows : MonoBehaviour
 		{
 			// Throws if any entry in listobj has been destroyed, because its parent is read
 			// without a null check.
-			Transform go = listobj[i].transform.parent.Find("effect");
-			if(go!=null)
+			Transform effect = listobj[i].transform.parent.Find("effect");
+			if(effect!=null)
 			{
-				go.gameObject.SetActive(false);
-				Destroy(go.gameObject);	
+				effect.gameObject.SetActive(false);
+				Destroy(effect.gameObject);	
 			}
 		}
 		listobj.Clear();
@@ -652,7 +650,7 @@ public class UI_HQWindows : MonoBehaviour
 				}
 				else
 				{
-					effect = (GameObject)GameObject.Instantiate(effectHolder.obj);
+					effect = GameObject.Instantiate(effectHolder.obj);
 				}
 				index++;
 				effect.SetActive(true);
@@ -686,26 +684,26 @@ public class UI_HQWindows : MonoBehaviour
 		hight = -hight;
 		for (int i = 0; i < list_lab.Count; i++) 
 		{
-			Transform trans = list_lab[i].Find("Label");
+			Transform label = list_lab[i].Find("Label");
 			// Every texture in list_lab must have a child named "Label", or this line throws.
-			trans.GetComponent<UILabel>().text = m_remrak;
+			label.GetComponent<UILabel>().text = m_remrak;
 			if(list_lab[i].name.Equals("left"))
 			{
-				trans.localPosition = new Vector3(-hight/2, 0, 0);
+				label.localPosition = new Vector3(-hight/2, 0, 0);
 			}
 			else if(list_lab[i].name.Equals("right"))
 			{
-				trans.localPosition = new Vector3(hight/2,0,0);
+				label.localPosition = new Vector3(hight/2,0,0);
 			}
 			else if(list_lab[i].name.Equals("up"))
 			{
-				trans.localPosition = new Vector3(0, hight/2, 0);
+				label.localPosition = new Vector3(0, hight/2, 0);
 			}
 			else if(list_lab[i].name.Equals("down"))
 			{
-				trans.localPosition = new Vector3(0, -hight/2, 0);
+				label.localPosition = new Vector3(0, -hight/2, 0);
 			}
-			trans.gameObject.SetActive(true);
+			label.gameObject.SetActive(true);
 		}
 	}
 
