@@ -52,19 +52,19 @@ public class UI_HQVideos : MonoBehaviour
     {
         // Works in UI units. Each face is one third of the width and sits one face-width from the
         // centre. Example: a width of 1080 units gives 360-unit faces centred 360 units out.
-        float tmpx = Screen.width * m_scale;
-        float tmpy = tmpx / 3;
-        float offsetLeft = tmpx / 2 - tmpy / 2;
+        float width = Screen.width * m_scale;
+        float side = width / 3;
+        float offsetLeft = width / 2 - side / 2;
         // The "2" and "Right" values are computed but never assigned. Only the offsetLeft values
         // position the faces.
-        float offsetLeft2 = tmpx / 2 - tmpy / 2;
-        float offsetRight = tmpx / 2 + tmpy / 2;
-        float offsetRight2 = tmpx / 2 + tmpy / 2;
-        int tmpi = (int)tmpy;
-        m_Obj_left.SetDimensions(tmpi, tmpi);
-        m_Obj_right.SetDimensions(tmpi, tmpi);
-        m_Obj_up.SetDimensions(tmpi, tmpi);
-        m_Obj_down.SetDimensions(tmpi, tmpi);
+        float offsetLeft2 = width / 2 - side / 2;
+        float offsetRight = width / 2 + side / 2;
+        float offsetRight2 = width / 2 + side / 2;
+        int Len = (int)side;
+        m_Obj_left.SetDimensions(Len, Len);
+        m_Obj_right.SetDimensions(Len, Len);
+        m_Obj_up.SetDimensions(Len, Len);
+        m_Obj_down.SetDimensions(Len, Len);
         Vector3 vLeft = new Vector3(-offsetLeft, 0, 0);
         Vector3 vRight = new Vector3(offsetLeft, 0, 0);
         Vector3 vUp = new Vector3(0, offsetLeft2, 0);
@@ -195,8 +195,8 @@ public class UI_HQVideos : MonoBehaviour
             // Returns to phone orientation. This is skipped in the Windows editor.
             GameSDK.GameApplication.Initialize().RotateScreen((int)GameSDK.RotateScreenType.PHONE);
         }
-        GameObject argularGo = GameObject.Find("ApplicationMain");
-        DontDestroyOnLoad(argularGo);
+        GameObject appMain = GameObject.Find("ApplicationMain");
+        DontDestroyOnLoad(appMain);
 
         GameObject UI_MainGame = UI_LoadingManager.Instance().GetGameObject("UI_Main");
         // Called before the null check. Whether a null argument is accepted here depends on Unity.
@@ -205,11 +205,11 @@ public class UI_HQVideos : MonoBehaviour
         {
             UI_MainGame.SetActive(true);
         }
-        GameObject obj = GameObject.Find("QHVideo");
-        if (obj != null)
+        GameObject qhVideo = GameObject.Find("QHVideo");
+        if (qhVideo != null)
         {
             // Leaving is done by destroying the QHVideo object, not by loading a scene.
-            Destroy(obj);
+            Destroy(qhVideo);
         }
     }
     CYDAVIK_Json.CYDAVIK_Component m_Effect;
