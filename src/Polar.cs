@@ -87,10 +87,10 @@ public class Polar:ICloneable {
 			Helper.LogError("StringToVector fail!");
 			return null;
 		}
-		float x = float.Parse(split[0]);
-		float y = float.Parse(split[1]);
-		float z = float.Parse(split[2]);
+		float d = float.Parse(split[0]);
+		float v = float.Parse(split[1]);
+		float h = float.Parse(split[2]);
 		
-		return new Polar(x, y, z);
+		return new Polar(d, v, h);
 	}
 }

@@ -26,9 +26,9 @@ public class UI_DragQH : MonoBehaviour
     /// <summary>
     /// Release ends the drag, starts the spring-back and turns the list scroll back on.
     /// </summary>
-    void OnPress(bool stat)
+    void OnPress(bool isPressed)
     {
-        if(stat)
+        if(isPressed)
         {
             isLastTouch = true;
             first = Input.mousePosition;
