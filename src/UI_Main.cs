@@ -260,8 +260,8 @@ public class UI_Main : MonoBehaviour {
     void ShowView() { gameObject.SetActive(true); }
 
     void ClickAR() {
-        GameObject appmaind = GameObject.Find("ApplicationMain");
-        DontDestroyOnLoad(appmaind);
+        GameObject appMain = GameObject.Find("ApplicationMain");
+        DontDestroyOnLoad(appMain);
         DontDestroyOnLoad(m_ui_MainView);
         m_ui_MainView.SetActive(false);
         UI_LoadingManager.Instance().AddGameObject("UI_Main", m_ui_MainView);
@@ -281,8 +281,8 @@ public class UI_Main : MonoBehaviour {
         m_backWaitObj.SetActive(false);
 
         m_webModel.setDisplay(false);
-        GameObject appmaind = GameObject.Find("ApplicationMain");
-        DontDestroyOnLoad(appmaind);
+        GameObject appMain = GameObject.Find("ApplicationMain");
+        DontDestroyOnLoad(appMain);
         DontDestroyOnLoad(m_ui_MainView);
         m_ui_MainView.SetActive(false);
         UI_LoadingManager.Instance().AddGameObject("UI_Main", m_ui_MainView);
@@ -293,15 +293,15 @@ public class UI_Main : MonoBehaviour {
         yield return new WaitForEndOfFrame(); // 解决部分机型在横屏模式下化身照片分辨率大小自动调节时越界问题
         if (Application.platform != RuntimePlatform.WindowsEditor)
         {
-            GameSDK.GameApplication.Initialize().RotateScreen(0);
+            GameSDK.GameApplication.Initialize().RotateScreen((int)GameSDK.RotateScreenType.LANDSCAPE);
         }
         SceneManager.LoadScene("VR");
     }
 
-    public void SetNickName(string name) {
+    public void SetNickName(string nickName) {
         UI_MainSetting _mainSetting = m_settingView.GetComponent<UI_MainSetting>();
         if (_mainSetting != null) {
-            _mainSetting.m_nickName.text = name;
+            _mainSetting.m_nickName.text = nickName;
         }
 
     }

@@ -38,10 +38,10 @@ public class UI_MainSetting : MonoBehaviour {
     public void SetCurrentSelection() {
          if(UIPopupList.current != null) {
             // Stores the item's key (not its localized text), the value Start feeds back and readers parse.
-            string name = UIPopupList.current.value;
+            string angle = UIPopupList.current.value;
 
-            PlayerPrefs.SetString("QH_Angle", name);
-            Config.m_angle = name;
+            PlayerPrefs.SetString("QH_Angle", angle);
+            Config.m_angle = angle;
         }
     }
 
