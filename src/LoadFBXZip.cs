@@ -111,15 +111,15 @@ public class LoadFBXZip : MonoBehaviour
         string dicPath = string.Format("{0}res/{1}/{2}", ResourceManager.Instance().GetSavePath(), "Model", dicName);
 
         // For a zip named "123.zip" the stem "123" parses as an int, giving offset and scale 0.5.
-        string numPath = Path.GetFileNameWithoutExtension(dicName);
-        int num = 0;
-        if (int.TryParse(numPath, out num))
+        string stem = Path.GetFileNameWithoutExtension(dicName);
+        int stemNumber = 0;
+        if (int.TryParse(stem, out stemNumber))
         {
             m_modelOffset = 0.5f;
         }
         if (File.Exists(zipFilePath))
         {
-            zipFile(url, dicPath, zipFilePath, zipTempPath);
+            deleteOldZip(url, dicPath, zipFilePath, zipTempPath);
         }
         if (File.Exists(dicPath))
         {
@@ -134,7 +134,7 @@ public class LoadFBXZip : MonoBehaviour
     /// <summary>
     /// 删除旧的zip文件.
     /// </summary>
-    private void zipFile(string url, string dicPath, string zipFilePath, string zipTempPath)
+    private void deleteOldZip(string url, string dicPath, string zipFilePath, string zipTempPath)
     {
         if (File.Exists(zipFilePath))
         {
@@ -190,16 +190,16 @@ public class LoadFBXZip : MonoBehaviour
             yield break;
         }
 
-        GameObject m_modelObj = holder.obj;
+        GameObject modelObj = holder.obj;
 
-        m_modelObj.name = path;
-        Helper.SetGameObjectLayer(m_modelObj, LAYER.ModelShow);
+        modelObj.name = path;
+        Helper.SetGameObjectLayer(modelObj, LAYER.ModelShow);
 
-        m_modelObj.transform.parent = transform;
-        m_modelObj.transform.localPosition = new Vector3(0f, -m_modelOffset, 0f);
-        m_modelObj.transform.localEulerAngles = new Vector3(0f, 0f, 0);
+        modelObj.transform.parent = transform;
+        modelObj.transform.localPosition = new Vector3(0f, -m_modelOffset, 0f);
+        modelObj.transform.localEulerAngles = new Vector3(0f, 0f, 0);
         // With the default offset of 0 the model keeps its own scale.
-        m_modelObj.transform.localScale = m_modelOffset > 0f ? Vector3.one * m_modelOffset : Vector3.one;
+        modelObj.transform.localScale = m_modelOffset > 0f ? Vector3.one * m_modelOffset : Vector3.one;
 
         m_effect = transform.Find("effect");
         if (m_effect != null)
@@ -207,7 +207,7 @@ public class LoadFBXZip : MonoBehaviour
             m_effect.gameObject.SetActive(true);
         }
 
-        Transform body = m_modelObj.transform.Find("body");
+        Transform body = modelObj.transform.Find("body");
         body.gameObject.AddComponent<PlayAction>();
 
         if (m_finish != null)

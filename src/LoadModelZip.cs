@@ -140,7 +140,7 @@ public class LoadModelZip : MonoBehaviour
         // extracted files.
         if (File.Exists(zipFilePath))
         {
-            zipFile(url, dicPath, zipFilePath, zipTempPath);
+            unzipFile(url, dicPath, zipFilePath, zipTempPath);
         }
         if (Directory.Exists(dicPath))
         {
@@ -187,7 +187,7 @@ public class LoadModelZip : MonoBehaviour
     /// <summary>
     /// 解压zipFile.
     /// </summary>
-    private void zipFile(string url, string dicPath, string zipFilePath, string zipTempPath)
+    private void unzipFile(string url, string dicPath, string zipFilePath, string zipTempPath)
     {
         //若已存在文件夹则删除
         if (Directory.Exists(dicPath))
@@ -214,16 +214,16 @@ public class LoadModelZip : MonoBehaviour
                     {
                         if (e.IsDirectory)
                         {
-                            string titlePath = dicPath + "/" + e.FileName;
+                            string folderPath = dicPath + "/" + e.FileName;
                             // Entries whose names would resolve outside the target folder, such as
                             // ones with "..", are skipped.
-                            if (!IsInsideFolder(dicPath, titlePath))
+                            if (!IsInsideFolder(dicPath, folderPath))
                             {
                                 continue;
                             }
-                            if (!Directory.Exists(titlePath))
+                            if (!Directory.Exists(folderPath))
                             {
-                                Directory.CreateDirectory(titlePath);
+                                Directory.CreateDirectory(folderPath);
                             }
                         }
                         else
@@ -306,14 +306,14 @@ public class LoadModelZip : MonoBehaviour
             PromptManager.Instance().AddPrompt(Localization.Get("load_model_error"));
             yield break;
         }
-        GameObject m_modelObj = holder.obj;
-        m_modelObj.name = path;
-        Helper.SetGameObjectLayer(m_modelObj, LAYER.ModelShow);
+        GameObject modelObj = holder.obj;
+        modelObj.name = path;
+        Helper.SetGameObjectLayer(modelObj, LAYER.ModelShow);
 
-        m_modelObj.transform.parent = transform;
-        m_modelObj.transform.localPosition = new Vector3(0f, 0f, 0f);
-        m_modelObj.transform.localEulerAngles = new Vector3(0f, 0f, 0);
-        MeshFilter meshFilter = m_modelObj.GetComponentInChildren<MeshFilter>();
+        modelObj.transform.parent = transform;
+        modelObj.transform.localPosition = new Vector3(0f, 0f, 0f);
+        modelObj.transform.localEulerAngles = new Vector3(0f, 0f, 0);
+        MeshFilter meshFilter = modelObj.GetComponentInChildren<MeshFilter>();
         if (meshFilter == null)
             yield break;
         Vector3 meshSize = meshFilter.mesh.bounds.size;
@@ -326,7 +326,7 @@ public class LoadModelZip : MonoBehaviour
             m_effect.gameObject.SetActive(true);
         }
 
-        float big = 1;
+        float appliedScale = 1;
         // Only small models are enlarged; a model 0.5 wide on every axis gets scale 2, fitting its
         // largest side to 1.
         if (meshSize.x < 0.7f && meshSize.y < 0.7f && meshSize.z < 0.7f)
@@ -337,9 +337,9 @@ public class LoadModelZip : MonoBehaviour
             float scale = Math.Min(x, y);
             scale = Math.Min(scale, z);
             // The applied scale, z included; it is used for the shadow offset.
-            big = scale;
+            appliedScale = scale;
 
-            m_modelObj.transform.localScale = new Vector3(scale, scale, scale);
+            modelObj.transform.localScale = new Vector3(scale, scale, scale);
         }
 
         MeshRenderer mr = transform.GetComponentInChildren<MeshRenderer>();
@@ -355,10 +355,10 @@ public class LoadModelZip : MonoBehaviour
         }
         Transform shadowControl = null;
         // The AR startup object takes precedence over the parent as the shadow host.
-        GameObject obj = GameObject.Find("EasyAR_Startup");
-        if (obj != null)
+        GameObject arStartup = GameObject.Find("EasyAR_Startup");
+        if (arStartup != null)
         {
-            shadowControl = obj.transform;
+            shadowControl = arStartup.transform;
         }
         else if (transform.parent != null)
         {
@@ -372,7 +372,7 @@ public class LoadModelZip : MonoBehaviour
                 shadow.position = transform.position;
                 // Drops the shadow by half the scaled model height, placing it at the model's
                 // base.
-                shadow.localPosition -= new Vector3(0, meshSize.y * big / 2f, 0);
+                shadow.localPosition -= new Vector3(0, meshSize.y * appliedScale / 2f, 0);
             }
         }
         if (m_finish != null)
