@@ -17,7 +17,7 @@ public class UI_ARModelWindows : MonoBehaviour {
         uri = ResourceManager.Instance().GetSavePath() + "Sceenshot.png";
         m_sharePict = transform.Find("pict/Texture").GetComponent<UITexture>();
         m_return_btn = transform.Find("Sprite").gameObject;
-        m_m_takephone_btn = transform.Find("TakePhone").gameObject;
+        m_takephone_btn = transform.Find("TakePhone").gameObject;
         m_shareBtn = transform.Find("pict/share").gameObject;
 
         // The model data is handed over through SwitchSceneManager. If it is null, nothing is
@@ -41,16 +41,16 @@ public class UI_ARModelWindows : MonoBehaviour {
     }
     void ClickBack()
     {
-        GameObject argularGo = GameObject.Find("ApplicationMain");
+        GameObject managerObj = GameObject.Find("ApplicationMain");
         // The root object and the UI objects are kept across the scene load below. Without this,
         // LoadScene would destroy them.
-        DontDestroyOnLoad(argularGo);
+        DontDestroyOnLoad(managerObj);
 
-        GameObject UI_MainGame = UI_LoadingManager.Instance().GetGameObject("UI_Main");
-        if (UI_MainGame != null)
+        GameObject mainUI = UI_LoadingManager.Instance().GetGameObject("UI_Main");
+        if (mainUI != null)
         {
-            UI_MainGame.SetActive(false);
-            DontDestroyOnLoad(UI_MainGame);
+            mainUI.SetActive(false);
+            DontDestroyOnLoad(mainUI);
         }
 
         GameObject uiModelShow = UI_LoadingManager.Instance().GetGameObject("UI_ModelShow");
@@ -74,11 +74,11 @@ public class UI_ARModelWindows : MonoBehaviour {
         parent.transform.localPosition = new Vector3(0, 0, 3);
         parent.transform.localEulerAngles = new Vector3(0, 0, 0);
 
-        Transform effectPar = transform.Find("effect");
+        Transform effectTemplate = transform.Find("effect");
         GameObject effectObj = new GameObject();
         // Clones the "effect" template so that the template itself stays untouched under this
         // window.
-        Transform effect = Instantiate(effectPar);
+        Transform effect = Instantiate(effectTemplate);
         effect.parent = effectObj.transform;
         effect.name = "effect";
         effect.localPosition = Vector3.zero;
@@ -106,7 +106,7 @@ public class UI_ARModelWindows : MonoBehaviour {
     public GameObject m_cameraParent;
     CYDAVIK_Json.CYDAVIK_ModelData m_currentModelData;
     GameObject m_return_btn;
-    GameObject m_m_takephone_btn;
+    GameObject m_takephone_btn;
     float m_couontTime;
     float addtime;
 
@@ -116,7 +116,7 @@ public class UI_ARModelWindows : MonoBehaviour {
         // which gives at least one frame for them to disappear. They come back when the preview
         // tween ends.
         m_return_btn.SetActive(false);
-        m_m_takephone_btn.SetActive(false);
+        m_takephone_btn.SetActive(false);
         ServerTime.Instance().RegisterTriggerTime(0.5f, CaptureScreenshot2);
 
     }
@@ -145,7 +145,7 @@ public class UI_ARModelWindows : MonoBehaviour {
             {
                 m_sharePict.gameObject.SetActive(true);
                 m_return_btn.SetActive(true);
-                m_m_takephone_btn.SetActive(true);
+                m_takephone_btn.SetActive(true);
                 m_shareBtn.SetActive(true);
                 UIButtonMessage btnMessage = transform.Find("pict").GetComponent<UIButtonMessage>();
                 if (btnMessage != null)
@@ -246,7 +246,7 @@ public class UI_ARModelWindows : MonoBehaviour {
             GameSDK.GameApplication.Initialize().CompressPict(uri);
             m_sharePict.gameObject.SetActive(true);
             m_return_btn.SetActive(true);
-            m_m_takephone_btn.SetActive(true);
+            m_takephone_btn.SetActive(true);
             m_shareBtn.SetActive(true);
             UIButtonMessage btnMessage = transform.Find("pict").GetComponent<UIButtonMessage>();
             if (btnMessage != null)

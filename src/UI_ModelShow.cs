@@ -104,19 +104,19 @@ public class UI_ModelShow : MonoBehaviour
             return;
         m_currentModel = model;
         m_modelName.text = model.name;
-        GameObject obj = new GameObject();
+        GameObject modelRoot = new GameObject();
         // Each model gets its own copy of the effect, named "effect" so the loader can find it.
-        Transform effrectDe = (Transform)Instantiate(m_effect);
-        effrectDe.parent = obj.transform;
-        effrectDe.name = "effect";
-        effrectDe.localPosition = Vector3.zero;
-        effrectDe.localScale = Vector3.one;
+        Transform effectCopy = Instantiate(m_effect);
+        effectCopy.parent = modelRoot.transform;
+        effectCopy.name = "effect";
+        effectCopy.localPosition = Vector3.zero;
+        effectCopy.localScale = Vector3.one;
 
-        obj.transform.parent = m_Camera.transform.parent;
+        modelRoot.transform.parent = m_Camera.transform.parent;
         // Placed 3 units ahead, matching the orbit distance set below.
-        obj.transform.localPosition = new Vector3(0F, 0, 3);
-        obj.transform.localEulerAngles = Vector3.zero;
-        obj.transform.localScale = new Vector3(1, 1, 1);
+        modelRoot.transform.localPosition = new Vector3(0F, 0, 3);
+        modelRoot.transform.localEulerAngles = Vector3.zero;
+        modelRoot.transform.localScale = new Vector3(1, 1, 1);
         
         RotateScale rotate = m_Camera.GetComponent<RotateScale>();
         if (rotate == null)
@@ -126,10 +126,10 @@ public class UI_ModelShow : MonoBehaviour
         rotate.Distance = 3f;
         rotate.MaxDistance = 15f;
         rotate.MinDistance = 1.5f;
-        rotate.Target = obj.transform;
+        rotate.Target = modelRoot.transform;
 
         // Added last so the model data and waiting object are set before its Start runs.
-        LoadModelZip localModelZip = obj.AddComponent<LoadModelZip>();
+        LoadModelZip localModelZip = modelRoot.AddComponent<LoadModelZip>();
         localModelZip.m_currentModel = model;
         localModelZip.m_waitingObj = m_waitingObj;
     }

@@ -91,10 +91,10 @@ public class UI_VRWindows : MonoBehaviour
 
         GameObject newObj = new GameObject();
       
-        Transform hardObj = transform.Find("effect");
+        Transform effectTemplate = transform.Find("effect");
         // The copied effect goes into the new holder; the template child stays in place for later
         // loads.
-        Transform copyEffect = Transform.Instantiate(hardObj);
+        Transform copyEffect = Transform.Instantiate(effectTemplate);
         copyEffect.parent = newObj.transform;
         copyEffect.name = "effect";
         copyEffect.localPosition = Vector3.zero;
@@ -105,7 +105,7 @@ public class UI_VRWindows : MonoBehaviour
         newObj.transform.localScale = Vector3.one * 3;
 
         newObj.AddComponent<Rotate360>();
-        LoadModelZip temp = newObj.AddComponent<LoadModelZip>();
-        temp.m_currentModel = m_currentModelData;
+        LoadModelZip loadModel = newObj.AddComponent<LoadModelZip>();
+        loadModel.m_currentModel = m_currentModelData;
     }
 }
