@@ -275,12 +275,12 @@ public class AndriodApplication : GameApplication
             Debug.LogError("you=---------------------------------------------------");
 
             Texture2D texure = www.texture;
-            GameObject obj = GameObject.Find("UI");
-            if (obj != null)
+            GameObject uiRoot = GameObject.Find("UI");
+            if (uiRoot != null)
             {
                 // Find returns null if any part of this path is missing, as before the user view
                 // is made; then there is no icon to set.
-                Transform iconTrans = obj.transform.Find("UI_Main/UserView/button_list/offset/head_btn/icon");
+                Transform iconTrans = uiRoot.transform.Find("UI_Main/UserView/button_list/offset/head_btn/icon");
                 UITexture icon = iconTrans != null ? iconTrans.GetComponent<UITexture>() : null;
                 if (icon != null)
                 {

@@ -58,9 +58,9 @@ namespace GameSDK
             if (!File.Exists(file.ToString()))
                 return string.Empty;
 
-            string str = File.ReadAllText(file.ToString());
-            string[] strs = str.Split(',');
-            string ipString = strs[1];
+            string content = File.ReadAllText(file.ToString());
+            string[] fields = content.Split(',');
+            string ipString = fields[1];
             return ipString;
         }
 
@@ -136,9 +136,9 @@ namespace GameSDK
             if (!File.Exists(file.ToString()))
                 return string.Empty;
 
-            string str = File.ReadAllText(file.ToString());
-            string[] strs = str.Split(',');
-            string version = strs[0];
+            string content = File.ReadAllText(file.ToString());
+            string[] fields = content.Split(',');
+            string version = fields[0];
             return version;
         }
 
@@ -154,21 +154,21 @@ namespace GameSDK
             if (!File.Exists(file.ToString()))
                 return;
 
-            string str = File.ReadAllText(file.ToString());
-            string[] strs = str.Split(',');
-            string part = string.Empty;
-            for (int i = 0; i < strs.Length; i++)
+            string content = File.ReadAllText(file.ToString());
+            string[] fields = content.Split(',');
+            string newContent = string.Empty;
+            for (int i = 0; i < fields.Length; i++)
             {
                 if (i == 0)
                 {
-                    part += version;
+                    newContent += version;
                     continue;
                 }
-                part += ",";
-                part += strs[i];
+                newContent += ",";
+                newContent += fields[i];
             }
 
-            File.WriteAllText(file.ToString(), part);
+            File.WriteAllText(file.ToString(), newContent);
         }
 
         public virtual string MacAddress()

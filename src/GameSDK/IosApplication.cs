@@ -40,12 +40,12 @@ namespace GameSDK
 
 			// triggerTime must hold five integers joined by '-': year, month, day, hour, minute.
 			// Fewer parts, or a part that is not a number, makes this throw.
-			string[] strArr = triggerTime.Split(new char[] { '-' });//年月日时分
-			int year = int.Parse(strArr[0]);
-			int month = int.Parse(strArr[1]);
-			int day = int.Parse(strArr[2]);
-			int hour = int.Parse(strArr[3]);
-			int minute = int.Parse(strArr[4]);
+			string[] parts = triggerTime.Split(new char[] { '-' });//年月日时分
+			int year = int.Parse(parts[0]);
+			int month = int.Parse(parts[1]);
+			int day = int.Parse(parts[2]);
+			int hour = int.Parse(parts[3]);
+			int minute = int.Parse(parts[4]);
 
 			return true;
 		}
