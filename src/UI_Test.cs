@@ -18,15 +18,14 @@ public class UI_Test : WindowsBase
         // Measures only the time to start the post, since AsyncHttpPost returns before the reply.
         float time = Time.realtimeSinceStartup;
 
-        string serverip = "username=USERNAME_PLACEHOLDER&password=PASSWORD_PLACEHOLDER";
-        string registerUrl = Config.URL;
-        HttpClient.Instance().AsyncHttpPost(registerUrl, serverip);
+        string postData = "username=USERNAME_PLACEHOLDER&password=PASSWORD_PLACEHOLDER";
+        HttpClient.Instance().AsyncHttpPost(Config.URL, postData);
         Debug.LogError(Time.realtimeSinceStartup - time);
     }
 
     void ClickGet()
     {
-        string serverip = "http://www.modelstore.example/api/member/model/recognizing.jhtml";
+        string url = "http://www.modelstore.example/api/member/model/recognizing.jhtml";
     }
 	
 	//click download==========
@@ -52,9 +51,9 @@ public class UI_Test : WindowsBase
     {
         Debug.LogError("ClickModelList");
 
-        string serverip = "http://www.modelstore.example/api/member/model/page.jhtml";
-        string register = "pageNumber=1&pageSize=1";
-        HttpClient.Instance().AsyncHttpPost(serverip, register);
+        string url = "http://www.modelstore.example/api/member/model/page.jhtml";
+        string postData = "pageNumber=1&pageSize=1";
+        HttpClient.Instance().AsyncHttpPost(url, postData);
     }
 
     void postCallBack(HttpClient.RequestState state)
