@@ -18,7 +18,7 @@ public class MoveAnimationManager  {
            return m_moveAnimation;
        }
 
-       public void EnterScale(GameObject obj,Vector3 star,Vector3 end,float duration,float delay = 0f)
+       public void EnterScale(GameObject obj,Vector3 start,Vector3 end,float duration,float delay = 0f)
        {
            // Replacing rather than reusing the tween drops any old from/to and callbacks.
            TweenScale scale = obj.GetComponent<TweenScale>();
@@ -30,13 +30,13 @@ public class MoveAnimationManager  {
            // A new tween plays on its own once enabled, after delay seconds.
            scale = obj.AddComponent<TweenScale>();
            scale.animationCurve = mTweenCurve;
-           scale.from = star;
+           scale.from = start;
            scale.to = end;
            scale.duration = duration;
            scale.delay = delay;
        }
 
-       public void EnterScrene(GameObject obj, Vector3 star, Vector3 end, float duration, float delay)
+       public void EnterScrene(GameObject obj, Vector3 start, Vector3 end, float duration, float delay)
        {
            TweenPosition position = obj.GetComponent<TweenPosition>();
            if (position != null)
@@ -45,7 +45,7 @@ public class MoveAnimationManager  {
            }
            position = obj.AddComponent<TweenPosition>();
            position.animationCurve = mTweenCurve;
-           position.from = star;
+           position.from = start;
            position.to = end;
            position.duration = duration;
            position.delay = delay;

@@ -43,14 +43,14 @@ public class UI_DragControl : MonoBehaviour
             // joystick centre.
             m_test.position = m_camera.ScreenToWorldPoint(Input.mousePosition);
             m_testPos = m_test.localPosition;
-            float tmp = Vector3.Distance(m_testPos, Vector3.zero);
+            float distance = Vector3.Distance(m_testPos, Vector3.zero);
 
             // Limits the knob to a circle of radius m_rang. For example, a touch at (210, 0) with
             // a radius of 105 gives (105, 0).
-            if ( tmp > m_rang)
+            if ( distance > m_rang)
             {
-                x = m_rang * m_testPos.x / tmp;
-                y = m_rang * m_testPos.y / tmp;
+                x = m_rang * m_testPos.x / distance;
+                y = m_rang * m_testPos.y / distance;
             }
             else
             {
