@@ -273,7 +273,7 @@ public class UI_QHListView : MonoBehaviour {
                 if(md.product!=null&&md.product.Count>0)
                 {
                     CYDAVIK_Product p = md.product[0];
-                    string key = string.Format("{0}/Picture?uri={1}&width={2}&height={3}", Config.URL, p.image, 120, 120);
+                    string key = string.Format("{0}/Picture?uri={1}&width={2}&height={3}", Config.URL, p.image, Config.imageWidth, Config.imageHight);
                     HttpClient.Instance().RegisterEvent(key, requestImage);
                     HttpClient.Instance().AsyncHttpGetFile(key);
                 }
@@ -292,7 +292,7 @@ public class UI_QHListView : MonoBehaviour {
     //桌面上有图片修改后的回调
     public void UpdateImage(string image)
     {
-        string key = string.Format("{0}/Picture?uri={1}&width={2}&height={3}", Config.URL, image, 120, 120);
+        string key = string.Format("{0}/Picture?uri={1}&width={2}&height={3}", Config.URL, image, Config.imageWidth, Config.imageHight);
         HttpClient.Instance().RegisterEvent(key, requestImage);
         HttpClient.Instance().AsyncHttpGetFile(key);
     }
@@ -400,15 +400,15 @@ public class UI_QHListView : MonoBehaviour {
             for(int i=0;i<md.product.Count;i++)
             {
                 CYDAVIK_Product p = md.product[i];
-                string key = string.Format("{0}/Picture?uri={1}&width={2}&height={3}", Config.URL, p.image, 120, 120);
+                string key = string.Format("{0}/Picture?uri={1}&width={2}&height={3}", Config.URL, p.image, Config.imageWidth, Config.imageHight);
                 if (msg.url.Equals(key))
                 {
                     UITexture texture = obj.transform.Find("icon").GetComponent<UITexture>();
                     Texture2D texture2d = new Texture2D(2, 2, TextureFormat.ARGB32, false);
                     texture2d.LoadImage(msg.b_result);
                     texture.mainTexture = texture2d;
-                    texture.width = 120;
-                    texture.height = 120;
+                    texture.width = Config.imageWidth;
+                    texture.height = Config.imageHight;
                 }
             }
         }

@@ -309,7 +309,7 @@ public class UI_QHPublic : MonoBehaviour
 			{
                 CYDAVIK_Product _product = packItem.product[0];
 
-                string url = string.Format("{0}/Picture?uri={1}&width={2}&height={3}", Config.URL, _product.image, 120, 120);
+                string url = string.Format("{0}/Picture?uri={1}&width={2}&height={3}", Config.URL, _product.image, Config.imageWidth, Config.imageHight);
                 HttpClient.Instance().RegisterEvent(url, requestImage);
                 HttpClient.Instance().AsyncHttpGetFile(url);
             }
@@ -330,7 +330,7 @@ public class UI_QHPublic : MonoBehaviour
     /// </summary>
     public void UpdateImage(string image)
     {
-		string url = string.Format("{0}/Picture?uri={1}&width={2}&height={3}", Config.URL, image, 120, 120);
+		string url = string.Format("{0}/Picture?uri={1}&width={2}&height={3}", Config.URL, image, Config.imageWidth, Config.imageHight);
 		HttpClient.Instance().RegisterEvent(url, requestImage);
 		HttpClient.Instance().AsyncHttpGetFile(url);
     }
@@ -421,7 +421,7 @@ public class UI_QHPublic : MonoBehaviour
 			{
 				CYDAVIK_Product product = item.product[j];
 
-				string url = string.Format("{0}/Picture?uri={1}&width={2}&height={3}", Config.URL, product.image, 120, 120);
+				string url = string.Format("{0}/Picture?uri={1}&width={2}&height={3}", Config.URL, product.image, Config.imageWidth, Config.imageHight);
 				if (msg.url.Equals(url))
 				{
 					UITexture _texture = gameObj.transform.Find("icon").transform.GetComponent<UITexture>();
@@ -430,8 +430,8 @@ public class UI_QHPublic : MonoBehaviour
 					Texture2D _iconTexture = new Texture2D(256, 256, TextureFormat.ARGB32, false);
 					_iconTexture.LoadImage(msg.b_result);
 					_texture.mainTexture = _iconTexture;
-					_texture.width = 120;
-					_texture.height = 120;
+					_texture.width = Config.imageWidth;
+					_texture.height = Config.imageHight;
 				}
 				else
 				{
