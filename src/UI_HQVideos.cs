@@ -195,15 +195,15 @@ public class UI_HQVideos : MonoBehaviour
             // Returns to phone orientation. This is skipped in the Windows editor.
             GameSDK.GameApplication.Initialize().RotateScreen((int)GameSDK.RotateScreenType.PHONE);
         }
-        GameObject appMain = GameObject.Find("ApplicationMain");
-        DontDestroyOnLoad(appMain);
+        GameObject managerObj = GameObject.Find("ApplicationMain");
+        DontDestroyOnLoad(managerObj);
 
-        GameObject UI_MainGame = UI_LoadingManager.Instance().GetGameObject("UI_Main");
+        GameObject mainUI = UI_LoadingManager.Instance().GetGameObject("UI_Main");
         // Called before the null check. Whether a null argument is accepted here depends on Unity.
-        DontDestroyOnLoad(UI_MainGame);
-        if (UI_MainGame != null)
+        DontDestroyOnLoad(mainUI);
+        if (mainUI != null)
         {
-            UI_MainGame.SetActive(true);
+            mainUI.SetActive(true);
         }
         GameObject qhVideo = GameObject.Find("QHVideo");
         if (qhVideo != null)

@@ -260,8 +260,8 @@ public class UI_Main : MonoBehaviour {
     void ShowView() { gameObject.SetActive(true); }
 
     void ClickAR() {
-        GameObject appMain = GameObject.Find("ApplicationMain");
-        DontDestroyOnLoad(appMain);
+        GameObject managerObj = GameObject.Find("ApplicationMain");
+        DontDestroyOnLoad(managerObj);
         DontDestroyOnLoad(m_ui_MainView);
         m_ui_MainView.SetActive(false);
         UI_LoadingManager.Instance().AddGameObject("UI_Main", m_ui_MainView);
@@ -281,8 +281,8 @@ public class UI_Main : MonoBehaviour {
         m_backWaitObj.SetActive(false);
 
         m_webModel.setDisplay(false);
-        GameObject appMain = GameObject.Find("ApplicationMain");
-        DontDestroyOnLoad(appMain);
+        GameObject managerObj = GameObject.Find("ApplicationMain");
+        DontDestroyOnLoad(managerObj);
         DontDestroyOnLoad(m_ui_MainView);
         m_ui_MainView.SetActive(false);
         UI_LoadingManager.Instance().AddGameObject("UI_Main", m_ui_MainView);

@@ -200,7 +200,7 @@ public class UI_ModelShow : MonoBehaviour
 
         if (Application.platform != RuntimePlatform.WindowsEditor)
         {
-            GameSDK.GameApplication.Initialize().RotateScreen(0);
+            GameSDK.GameApplication.Initialize().RotateScreen((int)GameSDK.RotateScreenType.LANDSCAPE);
         }
         UnityEngine.SceneManagement.SceneManager.LoadScene("VR");
     }

@@ -47,7 +47,7 @@ public class UI_VRWindows : MonoBehaviour
         if (Application.platform != RuntimePlatform.WindowsEditor)
         {
             // Restores screen orientation on devices; skipped in the Windows editor.
-            GameApplication.Initialize().RotateScreen(1);
+            GameApplication.Initialize().RotateScreen((int)RotateScreenType.PHONE);
         }
          Application.targetFrameRate = 30;
          // Started on ApplicationMain's manager, which survives the scene load, so the coroutine
